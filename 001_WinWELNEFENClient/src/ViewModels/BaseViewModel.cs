@@ -1,0 +1,33 @@
+using WinWELNEFENDataLibrary.Interfaces;
+using WinWELNEFENDataLibrary.Models;
+using WinWELNEFENDataLibrary.Services;
+using WinWELNEFENClient.Views;
+using WinWELNEFENClient.Services;
+using WinWELNEFENClient.Helpers;
+using System.ServiceModel;
+using WinWELNEFENCommon.Utilities;
+using WinWELNEFENCommon.Helpers;
+
+namespace WinWELNEFENClient.ViewModels
+{
+    public abstract class BaseViewModel : NotificationObject
+    {
+        #region Constructor
+
+        public BaseViewModel()
+        {
+            // A virtual call from the constructor runs overrides before the derived constructor
+            // body, so overrides must not rely on it.
+            InitializeData();
+        }
+
+        #endregion
+
+        #region Methods
+
+        public virtual void InitializeData()
+        {
+        }
+        #endregion
+    }
+}
