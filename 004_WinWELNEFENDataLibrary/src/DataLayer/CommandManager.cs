@@ -549,7 +549,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
                 parameters.Add(attachment.SequenceNumber);
                 hasCondition = true;
             }
-            else if (string.IsNullOrWhiteSpace(attachment.FileName))
+            else if (!string.IsNullOrWhiteSpace(attachment.FileName))
             {
                 queryBuilder.Append(" WHERE FileName=? ");
                 parameters.Add(attachment.FileName);
@@ -1256,13 +1256,13 @@ namespace WinWELNEFENDataLibrary.DataLayer
 
             try
             {
-                var query = "DELETE FROM Event where MessageID in (select MessageId from  Message WHERE ConversationID=?);";
+                var query = "DELETE FROM Event where MessageID in (select MessageId from  Message WHERE LocalConversationID=?);";
 
                 conversationEntity.ExecuteNonQuery(query, conversation.Id);
 
-                conversationEntity.ExecuteNonQuery("DELETE FROM [Attachment] where [MessageID] in (select [MessageId] from  [Message] WHERE [ConversationID]=?);", conversation.Id);
+                conversationEntity.ExecuteNonQuery("DELETE FROM [Attachment] where [MessageID] in (select [MessageId] from  [Message] WHERE [LocalConversationID]=?);", conversation.Id);
 
-                conversationEntity.ExecuteNonQuery("Update [Message] set IsDeleting = 1 WHERE ConversationId=?;", conversation.Id);
+                conversationEntity.ExecuteNonQuery("Update [Message] set IsDeleting = 1 WHERE LocalConversationID=?;", conversation.Id);
 
                 conversationEntity.ExecuteNonQuery("DELETE FROM [Conversation_Address] where [ConversationId]=?", conversation.Id);
                 query = string.Empty;
@@ -1612,7 +1612,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
         public static bool SetConversationDeleteFlag(int conversationId, bool isDelete)
         {
             string query = "UPDATE [Conversation] SET [IsDeleting] = ? WHERE Id=? ;";
-            string queryMessage = "UPDATE [Message] SET [IsDeleting] = ? WHERE ConversationId=? ;";
+            string queryMessage = "UPDATE [Message] SET [IsDeleting] = ? WHERE LocalConversationID=? ;";
             var isSuccessFull = false;
             try
             {
@@ -1761,7 +1761,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
                 parameters.Add(messageEvent.ErrorType);
             }
 
-            if (!string.IsNullOrWhiteSpace(messageEvent.ErrorType))
+            if (!string.IsNullOrWhiteSpace(messageEvent.ErrorCode))
             {
                 queryBuilder.Append(",");
                 queryBuilder.Append(" [ErrorCode]=? ");
@@ -1979,7 +1979,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
         {
             if (eventID > 0)
             {
-                var eventFromDb = QueryManager.GetEventByEventID(eventID);
+                var eventFromDb = QueryManager.GetEventById(eventID);
 
                 if (eventFromDb == null)
                 {
@@ -2341,7 +2341,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
             {
                 sb.Append("UPDATE [Message]");
                 sb.Append(" SET ");
-                sb.Append(" [ConversationId]=? ");
+                sb.Append(" [LocalConversationID]=? ");
                 sb.Append(",");
                 sb.Append(" [Status]=? ");
                 sb.Append(",");
@@ -3473,7 +3473,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
                 {
                     entity.BeginTransaction();
                     entity.Delete(contactGroup);
-                    entity.ExecuteNonQuery("Delete from ContactGroup where ContactGroupId=?", contactGroup.Id);
+                    entity.ExecuteNonQuery("Delete from ContactGroup_Address where ContactGroupId=?", contactGroup.Id);
                     entity.CommitTransaction();
                 }
 

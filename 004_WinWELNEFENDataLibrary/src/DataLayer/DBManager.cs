@@ -153,10 +153,8 @@ namespace WinWELNEFENDataLibrary.DataLayer
             try
             {
                 var schema = manager.GetAll().FirstOrDefault();
-                // Assumes a version row exists. On an empty SchemaVersion table, schema is null
-                // and this throws NullReferenceException; the finally block still disposes the
-                // manager.
-                return !schema.Version.Equals("4.7", StringComparison.CurrentCultureIgnoreCase);
+                // An empty SchemaVersion table counts as a different schema, so it gets updated.
+                return schema == null || !schema.Version.Equals("4.7", StringComparison.CurrentCultureIgnoreCase);
             }
             finally
             {

@@ -108,7 +108,7 @@ namespace WinWELNEFENDataLibrary.DataLayer
         {
             try
             {
-                return _SQLiteConnection.Table<T>().Select(selectExpression).ToList();
+                return _SQLiteConnection.Table<T>().Select(selectExpression.Compile()).ToList();
             }
             finally
             {
@@ -120,7 +120,34 @@ namespace WinWELNEFENDataLibrary.DataLayer
         {
             try
             {
-                return _SQLiteConnection.Table<T>().Where(whereExpression).Select(selectExpression).ToList();
+                return _SQLiteConnection.Table<T>().Where(whereExpression).Select(selectExpression.Compile()).ToList();
+            }
+            finally
+            {
+                SetConnectionState();
+            }
+        }
+
+        /// <summary>
+        /// Copies the stored row with obj's primary key back into obj; false when there is none.
+        /// </summary>
+        public bool Reload(T obj)
+        {
+            try
+            {
+                var mapping = _SQLiteConnection.GetMapping<T>();
+                var stored = _SQLiteConnection.Find<T>(mapping.PK.GetValue(obj));
+                if (stored == null)
+                {
+                    return false;
+                }
+
+                foreach (var column in mapping.Columns)
+                {
+                    column.SetValue(obj, column.GetValue(stored));
+                }
+
+                return true;
             }
             finally
             {

@@ -31,6 +31,22 @@ namespace WinWELNEFENDataLibrary.Enums
         Unread,
         Deleted,
         Sent,
-        PreSubmit
+        PreSubmit,
+        // New client-side states, given explicit values so the aliases below cannot shift them.
+        Incomplete = 9,
+        Downloading = 10,
+        DeliveredToCarrier = 11,
+        SentToCarrier = 12,
+        AckReceived = 13,
+
+        // Other spellings used in the client, with the value of the stored status they name.
+        FAILED = Failed,
+        DeliveryFailed = Failed,
+        DeliveredToDevice = Delivered,
+        Pending = Submitted,
+        OUTGOING_WAITING_FOR_RESPONSE = Submitted,
+        Sending = PreSubmit,
+        ToBeDelivered = PreSubmit,
+        SendingToDevice = PreSubmit
     }
 }

@@ -8,6 +8,10 @@ namespace WinWELNEFENDataLibrary.Enums
         Inbox = 0,
         OutBox = 1,
         SentItem = 2,
-        Draft = 3
+        Draft = 3,
+
+        // Other spellings used in the client, with the value of the member they name.
+        DeviceOutbox = OutBox,
+        SENTMESSAGE = SentItem
     }
 }

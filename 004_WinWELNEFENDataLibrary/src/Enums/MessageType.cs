@@ -6,6 +6,12 @@ namespace WinWELNEFENDataLibrary.Enums
         /// SMS is 0 implicitly, so an unset type reads as SMS.
         /// </summary>
         SMS,
-        MMS
+        MMS,
+
+        // Other spellings used in the client: one-to-one text is SMS, group or attachment is MMS.
+        COMMON = SMS,
+        UnKnown = SMS,
+        GroupMMS = MMS,
+        GroupMessage = MMS
     };
 }

@@ -310,7 +310,7 @@ namespace WinWELNEFENCommon.Utilities
         /// 
         /// </summary>
         /// <param name="message"></param>
-        public static void HandleException(Exception ex, string message, ExceptionPriority priority)
+        public static void HandleException(Exception ex, string message, ExceptionPriority priority = ExceptionPriority.High)
         {
 
 
