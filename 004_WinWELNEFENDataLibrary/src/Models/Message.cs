@@ -13,7 +13,6 @@ namespace WinWELNEFENDataLibrary.Models
     public sealed class Message : ModelBase
     {
         private MessageStatus _status;
-        private bool _isRead;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -52,18 +51,7 @@ namespace WinWELNEFENDataLibrary.Models
 
         public MessageType Type { get; set; }
 
-        public bool IsRead
-        {
-            get { return _isRead; }
-            set
-            {
-                if (_isRead != value)
-                {
-                    _isRead = value;
-                    RaisePropertyChanged("IsRead");
-                }
-            }
-        }
+        public bool IsRead { get; set; }
 
         public bool IsLocked { get; set; }
 
@@ -120,7 +108,7 @@ namespace WinWELNEFENDataLibrary.Models
             get { return StorageLocation == MessageStorageLocation.SentItem || StorageLocation == MessageStorageLocation.OutBox; }
         }
 
-        public void RaisePropertyChanged(string propertyName)
+        private void RaisePropertyChanged(string propertyName)
         {
             var handler = PropertyChanged;
             if (handler != null)
