@@ -2,7 +2,6 @@ using System;
 using System.Windows.Data;
 using WinWELNEFENDataLibrary.Enums;
 using WinWELNEFENCommon.Utilities;
-using WinWELNEFENClient.ContactsServices;
 
 namespace WinWELNEFENClient.Converters
 {

@@ -15,7 +15,7 @@ namespace WinWELNEFENClient.Utilities
         public static string EncodeMessageToBase64(string messageBody)
         {
             // Builds the byte sequence that ParseEmoji produces in reverse: each "0x" followed by
-            // two hex digits becomes one byte, and every other character becomes one byte.
+            // two hex digits becomes one byte, and every other character becomes its UTF-8 bytes.
             List<byte> byteList = new List<byte>();
             int currentIndex = 0;
             for (int i = 0; i < messageBody.Length; i++)
@@ -40,11 +40,10 @@ namespace WinWELNEFENClient.Utilities
                 }
                 else
                 {
-                    int charCode = (int)messageBody.Substring(currentIndex, 1)[0];
-                    currentIndex = currentIndex + 1;
-                    // The cast keeps only the low 8 bits, so any character above U+00FF is
-                    // truncated. For example, U+20AC becomes 0xAC.
-                    byteList.Add((byte)charCode);
+                    // UTF-8, as the receiver decodes it; a surrogate pair is one character.
+                    int charLength = char.IsHighSurrogate(messageBody[currentIndex]) && currentIndex + 1 < messageBody.Length ? 2 : 1;
+                    byteList.AddRange(Encoding.UTF8.GetBytes(messageBody.Substring(currentIndex, charLength)));
+                    currentIndex = currentIndex + charLength;
                 }
             }
 

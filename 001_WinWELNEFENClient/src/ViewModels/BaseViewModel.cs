@@ -1,8 +1,4 @@
-using WinWELNEFENDataLibrary.Interfaces;
 using WinWELNEFENDataLibrary.Models;
-using WinWELNEFENDataLibrary.Services;
-using WinWELNEFENClient.Views;
-using WinWELNEFENClient.Services;
 using WinWELNEFENClient.Helpers;
 using System.ServiceModel;
 using WinWELNEFENCommon.Utilities;

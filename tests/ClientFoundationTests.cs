@@ -1,0 +1,35 @@
+using WinWELNEFENClient.Utilities;
+using Xunit;
+
+namespace WinWELNEFEN.Tests
+{
+    /// <summary>
+    /// Message bodies as the client sends and receives them: emoji travel as their UTF-8 bytes and
+    /// show in the text as "0x.." codes, which EmojiHelper turns into pictures.
+    /// </summary>
+    public class ClientFoundationTests
+    {
+        [Fact]
+        public void Base64BodiesKeepTheirTextAndEmojiCodes()
+        {
+            // Sent with an emoji: the codes become bytes, the other text UTF-8.
+            string sent = TextEncodeAndDecoder.EncodeMessageToBase64("café 0xF00x9F0x980x80");
+            Assert.Equal("café 0xF00x9F0x980x80", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(sent));
+
+            // Received from a phone: emoji become codes, other characters stay as they are.
+            string received = TextEncodeAndDecoder.EncodeMessageToBase64_1("\u263A and \u20AC \U0001F600");
+            Assert.Equal("0xE20x980xBA and \u20AC 0xF00x9F0x980x80", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(received));
+
+            Assert.True(TextEncodeAndDecoder.IsUnicodeCharactersPresent("café"));
+            Assert.False(TextEncodeAndDecoder.IsUnicodeCharactersPresent("plain text"));
+        }
+
+        [Fact]
+        public void QuotedPrintableBodiesAreDecodedAndBadBodiesComeBackUnchanged()
+        {
+            Assert.Equal("café 0xF00x9F0x980x80ok", TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage("caf=C3=A9 =F0=9F=98=80=\r\nok"));
+            Assert.Equal("50=ZZ off", TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage("50=ZZ off"));
+            Assert.Equal("not base64!", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage("not base64!"));
+        }
+    }
+}
