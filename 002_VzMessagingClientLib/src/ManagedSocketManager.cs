@@ -15,6 +15,11 @@ public unsafe class ManagedSocketManager : IDisposable
     protected bool m_bConnected;
     protected string m_IMAPCommandPrefix;
 
+    /// <summary>
+    /// One byte is one char, so the reader that takes the lines also takes literals byte for byte.
+    /// </summary>
+    static readonly System.Text.Encoding Latin1 = System.Text.Encoding.GetEncoding(28591);
+
     public ManagedSocketManager() 
     {
         m_bConnected = false;
@@ -64,13 +69,13 @@ public unsafe class ManagedSocketManager : IDisposable
                 sslstream.AuthenticateAsClient(chstrServer);
             
                 m_stream = sslstream;
-                m_streamReader = new StreamReader(sslstream);
+                m_streamReader = new StreamReader(sslstream, Latin1);
             }
             else
             {
                 NetworkStream networkStream = m_tcpClient.GetStream();
                 m_stream = networkStream;
-                m_streamReader = new StreamReader(networkStream);
+                m_streamReader = new StreamReader(networkStream, Latin1);
             }
 
             // Consumes the server greeting; m_bConnected is set only after it has been read.
@@ -279,6 +284,50 @@ public unsafe class ManagedSocketManager : IDisposable
         {
             NativeLog.PrintError(ex.Message);
         }
+    }
+
+    public bool Connect(string server, int port, bool bSSLEnabled)
+    {
+        fixed (byte* pServer = System.Text.Encoding.Default.GetBytes(server + "\0"))
+        {
+            return Connect((sbyte*)pServer, port, bSSLEnabled);
+        }
+    }
+
+    /// <summary>
+    /// Writes the line and CR LF; literal bytes go through Write.
+    /// </summary>
+    public void WriteLine(string line)
+    {
+        Write(Latin1.GetBytes(line + "\r\n"));
+    }
+
+    public void Write(byte[] data)
+    {
+        m_stream.Write(data, 0, data.Length);
+        m_stream.Flush();
+    }
+
+    /// <summary>
+    /// The next line without CR LF; IOException when the peer has closed.
+    /// </summary>
+    public string ReadLine()
+    {
+        string line = m_streamReader.ReadLine();
+        if (line == null)
+            throw new IOException("Connection closed");
+        return line;
+    }
+
+    /// <summary>
+    /// Reads the nBytes bytes of a {nBytes} literal.
+    /// </summary>
+    public byte[] ReadLiteral(int nBytes)
+    {
+        char[] data = new char[nBytes];
+        if (m_streamReader.ReadBlock(data, 0, nBytes) < nBytes)
+            throw new IOException("Connection closed");
+        return Latin1.GetBytes(data);
     }
 
     #region IDisposable Members

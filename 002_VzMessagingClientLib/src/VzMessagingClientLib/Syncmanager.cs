@@ -13,7 +13,6 @@ namespace VzMessagingClientLib
     using System.Web;
     using System.Windows.Forms;
     using WinWELNEFENCommon;
-    using WinWELNEFENCommon.ChargoIntfc;
     using WinWELNEFENCommon.Utilities;
 
     /// <summary>
@@ -24,7 +23,7 @@ namespace VzMessagingClientLib
         /// <summary>
         /// Common interface variables
         /// </summary>
-        protected unsafe WELNEFENStoreImpl* m_pWELNEFEN;
+        protected WELNEFENStore m_pWELNEFEN;
         protected string m_server;
         protected string m_mdn;
         protected string m_pwd;
@@ -134,7 +133,7 @@ namespace VzMessagingClientLib
                 // is returned instead of syncing.
                 if (!connected)
                 {
-                    Int32 lngResult = m_pWELNEFEN->m_lngResult;
+                    Int32 lngResult = m_pWELNEFEN.m_lngResult;
                     // A nonzero native result is passed through unchanged, for example 404 stays
                     // 404. Zero becomes -1, the same value as CONNECTION_ERROR, so a failed
                     // connection is never reported as 0.
@@ -391,21 +390,21 @@ namespace VzMessagingClientLib
             if (disposing)
             {
                 // get rid of managed resources
-                WELNEFENStoreImpl* pTempWELNEFEN = m_pWELNEFEN;
+                WELNEFENStore pTempWELNEFEN = m_pWELNEFEN;
                 if (pTempWELNEFEN != null)
                 {
                     // The store logs out before it is deleted, because Logout needs the object
                     // still alive.
-                    WELNEFENStoreImpl* pWELNEFEN = pTempWELNEFEN; LogWELNEFENCallStart("ManagedWELNEFENStore.Dispose");  pWELNEFEN->Logout(); LogWELNEFENCallEnd("ManagedWELNEFENStore.Dispose");  delete(pWELNEFEN);
+                    WELNEFENStore pWELNEFEN = pTempWELNEFEN; LogWELNEFENCallStart("ManagedWELNEFENStore.Dispose");  pWELNEFEN.Logout(); LogWELNEFENCallEnd("ManagedWELNEFENStore.Dispose");  delete(pWELNEFEN);
                 }
             }
             else
             {
                 // get rid of unmanaged resources
-                WELNEFENStoreImpl* pTempWELNEFEN = m_pWELNEFEN;
+                WELNEFENStore pTempWELNEFEN = m_pWELNEFEN;
                 if (pTempWELNEFEN != null)
                 {
-                    WELNEFENStoreImpl* pWELNEFEN = pTempWELNEFEN; LogWELNEFENCallStart("ManagedWELNEFENStore.~ManagedWELNEFENStore");  pWELNEFEN->Logout(); LogWELNEFENCallEnd("ManagedWELNEFENStore.~ManagedWELNEFENStore");  delete(pWELNEFEN);
+                    WELNEFENStore pWELNEFEN = pTempWELNEFEN; LogWELNEFENCallStart("ManagedWELNEFENStore.~ManagedWELNEFENStore");  pWELNEFEN.Logout(); LogWELNEFENCallEnd("ManagedWELNEFENStore.~ManagedWELNEFENStore");  delete(pWELNEFEN);
                 }
             }
         }
@@ -487,9 +486,9 @@ namespace VzMessagingClientLib
             // instance is still in effect for any instance created later.
             m_bIsMessageWorkerRunning = false;
             m_bStopSync = false;
-            lockObject = null;
-            partialSyncLockObject = null;
-            sendLockObject = null;
+            lockObject = new object();
+            partialSyncLockObject = new object();
+            sendLockObject = new object();
         }
         #endregion
         #endregion
