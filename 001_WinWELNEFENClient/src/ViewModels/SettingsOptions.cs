@@ -9,7 +9,8 @@ namespace WinWELNEFENClient.ViewModels
         AutoReply,
         ConversationPreview,
         DeviceDisconnect,
-        DisconnectDevice,
+        // The menu sets DeviceDisconnect; the page switch reads DisconnectDevice.
+        DisconnectDevice = DeviceDisconnect,
         About,
         TermsAndConditions,
         PrivacyPolicy
