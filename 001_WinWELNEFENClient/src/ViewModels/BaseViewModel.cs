@@ -1,4 +1,5 @@
 using WinWELNEFENDataLibrary.Models;
+using WinWELNEFENClient.Views;
 using WinWELNEFENClient.Helpers;
 using System.ServiceModel;
 using WinWELNEFENCommon.Utilities;
