@@ -9,14 +9,11 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Reflection;
 using System.Windows.Controls.Primitives;
-using WinWELNEFENClient.Classes;
 using WinWELNEFENClient.ViewModels;
-using WinWELNEFENDataLibrary.Entities;
-using WinWELNEFENDataLibrary.Services;
 using System.Reflection.Emit;
 using WinWELNEFENCommon.Utilities;
 
-namespace WinWELNEFENClient
+namespace WinWELNEFENClient.Views
 {
     public partial class EmojiView : UserControl
     {

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyncService;
+using VzMessagingClientLib;
+using WinWELNEFENCommon;
 using WinWELNEFENDataLibrary.Models;
 using WinWELNEFENDataLibrary.Enums;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using WinWELNEFENDataLibrary.Helpers;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENDataLibrary.Enums;
 using WinWELNEFENDataLibrary.Models;
@@ -240,7 +239,7 @@ namespace WinWELNEFENClient.Provisioning
 
                         // Shown for every HTTP error status, on whichever thread called
                         // ExecuteAPI. The call blocks until the user closes the box.
-                        System.Windows.MessageBox.Show("Server request could not be processed at the moment. Please try again.", "Message+");
+                        ShowServerError();
                     }
                 }
                 finally
@@ -256,6 +255,15 @@ namespace WinWELNEFENClient.Provisioning
                 // Reached only after a WebException, so callers see an empty string for both
                 // "server refused" and "no server reached".
                 return String.Empty;
+        }
+
+        /// <summary>
+        /// ExecuteAPI's message box, in a method of its own so that ExecuteAPI names no WPF type
+        /// and runs where WPF is absent too (the tests, under Mono).
+        /// </summary>
+        static void ShowServerError()
+        {
+            System.Windows.MessageBox.Show("Server request could not be processed at the moment. Please try again.", "Message+");
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Media;
 using System.Net.NetworkInformation;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows;
 using WinWELNEFENDataLibrary.Models;
 
@@ -38,6 +39,30 @@ namespace WinWELNEFENClient.Utilities
             UserSettings.SaveIsDeviceDisconnectedSettings();
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => Process.Start(Assembly.GetEntryAssembly().Location);
             Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
+        }
+
+        /// <summary>
+        /// A phone number: 10 digits, or "+" and 12 digits, with no spaces or dashes.
+        /// </summary>
+        public static bool IsValidMobileNumber(string value)
+        {
+            return !string.IsNullOrEmpty(value) && Regex.IsMatch(value, "^[0-9]{10}$|^[+][0-9]{12}$");
+        }
+
+        /// <summary>
+        /// An e-mail address of the form name@domain.tld.
+        /// </summary>
+        public static bool IsValidEmail(string value)
+        {
+            return !string.IsNullOrEmpty(value) && Regex.IsMatch(value, @"^[\w-\.]+@([\w-]+\.)+[\w-]{2,4}$");
+        }
+
+        /// <summary>
+        /// A phone number as the screens show it, e.g. (123) 456-7890.
+        /// </summary>
+        public static string PhoneNumber(string value)
+        {
+            return (string)new WinWELNEFENClient.Converters.MdnToFormattedPhoneNumberConverter().Convert(value, typeof(string), null, null);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using WinWELNEFENCommon.Enums;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENClient.ViewModels;
-using WinWELNEFENDataLibrary;
+using DataLayer = WinWELNEFENDataLibrary.DataLayer;
 using WinWELNEFENDataLibrary.Enums;
 using WinWELNEFENDataLibrary.Models;
 

@@ -6,12 +6,9 @@ using System.Windows.Threading;
 using WinWELNEFENCommon.Helpers;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENDataLibrary.Enums;
-using WinWELNEFENDataLibrary.Helpers;
 using WinWELNEFENDataLibrary.Models;
 using WinWELNEFENDataLibrary.Utilities;
 using WinWELNEFENClient.ViewModels;
-using WinWELNEFENCommon.Interfaces;
-using WinWELNEFENCommon.Dictionaries;
 
 namespace WinWELNEFENClient.Utilities
 {

@@ -589,6 +589,14 @@ namespace WinWELNEFENClient.Utilities
                 return _emojies;
             }
         }
+
+        /// <summary>
+        /// Fills the emoji table: each emoji's code in message text, icon and picker tab. The
+        /// table and its icon images are not in the tree, so it stays empty and codes show as text.
+        /// </summary>
+        private static void AddEmojies()
+        {
+        }
         #region Image/Audio
         /// <summary>
         /// This check has no try block, so a null name throws here. The audio, contact-card and

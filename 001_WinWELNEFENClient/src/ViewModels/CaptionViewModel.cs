@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using WinWELNEFENClient.ViewModels.ImageEditor;
 using WinWELNEFENCommon.Helpers;
-using WinWELNEFENCommon.Interfaces;
 using Colors = System.Windows.Media.Colors;
 using TextBox = System.Windows.Controls.TextBox;
 

@@ -3,13 +3,10 @@
 using System.Collections.Generic;
 using WinWELNEFENDataLibrary.Models;
 using WinWELNEFENClient.Helpers;
-using WinWELNEFENClient.Repositories;
 using WinWELNEFENClient.Views;
 using System.Windows;
-using WinWELNEFENClient.Repositories.MessageRepositories;
 using System.Windows.Controls;
 using WinWELNEFENCommon.Utilities;
-using WinWELNEFENClient.Views.Helpers;
 using System.Windows.Interactivity;
 using WinWELNEFENClient.Utilities;
 

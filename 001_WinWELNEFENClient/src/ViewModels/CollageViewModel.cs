@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using WinWELNEFENClient.Controls;
 using WinWELNEFENClient.Enums;
 using WinWELNEFENCommon.Helpers;
 using System.Collections.Generic;

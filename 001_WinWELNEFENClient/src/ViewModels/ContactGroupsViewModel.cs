@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using WinWELNEFENClient.Helpers;
 using WinWELNEFENDataLibrary.Models;
 using WinWELNEFENDataLibrary.DataLayer;
-using VzMessagingClientLib.Utilities;
 using WinWELNEFENCommon.Utilities;
 using System.Windows;
 using System.ComponentModel;

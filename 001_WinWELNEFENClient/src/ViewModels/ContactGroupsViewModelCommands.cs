@@ -5,12 +5,13 @@ namespace WinWELNEFENClient.ViewModels
     /// </summary>
     public enum ContactGroupsViewModelCommands
     {
-        AddNewGroup,
         ComposeMessage,
         DeleteContact,
         DeleteGroup,
         EditContact,
         NewContact,
-        NewGroup
+        NewGroup,
+        // The window view-model's name for NewGroup, the value the list raises.
+        AddNewGroup = NewGroup
     }
 }

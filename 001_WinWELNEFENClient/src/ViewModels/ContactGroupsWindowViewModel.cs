@@ -3,10 +3,8 @@ using System.Linq;
 using System.Windows;
 using WinWELNEFENCommon.Enums;
 using WinWELNEFENCommon.Utilities;
-using WinWELNEFENDataLibrary.DataImplementation;
+using WinWELNEFENDataLibrary.DataLayer;
 using System.Collections.Generic;
-using WinWELNEFENDataLibrary.DataInterface;
-using WinWELNEFENDataLibrary.DataModels;
 using System.ComponentModel;
 
 
@@ -100,6 +98,10 @@ namespace WinWELNEFENClient.ViewModels
                         {
                             DeleteContact();
                         }
+                        else if (this.ContactGroupsViewModel.Command == ContactGroupsViewModelCommands.DeleteGroup)
+                        {
+                            DeleteContactGroup();
+                        }
                         break;
                     default:
                         break;
@@ -166,6 +168,32 @@ namespace WinWELNEFENClient.ViewModels
             {
                 // Steps that finished before an exception are not undone.
                 ExceptionHandler.HandleException(ex, "Error while deleting contact.", ExceptionPriority.Error);
+            }
+        }
+
+        /// <summary>
+        /// Asks before deleting the selected group; the stored group goes with its member links,
+        /// and the list is rebuilt without it.
+        /// </summary>
+        private void DeleteContactGroup()
+        {
+            try
+            {
+                ContactGroupViewModel selectedGroup = this.ContactGroupsViewModel.SelectedContactGroup as ContactGroupViewModel;
+                if (selectedGroup == null)
+                {
+                    return;
+                }
+                MessageBoxResult result = MessageBox.Show("Do you want to delete group " + selectedGroup.ContactGroup.Name + " ?", "Message+", MessageBoxButton.YesNo);
+                if (result == MessageBoxResult.Yes && CommandManager.DeleteContactGroup(selectedGroup.ContactGroup))
+                {
+                    this.ContactGroupsViewModel.ContactGroupViewModels.Remove(selectedGroup);
+                    this.ContactGroupsViewModel.LoadContactGroups();
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, "Error while deleting group.", ExceptionPriority.Error);
             }
         }
 

@@ -207,7 +207,8 @@ namespace WinWELNEFENClient.ViewModels
         {
             get
             {
-                return Enum.GetNames(typeof(ContentType)).ToList();
+                // One name per type: the data library's other spellings share their values.
+                return Enum.GetValues(typeof(ContentType)).Cast<ContentType>().Distinct().Select(type => type.ToString()).ToList();
             }
         }
 

@@ -1,4 +1,3 @@
-using WinWELNEFENDataLibrary.Interfaces;
 using WinWELNEFENDataLibrary.Models;
 using WinWELNEFENClient.Converters;
 using System.Windows;

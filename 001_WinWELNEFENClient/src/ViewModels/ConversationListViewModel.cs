@@ -13,6 +13,7 @@ using WinWELNEFENClient.Utilities;
 using WinWELNEFENClient.IMAPCommunicationLayer;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENCommon.Enums;
+using WinWELNEFENCommon;
 using System.Windows.Data;
 using System.Collections;
 using System.Windows.Threading;
@@ -786,7 +787,7 @@ namespace WinWELNEFENClient.ViewModels
 
                                     // Both branches below use this lookup only for its effect on
                                     // storage, if any, since the result is not read afterwards.
-                                    Attachment tbdSavedAttachment = QueryManager.GetAttachmentByMessageUId(msg.UID);
+                                    Attachment tbdSavedAttachment = QueryManager.GetAttachmentByMessageUId(msg.UID).FirstOrDefault();
                                     if (highestUID == newconVM.Conversation.HighestMessageID)
                                     {
                                         MessageViewModel newMessageViewModel = new MessageViewModel(msg);
@@ -1292,6 +1293,17 @@ namespace WinWELNEFENClient.ViewModels
             {
                 Logger.Log(new LogEntry(ex.Message + "StackTrace :  " + ex.StackTrace));
             }
+        }
+
+        /// <summary>
+        /// Adds a conversation row and listens to it; RemoveConversation undoes the first.
+        /// </summary>
+        private void AddConversationViewModel(ConversationViewModel model)
+        {
+            model.PropertyChanged += new PropertyChangedEventHandler(this.Conversation_PropertyChanged);
+            model.AttachmentDeleted += newViewModel_AttachmentDeleted;
+            ConversationViewModels.Add(model);
+            ConversationListVisibility = Visibility.Visible;
         }
 
         private void newViewModel_AttachmentDeleted(object sender, WinWELNEFENDataLibrary.Models.MessageEventArgs e)

@@ -598,7 +598,12 @@ namespace WinWELNEFENClient.ViewModels
 
         public void OnShowShowMessageInfo()
         {
-           
+            // The window shows the info of a sent or of a received message in its own view.
+            if (SelectedMessage == null || ConversationWindow == null || !(ConversationWindow.DataContext is ConversationWindowViewModel))
+                return;
+            ConversationWindowViewModel conVM = (ConversationWindowViewModel)ConversationWindow.DataContext;
+            conVM.MessageViewModel = SelectedMessage;
+            conVM.Command = SelectedMessage.Message.IsSentMessage ? ConversationWindowCommands.ShowMessageInfo : ConversationWindowCommands.ShowRecievedMessageInfo;
         }
 
         public void OnAttach()
@@ -2321,7 +2326,7 @@ namespace WinWELNEFENClient.ViewModels
                 // Same sync as ReloadMessages, limited to the three newest records. Loaded
                 // messages outside those three are removed. Incomplete records are not filtered
                 // out here.
-                List<Message> RecordsFromDB = QueryManager.GetLast3MessagesByconversationId(_conversation.Id);
+                List<Message> RecordsFromDB = QueryManager.GetLast3MessagesByConversationId(_conversation.Id);
                 if (Messages.Count > 0)
                 {
                     for (int i = Messages.Count - 1; i >= 0; i--)

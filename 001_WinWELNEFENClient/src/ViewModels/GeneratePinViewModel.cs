@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
-using WinWELNEFENClient.Common;
 using WinWELNEFENClient.Utilities;
 using WinWELNEFENClient.Views;
-using WinWELNEFENDataLibrary.Common;
 using WinWELNEFENDataLibrary.Models;
 using System.ComponentModel;
 using WinWELNEFENClient.Helpers;

@@ -6,9 +6,10 @@ namespace WinWELNEFENClient.ViewModels
     public enum GroupCreationViewModelCommands
     {
         addMember,
-        addNewMember,
         cancelGroupCreation,
         saveGroup,
-        saveGroupCompose
+        saveGroupCompose,
+        // The window view-model's name for addMember, the value the group editor raises.
+        addNewMember = addMember
     }
 }

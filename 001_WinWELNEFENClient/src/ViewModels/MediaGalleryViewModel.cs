@@ -25,7 +25,6 @@ namespace WinWELNEFENClient.ViewModels
     using System.Linq;
     using System.Windows.Forms;
     using WinWELNEFENCommon.Parsers.vCard;
-using WinWELNEFENCommon.Parsers.VCal;
 
     using System.Threading;
     public class MediaGalleryViewModel : BaseViewModel

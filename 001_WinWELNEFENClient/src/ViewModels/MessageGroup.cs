@@ -1,6 +1,4 @@
 using System;
-using VZDataLibrary;
-using VZDataLibrary.DataObjects;
 
 namespace WinWELNEFENClient.ViewModels
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WinWELNEFENClient.Messages;
 using WinWELNEFENClient.Utilities;
 using System.Windows.Threading;
 using WinWELNEFENDataLibrary.Models;

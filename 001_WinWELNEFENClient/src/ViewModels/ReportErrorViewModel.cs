@@ -8,8 +8,7 @@ using WinWELNEFENClient.Helpers;
 using WinWELNEFENClient.Utilities;
 using System.Management;
 using System.Diagnostics;
-using WinWELNEFENClient.BusinessProxy;
-using WinWELNEFENClient.Utilities.Zip;
+using Ionic.Zip;
 using WinWELNEFENCommon.Utilities;
 using System.ComponentModel;
 using System.ServiceModel;
@@ -395,7 +394,7 @@ namespace WinWELNEFENClient.ViewModels
                 // The stream is flushed and rewound so the zip entry reads the written text from
                 // the start and not an empty tail.
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                zip.AddFileStream("Send Error Reason.log", "", memoryStream);
+                zip.AddEntry("Send Error Reason.log", memoryStream);
 
                 zip.Save();
 

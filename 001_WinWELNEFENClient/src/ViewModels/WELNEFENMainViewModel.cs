@@ -22,10 +22,7 @@ using WinWELNEFENCommon.Utilities;
 using System.ServiceModel;
 using WinWELNEFENClient.Enums;
 using WinWELNEFENClient.ViewModels.Enums;
-using WinWELNEFENClient.MediaServices;
 using WinWELNEFENClient.WebAddressBook;
-using WinWELNEFENClient.WebAPIHelper;
-using WinWELNEFENClient.Exception;
 
 namespace WinWELNEFENClient.ViewModels
 {

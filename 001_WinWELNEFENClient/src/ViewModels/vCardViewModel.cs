@@ -299,9 +299,32 @@ namespace WinWELNEFENClient.ViewModels
             return phone.Replace("-", string.Empty).Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty);
         }
 
+        /// <summary>
+        /// Offers the card to the new-contact screen, as the gallery's Add Contact does: name, photo,
+        /// and the phone (else the email) that ContactPhone shows.
+        /// </summary>
         private void OnAddContact()
         {
-
+            try
+            {
+                ContactViewModel contactVM = new ContactViewModel(new Contact());
+                contactVM.FirstName = ContactName;
+                if (_vCard != null && _vCard.Photos.Count > 0)
+                {
+                    string fileName = string.Format("Contact_{0}.jpg", System.DateTime.Now.ToString("MMddyyy_HHmmss"));
+                    string appFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Dalradex\\WinWELNEFENClient\\ContactImages");
+                    File.WriteAllBytes(System.IO.Path.Combine(appFolder, fileName), _vCard.Photos[0].GetBytes());
+                    contactVM.SelectedPicturePath = System.IO.Path.Combine(appFolder, fileName);
+                }
+                contactVM.AddressContent = ContactPhone;
+                if (string.IsNullOrWhiteSpace(contactVM.AddressContent))
+                    System.Windows.Forms.MessageBox.Show("The selected Vcard is invalid. Doesn't contain any phone number or email.", "Message+");
+                WinWELNEFENClient.Utilities.SharedDataService.GetWELNEFENMainViewModel().SaveToContact(contactVM);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(new LogEntry(ex.Message.ToString()));
+            }
         }
     }
 }

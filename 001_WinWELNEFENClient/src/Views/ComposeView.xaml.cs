@@ -416,7 +416,7 @@ namespace WinWELNEFENClient.Views
                     bool hasEmoji = false;
                     // hasEmoji reports whether the document contained emoji images. It is passed
                     // to OnSend together with the plain text.
-                    var messageText = EmojiHelper.GetPlainText(MessageEntryTextBox.Document, out hasEmoji);
+                    var messageText = EmojiHelper.GetPlainText(MessageEntryTextBox.Document, ref hasEmoji);
                     (DataContext as ComposeViewModel).MessageText = messageText.Replace("\r", "")
                                                                             .TrimEnd();
 

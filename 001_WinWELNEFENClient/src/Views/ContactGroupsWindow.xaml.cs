@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using WinWELNEFENClient.Utilities;
@@ -30,6 +31,7 @@ namespace WinWELNEFENClient.Views
             // The handler is tied to this ContactGroupsViewModel instance; ReloadContactGroupsView
             // attaches it to each replacement.
             contactGroupsWindowViewModel.ContactGroupsViewModel.PropertyChanged+=new PropertyChangedEventHandler(ContactGroupsViewModel_PropertyChanged);
+            contactGroupsWindowViewModel.PropertyChanged += new PropertyChangedEventHandler(ContactGroupsWindowViewModel_PropertyChanged);
             // Each child view gets its own view model, and the groups list also gets its
             // ItemsSource set directly.
             this.ctrlContactGroupsView.DataContext = contactGroupsWindowViewModel.ContactGroupsViewModel;
@@ -149,7 +151,12 @@ namespace WinWELNEFENClient.Views
                                 if (contactGroupsWindowViewModel.ContactGroupsViewModel.SelectedContact!= null)
                                 {
                                     Contact editSelectedContact = contactGroupsWindowViewModel.ContactGroupsViewModel.SelectedContact.Contact;
+                                    ShowContactView(contactGroupsWindowViewModel.ContactGroupsViewModel.SelectedContact);
                                 }
+                            }
+                            else if (contactGroupsWindowViewModel.ContactGroupsViewModel.Command == ContactGroupsViewModelCommands.NewContact)
+                            {
+                                ShowContactView(new ContactViewModel(new Contact()));
                             }
                             break;
                         
@@ -160,6 +167,56 @@ namespace WinWELNEFENClient.Views
             {
                 Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry( exception.Message + "StackTrace :  " + exception.StackTrace));
             }
+        }
+
+        /// <summary>
+        /// Compose to the selected contact or group, or to the group just saved.
+        /// </summary>
+        void ContactGroupsWindowViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            try
+            {
+                if (e.PropertyName != "Command")
+                    return;
+                ContactGroupsViewModel groups = contactGroupsWindowViewModel.ContactGroupsViewModel;
+                if (contactGroupsWindowViewModel.Command == ContactGroupsWindowViewModelCommands.SaveComposeView)
+                    ShowComposeView(contactGroupsWindowViewModel.GroupCreationViewModel.Members);
+                else if (contactGroupsWindowViewModel.Command == ContactGroupsWindowViewModelCommands.ComposeView && groups.SelectedContactGroup is ContactGroupViewModel)
+                    ShowComposeView(((ContactGroupViewModel)groups.SelectedContactGroup).GroupMembers);
+                else if (contactGroupsWindowViewModel.Command == ContactGroupsWindowViewModelCommands.ComposeView && groups.SelectedContactGroup is ContactViewModel)
+                    ShowComposeView(new[] { ((ContactViewModel)groups.SelectedContactGroup).GetDefaultAddressVM() }.Where(address => address != null));
+            }
+            catch (Exception exception)
+            {
+                Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(exception.Message + "StackTrace :  " + exception.StackTrace));
+            }
+        }
+
+        /// <summary>
+        /// Opens compose to these recipients, as WELNEFENMainViewModel.ShowComposeView does.
+        /// </summary>
+        private void ShowComposeView(IEnumerable<AddressViewModel> recipients)
+        {
+            ComposeViewModel composeViewModel = new ComposeViewModel();
+            composeViewModel.PropertyChanged += new PropertyChangedEventHandler(SharedDataService.GetWELNEFENMainViewModel()._composeViewModel_PropertyChanged);
+            foreach (AddressViewModel recipient in recipients)
+                composeViewModel.Recipients.Add(recipient);
+            ConversationWindow conversationWindow = new ConversationWindow();
+            ConversationWindowViewModel conversationWindowViewModel = new ConversationWindowViewModel() { ComposeViewModel = composeViewModel };
+            conversationWindow.DataContext = conversationWindowViewModel;
+            composeViewModel.ConversationWindow = conversationWindow;
+            conversationWindow.Show();
+            conversationWindowViewModel.Command = ConversationWindowCommands.ShowComposeView;
+        }
+
+        /// <summary>
+        /// Opens the contact editor; the list is rebuilt after the save has put the contact in
+        /// the shared list (queued at the same priority).
+        /// </summary>
+        private void ShowContactView(ContactViewModel contactViewModel)
+        {
+            SharedDataService.GetWELNEFENMainViewModel().SaveToContact(contactViewModel);
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(ReloadContactGroupsView));
         }
 
         /// <summary>

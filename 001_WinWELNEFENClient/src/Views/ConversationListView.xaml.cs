@@ -30,7 +30,7 @@ namespace WinWELNEFENClient.Views
             InitializeComponent();
             this.DataContextChanged += new DependencyPropertyChangedEventHandler(ConversationListView_DataContextChanged);
             this.Unloaded += Usercontrol_Unloaded;
-            this.lstConversations.Items.CollectionChanged += ListView_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)this.lstConversations.Items).CollectionChanged += ListView_CollectionChanged;
         }
 
         /// <summary>
@@ -462,6 +462,7 @@ namespace WinWELNEFENClient.Views
                     ConversationViewModel cvm = (ConversationViewModel)item.DataContext;
                     if (cvm != null)
                     {
+                        cvm.LoadLast3Messages();
                         Window window = Window.GetWindow(this);
                         if (window != null)
                         {

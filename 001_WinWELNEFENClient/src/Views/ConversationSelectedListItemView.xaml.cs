@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WinWELNEFENClient.Models;
 using WinWELNEFENClient.ViewModels;
 
 namespace WinWELNEFENClient.Views
@@ -147,6 +146,33 @@ namespace WinWELNEFENClient.Views
         {
         }
         /// <summary>
+        /// Listens to the new conversation and shows its own copy of the last message's document.
+        /// </summary>
+        private void ConversationSelectedListItemView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            try
+            {
+                if (Oldconvm != null)
+                    Oldconvm.PropertyChanged -= convm_PropertyChanged;
+                Oldconvm = DataContext as ConversationViewModel;
+                tbMessage.Document = null;
+                if (Oldconvm == null)
+                    return;
+                Oldconvm.PropertyChanged += convm_PropertyChanged;
+                if (Oldconvm.LastMessage != null)
+                {
+                    System.IO.MemoryStream memStream = new System.IO.MemoryStream();
+                    System.Windows.Markup.XamlWriter.Save(Oldconvm.LastMessage.LastMessageDocument, memStream);
+                    memStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    tbMessage.Document = System.Windows.Markup.XamlReader.Load(memStream) as System.Windows.Documents.FlowDocument;
+                }
+            }
+            catch (Exception ex)
+            {
+                WinWELNEFENCommon.Utilities.Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(ex.Message + "StackTrace :  " + ex.StackTrace));
+            }
+        }
+        /// <summary>
         /// Opens the conversation only while the selection checkbox is hidden. When it is visible,
         /// a click does nothing here.
         /// </summary>
@@ -189,7 +215,7 @@ namespace WinWELNEFENClient.Views
             try
             {
                 ConversationViewModel m_ConversationViewModel = (ConversationViewModel)this.DataContext;
-                if (m_ConversationViewModel.IsSelectionEnabled)
+                if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible)
                 {
                     if (m_ConversationViewModel.IsgalleryOpen)
                         m_ConversationViewModel.Command = ConversationViewModelCommands.HideMediaGalleryFromConversationList;
@@ -213,7 +239,7 @@ namespace WinWELNEFENClient.Views
                 if (this.DataContext.GetType() == typeof(ConversationViewModel))
                 {
                     ConversationViewModel m_ConversationViewModel = (ConversationViewModel)this.DataContext;
-                    if (m_ConversationViewModel.IsSelectionEnabled && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
+                    if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
                     {
                         e.Effects = DragDropEffects.Copy;
                     }
@@ -238,7 +264,7 @@ namespace WinWELNEFENClient.Views
             if (this.DataContext.GetType() != typeof(ConversationViewModel))
                 return;
             ConversationViewModel m_ConversationViewModel = (ConversationViewModel)this.DataContext;
-            if (m_ConversationViewModel.IsSelectionEnabled && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
+            if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
             {
 
                 try
@@ -271,7 +297,7 @@ namespace WinWELNEFENClient.Views
                     WinWELNEFENCommon.Utilities.Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(string.Format("Error while drag and drop in selected conversation\n{0}", ex.ToString())));
                 }
             }
-            else if (m_ConversationViewModel.IsSelectionEnabled && e.Data.GetDataPresent(DataFormats.FileDrop))
+            else if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 try
                 {
@@ -302,7 +328,7 @@ namespace WinWELNEFENClient.Views
                     WinWELNEFENCommon.Utilities.Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(ex.Message.ToString() + ex.StackTrace));
                 }
             }
-            else if (m_ConversationViewModel.IsSelectionEnabled && e.Data.GetDataPresent(System.Windows.DataFormats.Text))
+            else if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(System.Windows.DataFormats.Text))
             {
                 {
                     // The dropped text replaces MessageText rather than being appended to it.

@@ -15,18 +15,15 @@ using Forms = System.Windows.Forms;
 using System.Threading;
 using System.ComponentModel;
 using System.Windows.Media;
-using WinWELNEFENClient.Service;
 using System.Windows.Threading;
 using WinWELNEFENClient.Utilities;
 using WinWELNEFENDataLibrary.Models;
-using WinWELNEFENDataLibrary.Helpers;
 using WinWELNEFENDataLibrary.Enums;
 using WinWELNEFENClient.Views.ImageEditor;
 using System.Diagnostics;
 using System.Windows.Media.Animation;
 using System.Reflection;
 using WinWELNEFENClient.Helpers;
-using WinWELNEFENClient.Interfaces;
 using WinWELNEFENClient.CustomControls;
 using WinWELNEFENCommon.Utilities;
 using System.IO;
@@ -589,6 +586,37 @@ namespace WinWELNEFENClient.Views
         #endregion
 
         #region "Conversation View private methods"
+
+        /// <summary>
+        /// Follows the conversation this view shows: the old one loses its handler and pager, the
+        /// new one gets both, its pager loads the first page, and the timer binds the list.
+        /// </summary>
+        void ConversationView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            try
+            {
+                ConversationViewModel oldvm = e.OldValue as ConversationViewModel;
+                if (oldvm != null)
+                {
+                    oldvm.PropertyChanged -= new PropertyChangedEventHandler(convm_PropertyChanged);
+                    oldvm.DisposePager();
+                }
+                ConversationViewModel vm = e.NewValue as ConversationViewModel;
+                if (vm == null)
+                    return;
+                vm.PropertyChanged += new PropertyChangedEventHandler(convm_PropertyChanged);
+                vm.InitPager();
+                cvs = null;
+                tmr = new Forms.Timer();
+                tmr.Interval = 100;
+                tmr.Tick += new EventHandler(tmr_Tick);
+                tmr.Start();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(new LogEntry(ex.Message.ToString() + ex.StackTrace));
+            }
+        }
 
         /// <summary>
         /// Maps view-model property changes to UI state. Every case except "IsAttachmentPresent"

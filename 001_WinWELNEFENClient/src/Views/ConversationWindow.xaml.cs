@@ -7,7 +7,6 @@ using System.Windows.Input;
 using WinWELNEFENClient.Utilities;
 using WinWELNEFENClient.ViewModels;
 using WinWELNEFENClient.Views;
-using WinWELNEFENCommon.InterAppCommunicationService.DataView;
 using WinWELNEFENCommon.Utilities;
 using System.Data;
 using System.Diagnostics;
@@ -206,7 +205,7 @@ namespace WinWELNEFENClient.Views
                     MessageInfoView.Visibility = Visibility.Collapsed;
                 }
 
-                if (((ConversationWindowViewModel)(DataContext)).Command == ConversationWindowCommands.Normal)
+                if (((ConversationWindowViewModel)(DataContext)).Command == ConversationWindowCommands.ShowConversation)
                 {
                     ConversationView.Visibility = Visibility.Visible;
                     ConversationView.DataContext = ((ConversationWindowViewModel)(DataContext)).ConversationViewModel;

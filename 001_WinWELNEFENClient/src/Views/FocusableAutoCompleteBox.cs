@@ -31,6 +31,14 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
+        /// A pick committed in the drop-down list (click or Enter) is raised as ItemClick.
+        /// </summary>
+        private void selectionAdapter_Commit(object sender, RoutedEventArgs e)
+        {
+            RaiseTapEvent(sender);
+        }
+
+        /// <summary>
         /// Hides UIElement.Focus, so only calls made through this class's type move focus to the
         /// inner text box.
         /// </summary>

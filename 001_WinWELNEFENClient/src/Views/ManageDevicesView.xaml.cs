@@ -3,11 +3,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using WinWELNEFENClient.CustomControls;
-using WinWELNEFENClient.Models;
 using WinWELNEFENClient.ViewModels;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENDataLibrary;
-using WinWELNEFENCommon.Threading;
 using WinWELNEFENCommon.Enums;
 using System.Reflection;
 

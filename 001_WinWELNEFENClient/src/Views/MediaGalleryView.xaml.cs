@@ -8,8 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using WinWELNEFENClient.ViewModels;
 using System.ComponentModel;
-using WinWELNEFENClient.Processes;
-using WinWELNEFENClient.Views.KendoContentController;
 using WinWELNEFENDataLibrary;
 using System.Windows.Threading;
 

@@ -11,7 +11,6 @@ using WinWELNEFENClient.ViewModels;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENCommon.Enums;
 using Xceed.Wpf.Toolkit;
-using Message = WinWELNEFENClient.CustomControls.Message;
 using MessageBox = System.Windows.MessageBox;
 using System.Globalization;
 

@@ -6,12 +6,10 @@ using System.ComponentModel;
 using WinWELNEFENClient.Utilities;
 using WinWELNEFENClient.ViewModels;
 using System.Linq;
-using WinWELNEFENCommon.Proxies;
 using VzMessagingClientLib;
 using System.Reflection;
 using System.Diagnostics;
 using WinWELNEFENCommon.Utilities;
-using WinWELNEFENClient.Reflection;
 using System.ServiceModel;
 using System.Windows.Input;
 #endregion 

@@ -18,6 +18,7 @@ using WinWELNEFENDataLibrary.DataLayer;
 using System.Net.NetworkInformation;
 using WinWELNEFENDataLibrary.Models;
 using System.Windows.Forms;
+using WinWELNEFENCommon;
 using WinWELNEFENCommon.Enums;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENClient.ViewModels.Enums;

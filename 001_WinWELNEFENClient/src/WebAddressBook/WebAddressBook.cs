@@ -493,6 +493,7 @@ namespace WinWELNEFENClient.WebAddressBook
                                 {
                                     Success = false;
                                 }
+                                addNewContactResponse.Close();
                             }
                         }
                     }
@@ -651,6 +652,7 @@ namespace WinWELNEFENClient.WebAddressBook
                                 {
                                     Success = false;
                                 }
+                                editContactResponse.Close();
                             }
                         }
                     }
@@ -785,6 +787,7 @@ namespace WinWELNEFENClient.WebAddressBook
                             {
                                 Success = false;
                             }
+                            addNewContactResponse.Close();
                         }
                     }
                     catch (WebException webEx)
@@ -916,6 +919,9 @@ namespace WinWELNEFENClient.WebAddressBook
                     Stream responseStream = httpWebResponse.GetResponseStream();
                     StreamReader readStream = new StreamReader(responseStream);
                     string sJSONResponse = readStream.ReadToEnd();
+                    // Closing the body frees the connection; an unclosed one holds it, and the
+                    // requests after two such hang until they time out.
+                    readStream.Close();
                     Logger.Log(new LogEntry(sJSONResponse));
                     if (!string.IsNullOrEmpty(sJSONResponse))
                     {

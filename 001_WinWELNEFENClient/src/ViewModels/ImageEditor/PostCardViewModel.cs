@@ -129,6 +129,8 @@ namespace WinWELNEFENClient.ViewModels.ImageEditor
                     // choosing a template is enough to wire up the save path.
                     this.CaptionVM.BackgroundImage = new BitmapImage(new Uri(_selectedTemplate.PicturePath));
                 }
+                // CaptionEditor takes the template's colour and font from here.
+                this.CaptionVM.SelectedTemplate = _selectedTemplate;
                 RaisePropertyChanged(() => SelectedTemplate);
             }
         }

@@ -6,7 +6,6 @@ using System.Windows.Interactivity;
 using WinWELNEFENClient.ViewModels.ImageEditor;
 using System.Reflection;
 using System.Windows.Media.Effects;
-using WinWELNEFENClient.Views.ImageEditor.Effects;
 using WinWELNEFENClient.ViewModels;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;

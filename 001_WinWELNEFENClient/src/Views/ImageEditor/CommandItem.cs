@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Ink;
-using WinWELNEFENClient.Classes;
 
 namespace WinWELNEFENClient.Views.ImageEditor 
 {

@@ -48,7 +48,7 @@ namespace WinWELNEFENClient.Views.ImageEditor
                     //to fix WELNEFEN-1435
                     viewModel.PropertyChanged -= vm_PropertyChanged;
                     viewModel.PropertyChanged += vm_PropertyChanged;
-                    if (viewModel.ImgEditorMode == Common.ImageEditorMode.Attachment)
+                    if (viewModel.ImgEditorMode == Enums.ImageEditorMode.Attach)
                     {
                         // The OK button reads Attach in Attachment mode and Save otherwise,
                         // matching the two endings of OkButton_Click.
@@ -402,7 +402,7 @@ namespace WinWELNEFENClient.Views.ImageEditor
             var viewModel = (WinWELNEFENClient.ViewModels.ImageEditorViewModel)DataContext;
             // In Attachment mode, closing is left to the view model's Cancel. This method catches
             // nothing, so an exception reaches the catch in OnCloseClick.
-            if (viewModel.ImgEditorMode == Common.ImageEditorMode.Attachment)
+            if (viewModel.ImgEditorMode == Enums.ImageEditorMode.Attach)
             {
                 viewModel.Cancel();
             }
@@ -585,7 +585,7 @@ namespace WinWELNEFENClient.Views.ImageEditor
                 // Attach and close run only after FinalImagePath is set. In Attachment mode the
                 // view model's Attach handles what happens next; otherwise the window closes
                 // itself.
-                if (viewModel.ImgEditorMode == Common.ImageEditorMode.Attachment)
+                if (viewModel.ImgEditorMode == Enums.ImageEditorMode.Attach)
                 {
                     viewModel.Attach();
                 }
@@ -608,7 +608,7 @@ namespace WinWELNEFENClient.Views.ImageEditor
             try
             {
                 var viewModel = (WinWELNEFENClient.ViewModels.ImageEditorViewModel)DataContext;
-                if (viewModel.ImgEditorMode == Common.ImageEditorMode.Attachment)
+                if (viewModel.ImgEditorMode == Enums.ImageEditorMode.Attach)
                 {
                     viewModel.Cancel();
                 }

@@ -5,12 +5,9 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using WinWELNEFENClient.Helpers;
 using WinWELNEFENClient.Utilities;
-using WinWELNEFENDataLibrary.Common;
 using WinWELNEFENDataLibrary.Models;
 using System.Linq;
 using System;
-using WinWELNEFENDataLibrary.Business_Entities;
-using WinWELNEFENDataLibrary.DataAccess;
 using WinWELNEFENClient.Converters;
 
 namespace WinWELNEFENClient.Views.ThemeEditor

@@ -1,0 +1,14 @@
+namespace WinWELNEFENClient.Enums
+{
+    /// <summary>
+    /// The media filter the gallery shows (MediaGalleryViewModel.CurrentViewType).
+    /// </summary>
+    public enum MediaTypes
+    {
+        All,
+        Photos,
+        Vcard,
+        Locations,
+        Links
+    }
+}
