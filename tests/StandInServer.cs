@@ -1,29 +1,84 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Threading;
 using VzMessagingClientLib;
 
 namespace WinWELNEFEN.Tests
 {
     /// <summary>
     /// Runs stubs/StandInServer (the solution builds it beside the tests) on a free loopback port,
-    /// with the given MDNs able to log in with Token, and ends it afterwards.
+    /// with the given MDNs able to log in with Token, and ends it afterwards. With https it also
+    /// serves the HTTPS services, whose self-signed certificate this process then trusts.
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
         public const string Token = "token";
         public readonly int Port = FreePort();
+        /// <summary>
+        /// The HTTPS port; Host ("localhost:PORT") is what UserSettings.ProvisionURL and
+        /// AddressBookServerURL take.
+        /// </summary>
+        public readonly int HttpsPort;
+        public string Host => "localhost:" + HttpsPort;
+        private static readonly HashSet<string> Trusted = new HashSet<string>();
+        private readonly List<string> _output = new List<string>();
         private readonly Process _process;
 
-        public StandInServer(params string[] mdns)
+        public StandInServer(params string[] mdns) : this(false, mdns)
         {
+        }
+
+        public StandInServer(bool https, params string[] mdns)
+        {
+            HttpsPort = https ? FreePort() : 0;
             string testDir = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
             string dll = Path.Combine(testDir, "..", "..", "..", "..", "stubs", "StandInServer", "bin", new DirectoryInfo(testDir).Parent.Name, "net10.0", "StandInServer.dll");
             string accounts = string.Join(" ", Array.ConvertAll(mdns, mdn => "--account " + mdn + "=" + Token));
-            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
+            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " --https-port " + HttpsPort + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
             _process.StandardOutput.ReadLine();
+            if (https)
+            {
+                // "HTTPS listening on ..., certificate THUMBPRINT"
+                string line = _process.StandardOutput.ReadLine();
+                lock (Trusted)
+                {
+                    Trusted.Add(line.Substring(line.LastIndexOf(' ') + 1));
+                }
+                ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => { lock (Trusted) return errors == SslPolicyErrors.None || Trusted.Contains(certificate.GetCertHashString()); };
+                new Thread(ReadOutput) { IsBackground = true }.Start();
+            }
+        }
+
+        private void ReadOutput()
+        {
+            for (string line; (line = _process.StandardOutput.ReadLine()) != null;)
+            {
+                lock (_output)
+                {
+                    _output.Add(line);
+                    Monitor.PulseAll(_output);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The PIN the server last printed for the MDN (it cannot text it), or null after 5 s.
+        /// </summary>
+        public string Pin(string mdn)
+        {
+            lock (_output)
+            {
+                string line;
+                while ((line = _output.FindLast(l => l.StartsWith("PIN " + mdn + " "))) == null && Monitor.Wait(_output, 5000))
+                {
+                }
+                return line?.Split(' ')[2];
+            }
         }
 
         /// <summary>

@@ -1,18 +1,45 @@
 // Stand-in for the servers the client talks to, so that tests and local runs need no outside
-// service. Everything listens on 127.0.0.1 only. Today it serves the messaging server
-// (MessagingServer.cs).
-//   dotnet StandInServer.dll --imap-port N [--account MDN=TOKEN]...
+// service. Everything listens on 127.0.0.1 only. It serves the messaging server (MessagingServer.cs)
+// and, with --https-port, the HTTPS services (one Map line each below) with a self-signed
+// certificate made at start, whose thumbprint it prints and which it writes beside itself as localhost.cer.
+//   dotnet StandInServer.dll --imap-port N [--https-port N] [--account MDN=TOKEN]...
 // --account lets an MDN log in to the messaging server with that token; repeat it for each MDN.
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Logging;
 
 var accounts = new Dictionary<string, string>();
-int imapPort = 0;
+int imapPort = 0, httpsPort = 0;
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
     if (args[i] == "--imap-port")
         imapPort = int.Parse(args[i + 1]);
+    else if (args[i] == "--https-port")
+        httpsPort = int.Parse(args[i + 1]);
     else if (args[i] == "--account")
         accounts[args[i + 1].Split('=')[0]] = args[i + 1].Split('=')[1];
 }
 
 Console.WriteLine("Messaging server listening on 127.0.0.1:" + new MessagingServer(accounts).Start(imapPort));
+if (httpsPort > 0)
+{
+    var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    var names = new SubjectAlternativeNameBuilder();
+    names.AddDnsName("localhost");
+    names.AddIpAddress(IPAddress.Loopback);
+    request.CertificateExtensions.Add(names.Build());
+    var certificate = X509CertificateLoader.LoadPkcs12(request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1)).Export(X509ContentType.Pfx), null);
+    File.WriteAllBytes(Path.Combine(AppContext.BaseDirectory, "localhost.cer"), certificate.Export(X509ContentType.Cert));
+    var builder = WebApplication.CreateBuilder();
+    builder.Logging.ClearProviders();
+    builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(certificate)));
+    var app = builder.Build();
+    ProvisioningService.Map(app, accounts);
+    AddressBookService.Map(app, accounts);
+    app.StartAsync().Wait();
+    Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + ", certificate " + certificate.Thumbprint);
+}
 Thread.Sleep(Timeout.Infinite);
