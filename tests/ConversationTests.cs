@@ -88,5 +88,33 @@ namespace WinWELNEFEN.Tests
                 }
             }
         }
+
+        [Fact]
+        public void AnOfflineDeleteIsQueuedAndTheNextPendingPassSendsIt()
+        {
+            using (var server = new StandInServer(A, B))
+            {
+                Send(server, A, B, "one");
+                using (SyncB(server, 1))
+                {
+                    int uid = QueryManager.GetConversationByConversationId(A).HighestMessageID;
+                    // ConversationViewModel's delete, when IMAPAdapter.DeleteMessage fails offline.
+                    new Event { MessageId = uid, Action = EventAction.Delete, RetryCount = 0 }.Insert();
+
+                    // ProcessPendingEvents: the queued events, each sent by its action.
+                    Event queued = QueryManager.GetDeleteAndMarkAsReadEvents().Single();
+                    Assert.Equal(EventAction.DELETE_MESSAGE, queued.Action);
+                    Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(B).MarkMessageDeleted(queued.MessageId));
+                    Assert.True(CommandManager.DeleteEventFromEventId(queued.Id));
+                    Assert.Empty(QueryManager.GetDeleteAndMarkAsReadEvents());
+                    Assert.True(QueryManager.GetMessageByUId(uid).IsDeleting);
+                }
+                using (new OtherDatabase())
+                {
+                    Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(B).PerformSync());
+                    Assert.Empty(QueryManager.GetAllConversations().Where(c => c.MessageCount > 0));
+                }
+            }
+        }
     }
 }
