@@ -1379,6 +1379,19 @@ namespace WinWELNEFENClient.ViewModels
                 Logger.Log(new LogEntry(ex.Message + "StackTrace :  " + ex.StackTrace)); 
             }
         }
+
+        /// <summary>
+        /// Opens compose to these recipients: a contact or group of the contacts window, or the
+        /// recipients of a conversation.
+        /// </summary>
+        public void ShowComposeView(IEnumerable<AddressViewModel> recipients)
+        {
+            ComposeViewModel vm = new ComposeViewModel();
+            vm.PropertyChanged += new PropertyChangedEventHandler(_composeViewModel_PropertyChanged);
+            foreach (AddressViewModel recipient in recipients)
+                vm.Recipients.Add(recipient);
+            ShowComposeView(vm);
+        }
         #endregion
         #region Private Methods
         ConversationWindow cwforCompose;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using WinWELNEFENClient.Utilities;
@@ -180,33 +179,16 @@ namespace WinWELNEFENClient.Views
                     return;
                 ContactGroupsViewModel groups = contactGroupsWindowViewModel.ContactGroupsViewModel;
                 if (contactGroupsWindowViewModel.Command == ContactGroupsWindowViewModelCommands.SaveComposeView)
-                    ShowComposeView(contactGroupsWindowViewModel.GroupCreationViewModel.Members);
+                    SharedDataService.GetWELNEFENMainViewModel().ShowComposeView(contactGroupsWindowViewModel.GroupCreationViewModel.Members);
                 else if (contactGroupsWindowViewModel.Command == ContactGroupsWindowViewModelCommands.ComposeView && groups.SelectedContactGroup is ContactGroupViewModel)
-                    ShowComposeView(((ContactGroupViewModel)groups.SelectedContactGroup).GroupMembers);
+                    SharedDataService.GetWELNEFENMainViewModel().ShowComposeView(((ContactGroupViewModel)groups.SelectedContactGroup).GroupMembers);
                 else if (contactGroupsWindowViewModel.Command == ContactGroupsWindowViewModelCommands.ComposeView && groups.SelectedContactGroup is ContactViewModel)
-                    ShowComposeView(new[] { ((ContactViewModel)groups.SelectedContactGroup).GetDefaultAddressVM() }.Where(address => address != null));
+                    SharedDataService.GetWELNEFENMainViewModel().ShowComposeView(new[] { ((ContactViewModel)groups.SelectedContactGroup).GetDefaultAddressVM() }.Where(address => address != null));
             }
             catch (Exception exception)
             {
                 Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(exception.Message + "StackTrace :  " + exception.StackTrace));
             }
-        }
-
-        /// <summary>
-        /// Opens compose to these recipients, as WELNEFENMainViewModel.ShowComposeView does.
-        /// </summary>
-        private void ShowComposeView(IEnumerable<AddressViewModel> recipients)
-        {
-            ComposeViewModel composeViewModel = new ComposeViewModel();
-            composeViewModel.PropertyChanged += new PropertyChangedEventHandler(SharedDataService.GetWELNEFENMainViewModel()._composeViewModel_PropertyChanged);
-            foreach (AddressViewModel recipient in recipients)
-                composeViewModel.Recipients.Add(recipient);
-            ConversationWindow conversationWindow = new ConversationWindow();
-            ConversationWindowViewModel conversationWindowViewModel = new ConversationWindowViewModel() { ComposeViewModel = composeViewModel };
-            conversationWindow.DataContext = conversationWindowViewModel;
-            composeViewModel.ConversationWindow = conversationWindow;
-            conversationWindow.Show();
-            conversationWindowViewModel.Command = ConversationWindowCommands.ShowComposeView;
         }
 
         /// <summary>

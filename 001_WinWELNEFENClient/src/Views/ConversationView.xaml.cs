@@ -650,6 +650,19 @@ namespace WinWELNEFENClient.Views
                                 this.AllowDrop = true;
 
                             }
+                            else if (((ConversationViewModel)this.DataContext).Command == ConversationViewModelCommands.ShowRecepientsView)
+                            {
+                                ((ConversationWindowViewModel)((ConversationViewModel)this.DataContext).ConversationWindow.DataContext).Command = ConversationWindowCommands.ShowRecipientsView;
+                            }
+                            // The recipients view's Message buttons: compose to all of them, or to the one selected.
+                            else if (((ConversationViewModel)this.DataContext).Command == ConversationViewModelCommands.ShowComposeView)
+                            {
+                                SharedDataService.GetWELNEFENMainViewModel().ShowComposeView(((ConversationViewModel)this.DataContext).Recipients);
+                            }
+                            else if (((ConversationViewModel)this.DataContext).Command == ConversationViewModelCommands.ShowComposeViewForSelectedRecipient && ((ConversationViewModel)this.DataContext).SelectedRecipient != null)
+                            {
+                                SharedDataService.GetWELNEFENMainViewModel().ShowComposeView(new[] { ((ConversationViewModel)this.DataContext).SelectedRecipient });
+                            }
                         }
 
                         break;
