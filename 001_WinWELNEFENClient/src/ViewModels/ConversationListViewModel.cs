@@ -716,10 +716,10 @@ namespace WinWELNEFENClient.ViewModels
                                     return;
                                 }
 
-                                // Here the lookup uses Equals on the view model, while the
-                                // existing-conversation path compares Message.Id. Both are meant
-                                // to detect a message already present.
-                                MessageViewModel Messquery = newconVM.Messages.Where(mess => mess.Equals(msg)).FirstOrDefault();
+                                // Here the lookup uses the view model's Compare, while the
+                                // existing-conversation path compares Message.Id. Both detect a
+                                // message already present.
+                                MessageViewModel Messquery = newconVM.Messages.Where(mess => mess.Compare(msg)).FirstOrDefault();
 
                                 if (Messquery == null)
                                 {

@@ -82,12 +82,21 @@ namespace WinWELNEFENClient.ViewModels
         }
 
         private bool _isSelected;
+        /// <summary>
+        /// Ticked in edit mode; the conversation's delete takes the ids of the ticked messages.
+        /// </summary>
         public bool IsSelected
         {
             get { return _isSelected; }
             set
             {
                 _isSelected = value;
+                if (ConversationViewModel != null && Message != null)
+                {
+                    ConversationViewModel.SelectedMessages.Remove(Message.Id);
+                    if (value)
+                        ConversationViewModel.SelectedMessages.Add(Message.Id);
+                }
                 RaisePropertyChanged(() => IsSelected);
             }
         }
@@ -152,6 +161,15 @@ namespace WinWELNEFENClient.ViewModels
                 return _document;
             }
             set { _document = value; }
+        }
+
+        /// <summary>
+        /// A document of the bubble's own: a FlowDocument has one host at a time, and a message's
+        /// bubble is made again each time its conversation reloads.
+        /// </summary>
+        public FlowDocument BubbleDocument
+        {
+            get { return Message == null ? null : BuildDocument(null); }
         }
 
         private FlowDocument _lastMessageDocument;

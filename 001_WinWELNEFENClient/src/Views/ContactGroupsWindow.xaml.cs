@@ -502,8 +502,9 @@ namespace WinWELNEFENClient.Views
         {
             try
             {
-                // Clears the name, members, picture path and typed address so the next group
-                // starts from an empty form.
+                // Clears the group, name, members, picture path and typed address so the next
+                // group starts from an empty form and is stored as a new group.
+                contactGroupsWindowViewModel.GroupCreationViewModel.ContactGroup = null;
                 this.ctrlContactGroupsCreationView.tbGroupName.Text = null;
                 contactGroupsWindowViewModel.GroupCreationViewModel.Members = null;
                 this.contactGroupsWindowViewModel.GroupCreationViewModel.GroupPicturePath = null;

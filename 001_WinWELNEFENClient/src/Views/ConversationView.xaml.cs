@@ -605,6 +605,8 @@ namespace WinWELNEFENClient.Views
                 if (vm == null)
                     return;
                 vm.PropertyChanged += new PropertyChangedEventHandler(convm_PropertyChanged);
+                // A conversation opened before keeps its pager; its window's close emptied the list.
+                vm.DisposePager();
                 vm.InitPager();
                 cvs = null;
                 tmr = new Forms.Timer();
@@ -632,7 +634,7 @@ namespace WinWELNEFENClient.Views
                         if (this.DataContext != null && this.DataContext.GetType() == typeof(ConversationViewModel))
                         {
                             // Edit mode swaps the compose area for the edit bar and turns off drag
-                            // and drop. The None command restores both.
+                            // and drop. ShowNormalMode (Cancel) restores both.
                             if (((ConversationViewModel)this.DataContext).Command == ConversationViewModelCommands.ShowInEditMode)
                             {
                                 btnEditConversation.Visibility = System.Windows.Visibility.Collapsed;
@@ -641,7 +643,7 @@ namespace WinWELNEFENClient.Views
                                 gridComposeMessage.Visibility = System.Windows.Visibility.Collapsed;
                                 this.AllowDrop = false;
                             }
-                            else if (((ConversationViewModel)this.DataContext).Command == ConversationViewModelCommands.None)
+                            else if (((ConversationViewModel)this.DataContext).Command == ConversationViewModelCommands.ShowNormalMode)
                             {
                                 btnEditConversation.Visibility = System.Windows.Visibility.Visible;
                                 gridJustMe.Visibility = System.Windows.Visibility.Collapsed;
