@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using WinWELNEFENClient.Converters;
+using WinWELNEFENClient.Helpers;
 using WinWELNEFENClient.Utilities;
 using WinWELNEFENCommon.Utilities;
 using WinWELNEFENDataLibrary.DataLayer;
@@ -231,6 +232,24 @@ namespace WinWELNEFENClient.ViewModels
             if (other == null)
                 return 1;
             return Date.CompareTo(other.Date);
+        }
+
+        // The bubble's context menu.
+        public DelegateCommand ReplyCommand { get { return new DelegateCommand(OnReply, () => true); } }
+        public DelegateCommand ForwardCommand { get { return new DelegateCommand(OnForward, () => true); } }
+        public DelegateCommand CopyMessageTextCommand { get { return new DelegateCommand(OnCopyMessageText, () => true); } }
+        public DelegateCommand DeleteCommand { get { return new DelegateCommand(OnDelete, () => true); } }
+        public DelegateCommand ShowMessageInfoCommand { get { return new DelegateCommand(OnShowMessageInfo, () => true); } }
+
+        /// <summary>
+        /// Shows this message's info in its conversation's window.
+        /// </summary>
+        public void OnShowMessageInfo()
+        {
+            if (ConversationViewModel == null)
+                return;
+            ConversationViewModel.SelectedMessage = this;
+            ConversationViewModel.OnShowShowMessageInfo();
         }
 
         public void OnReply()

@@ -1,48 +1,15 @@
-using System.Windows;
 using System.Windows.Controls;
-using WinWELNEFENClient.ViewModels;
 
 namespace WinWELNEFENClient.Views
 {
     /// <summary>
-    /// The bubble of a sent message; its context menu hands the action to the MessageViewModel.
+    /// The bubble of a sent message; its context menu runs the MessageViewModel's commands.
     /// </summary>
     public partial class SentMessageView : UserControl
     {
         public SentMessageView()
         {
             InitializeComponent();
-        }
-
-        private MessageViewModel Item
-        {
-            get { return DataContext as MessageViewModel; }
-        }
-
-        private void Forward_Click(object sender, RoutedEventArgs e)
-        {
-            if (Item != null)
-                Item.OnForward();
-        }
-
-        private void Copy_Click(object sender, RoutedEventArgs e)
-        {
-            if (Item != null)
-                Item.OnCopyMessageText();
-        }
-
-        private void Delete_Click(object sender, RoutedEventArgs e)
-        {
-            if (Item != null)
-                Item.OnDelete();
-        }
-
-        private void Info_Click(object sender, RoutedEventArgs e)
-        {
-            if (Item == null || Item.ConversationViewModel == null)
-                return;
-            Item.ConversationViewModel.SelectedMessage = Item;
-            Item.ConversationViewModel.OnShowShowMessageInfo();
         }
     }
 }
