@@ -15,9 +15,9 @@ namespace WinWELNEFEN.Tests
     /// </summary>
     public class ProvisioningTests : TempDatabase
     {
-        private const string A = "2125550101";
+        internal const string A = "2125550101";
 
-        private static ProvisioningResult SendPin(string pin)
+        internal static ProvisioningResult SendPin(string pin)
         {
             // OnDone makes a new device id before it starts the worker.
             UserSettings.DeviceID = Guid.NewGuid().ToString();
@@ -26,7 +26,7 @@ namespace WinWELNEFEN.Tests
             return (ProvisioningResult)e.Result;
         }
 
-        private static string RequestPin(StandInServer server)
+        internal static string RequestPin(StandInServer server)
         {
             UserSettings.ProvisionURL = server.Host;
             // OnSendMeText stores the number in memory; the worker saves it and asks for the PIN.

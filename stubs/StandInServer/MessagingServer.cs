@@ -2,7 +2,7 @@
 // with the extensions XCONV, XIDLE, XTYPE and XUPDATE, in the syntax that
 // 002_VzMessagingClientLib/src/VzMessagingClientLib/WELNEFENStore.cs defines. It keeps each MDN's
 // mailbox in memory, files what one MDN appends in the mailboxes of its recipients, relays typing
-// notices and tells idling sessions that their mailbox changed. Plain TCP on 127.0.0.1.
+// notices and tells idling sessions that their mailbox or auto-reply changed. Plain TCP on 127.0.0.1.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -30,6 +30,8 @@ class Mailbox
     public List<Mail> Mails = [];
     public int NextUid = 1;
     public long ModSeq;
+    // When the auto-reply was last changed (s since 1970, UTC), 0 never; SELECT tells it.
+    public long AutoReplyTime;
     public List<Session> Idlers = [];
 }
 
@@ -62,6 +64,18 @@ class MessagingServer(Dictionary<string, string> accounts)
         Mailbox box = Mailbox(mail.Owner);
         mail.ModSeq = ++box.ModSeq;
         box.Idlers.ForEach(s => s.Push("* XUPDATE " + box.ModSeq));
+    }
+
+    // The provisioning service changed the MDN's auto-reply: a new, later time for SELECT, and the
+    // idling sessions are told to sync.
+    public void AutoReplyChanged(string mdn)
+    {
+        lock (this)
+        {
+            Mailbox box = Mailbox(mdn);
+            box.AutoReplyTime = Math.Max(box.AutoReplyTime + 1, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            box.Idlers.ForEach(s => s.Push("* XUPDATE " + box.ModSeq));
+        }
     }
 
     // Files an appended message in the sender's mailbox (seen) and in each recipient's.
@@ -160,7 +174,11 @@ class Session(MessagingServer server, TcpClient client)
                 return "OK LOGOUT completed";
             case "SELECT":
                 lock (server)
+                {
                     Send("* OK [HIGHESTMODSEQ " + box!.ModSeq + "]");
+                    if (box.AutoReplyTime > 0)
+                        Send("* OK [XAUTOREPLY " + box.AutoReplyTime + "]");
+                }
                 return "OK [READ-WRITE] SELECT completed";
             case "APPEND":
                 m = Regex.Match(args, @"^Outbox \{(\d+)\}$");

@@ -23,7 +23,8 @@ for (int i = 0; i + 1 < args.Length; i += 2)
         accounts[args[i + 1].Split('=')[0]] = args[i + 1].Split('=')[1];
 }
 
-Console.WriteLine("Messaging server listening on 127.0.0.1:" + new MessagingServer(accounts).Start(imapPort));
+var messaging = new MessagingServer(accounts);
+Console.WriteLine("Messaging server listening on 127.0.0.1:" + messaging.Start(imapPort));
 if (httpsPort > 0)
 {
     var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -37,7 +38,7 @@ if (httpsPort > 0)
     builder.Logging.ClearProviders();
     builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(certificate)));
     var app = builder.Build();
-    ProvisioningService.Map(app, accounts);
+    ProvisioningService.Map(app, accounts, messaging);
     AddressBookService.Map(app, accounts);
     app.StartAsync().Wait();
     Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + ", certificate " + certificate.Thumbprint);

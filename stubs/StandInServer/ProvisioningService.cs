@@ -3,16 +3,22 @@
 // issues a PIN for an MDN and, as it cannot send a text message, prints it on stdout as
 // "PIN <mdn> <pin>"; loginPINToken gives a login token only for that MDN's current PIN (the token
 // also logs the MDN in to the messaging server); welnefen_user_query and welnefenProvisioning
-// answer only for that token.
+// answer only for that token, as do the auto-reply calls (AssistantQuery, AssistantAutoReply,
+// AssistantAutoReplyDisable; a change is pushed through the messaging server) and the device calls
+// (linkedDevices lists the devices that signed in with a PIN, removeDevice removes one or all).
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
 static class ProvisioningService
 {
-    public static void Map(WebApplication app, Dictionary<string, string> accounts)
+    public static void Map(WebApplication app, Dictionary<string, string> accounts, MessagingServer messaging)
     {
         var pins = new Dictionary<string, string>();
         var provisioned = new HashSet<string>();
+        // Per MDN: the device name generatePIN was given, the devices by id, the auto-reply.
+        var deviceNames = new Dictionary<string, string>();
+        var devices = new Dictionary<string, Dictionary<string, object>>();
+        var replies = new Dictionary<string, AutoReply>();
         bool SignedIn(string? mdn, string? token)
         {
             lock (accounts)
@@ -20,21 +26,32 @@ static class ProvisioningService
         }
         IResult Status(string status) => Results.Json(new { status });
 
-        app.MapGet("/services/v2/generatePIN", (string? mdn) =>
+        app.MapGet("/services/v2/generatePIN", (string? mdn, string? deviceName) =>
         {
             if (string.IsNullOrEmpty(mdn))
                 return Status("ERROR");
             string pin = Random.Shared.Next(1000000).ToString("D6");
             lock (pins)
+            {
                 pins[mdn] = pin;
+                deviceNames[mdn] = deviceName ?? "";
+            }
             Console.WriteLine("PIN " + mdn + " " + pin);
             return Status("OK");
         });
-        app.MapGet("/services/v2/loginPINToken", (string? mdn, string? pin) =>
+        app.MapGet("/services/v2/loginPINToken", (string? mdn, string? pin, string? deviceId) =>
         {
             lock (pins)
+            {
                 if (mdn == null || !pins.TryGetValue(mdn, out string? current) || current != pin || !pins.Remove(mdn))
                     return Status("FAIL");
+                if (deviceId != null)
+                {
+                    if (!devices.ContainsKey(mdn))
+                        devices[mdn] = [];
+                    devices[mdn][deviceId] = new { deviceId, deviceName = deviceNames[mdn], createTime = DateTime.UtcNow.ToString("r") };
+                }
+            }
             string token = Guid.NewGuid().ToString("N");
             lock (accounts)
                 accounts[mdn] = token;
@@ -54,5 +71,71 @@ static class ProvisioningService
                 provisioned.Add(mdn!);
             return Status("OK");
         });
+
+        // The end date comes as "MM/dd/yyyy HH:mm GMT +00:00" and goes back as "MM/dd/yyyy HH:mm GMT".
+        app.MapGet("/services/v2/AssistantQuery", (string? mdn, string? loginToken) =>
+        {
+            if (!SignedIn(mdn, loginToken))
+                return Status("FAIL");
+            lock (replies)
+            {
+                AutoReply reply = replies.GetValueOrDefault(mdn!) ?? new AutoReply();
+                return Results.Json(new { status = "OK", autoReplyStatus = reply.Status, autoReplyMsg = reply.Msg, autoReplyEndDate = reply.EndDate, autoReplyUsedMsgs = reply.UsedMsgs });
+            }
+        });
+        app.MapGet("/services/v2/AssistantAutoReply", (string? mdn, string? loginToken, string? autoReplyMsg, string? autoReplyEndDate) =>
+        {
+            if (!SignedIn(mdn, loginToken))
+                return Status("FAIL");
+            if (string.IsNullOrWhiteSpace(autoReplyMsg) || autoReplyEndDate == null || autoReplyEndDate.Length < 16)
+                return Status("ERROR");
+            lock (replies)
+            {
+                AutoReply reply = replies.TryGetValue(mdn!, out var r) ? r : replies[mdn!] = new AutoReply();
+                (reply.Status, reply.Msg, reply.EndDate) = ("ACTIVE", autoReplyMsg, autoReplyEndDate[..16] + " GMT");
+                if (!reply.UsedMsgs.Contains(autoReplyMsg))
+                    reply.UsedMsgs.Add(autoReplyMsg);
+            }
+            messaging.AutoReplyChanged(mdn!);
+            return Status("OK");
+        });
+        // This call and the two device calls answer with an array.
+        app.MapGet("/services/v2/AssistantAutoReplyDisable", (string? mdn, string? loginToken) =>
+        {
+            if (!SignedIn(mdn, loginToken))
+                return Results.Json(new[] { new { status = "FAIL" } });
+            lock (replies)
+                if (replies.TryGetValue(mdn!, out var reply))
+                    reply.Status = "INACTIVE";
+            messaging.AutoReplyChanged(mdn!);
+            return Results.Json(new[] { new { status = "OK" } });
+        });
+        app.MapGet("/services/linkedDevices", (string? mdn, string? loginToken) =>
+        {
+            if (!SignedIn(mdn, loginToken))
+                return Results.Json(new[] { new { status = "FAIL" } });
+            lock (pins)
+                return Results.Json(new[] { new { status = "OK", devices = devices.GetValueOrDefault(mdn!)?.Values.ToList() ?? [] } });
+        });
+        // Without deviceId every device of the MDN is removed.
+        app.MapGet("/services/removeDevice", (string? mdn, string? loginToken, string? deviceId) =>
+        {
+            if (!SignedIn(mdn, loginToken))
+                return Results.Json(new[] { new { status = "FAIL" } });
+            lock (pins)
+            {
+                if (deviceId == null)
+                    devices.Remove(mdn!);
+                else if (!devices.TryGetValue(mdn!, out var own) || !own.Remove(deviceId))
+                    return Results.Json(new[] { new { status = "ERROR" } });
+            }
+            return Results.Json(new[] { new { status = "OK" } });
+        });
     }
+}
+
+class AutoReply
+{
+    public string Status = "INACTIVE", Msg = "", EndDate = "";
+    public List<string> UsedMsgs = [];
 }

@@ -859,7 +859,7 @@ namespace WinWELNEFENClient.IMAPCommunicationLayer
         {
             try
             {
-                if (!(UserSettings.AutoreplyLastModifiedTime.Equals(e.autoReplyChangedTime.ToString())))
+                if (!(e.autoReplyChangedTime.ToString().Equals(UserSettings.AutoreplyLastModifiedTime)))
                 {
                     // The view model is touched only on the UI thread. Background priority lets
                     // pending UI work run first.

@@ -29,14 +29,25 @@ namespace WinWELNEFENClient.Utilities
         }
 
         /// <summary>
-        /// Marks this PC disconnected, so the next start clears its cached messages and data and
-        /// asks for the PIN again (App.InitWELNEFENApp), and restarts the client. The new copy is
-        /// started as this one exits, since a copy that finds another running ends itself.
+        /// Marks this PC disconnected for the next start (App.InitWELNEFENApp): it then browses
+        /// offline, or, disconnected again from there (Reconnect), clears its cached messages and
+        /// data and asks for the PIN again.
+        /// </summary>
+        public static void DisconnectDevice()
+        {
+            UserSettings.BrowseOffline = UserSettings.BrowseOffline == "true" ? "false" : "true";
+            UserSettings.SaveBrowseOfflineSettings();
+            UserSettings.IsDeviceDisconnected = "true";
+            UserSettings.SaveIsDeviceDisconnectedSettings();
+        }
+
+        /// <summary>
+        /// DisconnectDevice, then restarts the client. The new copy is started as this one exits,
+        /// since a copy that finds another running ends itself.
         /// </summary>
         public static void DisconnectDeviceAndRestartWELNEFEN()
         {
-            UserSettings.IsDeviceDisconnected = "true";
-            UserSettings.SaveIsDeviceDisconnectedSettings();
+            DisconnectDevice();
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => Process.Start(Assembly.GetEntryAssembly().Location);
             Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
         }

@@ -297,6 +297,9 @@ namespace WinWELNEFENClient.Views
                 {
                     ((SettingsMainViewModel)DataContext).SelectedOption = SettingsOptions.DeviceDisconnect;
                     DeviceDisconnectView.Visibility = Visibility.Visible;
+                    // Browsing offline the button reads "Reconnect Device" and asks to reconnect.
+                    if (Utilities.SharedDataService.IsBrowseOffline)
+                        new DisconnectDeviceView().ShowDialog();
                 }
                 else if (optNotification.IsChecked == true)
                 {
@@ -437,7 +440,7 @@ namespace WinWELNEFENClient.Views
 
         private void optAbout_Checked(object sender, RoutedEventArgs e)
         {
-
+            AboutSettingsView.Popup1.IsOpen = true;
         }
     }
 }
