@@ -69,6 +69,16 @@ namespace WinWELNEFENClient.TemplateSelectors
                     selectedTemplate = Application.Current.Resources["MessageBubblevCardMediaTemplate"] as DataTemplate;
 
                     break;
+
+                case AttachmentType.Link:
+                    selectedTemplate = Application.Current.Resources["MessageBubbleLinkTemplate"] as DataTemplate;
+
+                    break;
+
+                case AttachmentType.Maps:
+                    selectedTemplate = Application.Current.Resources["MessageBubbleLocationTemplate"] as DataTemplate;
+
+                    break;
                 // Recording, picture, closed-caption and unknown attachments all reuse the image
                 // template, without the hit-test change made for ImageThumbnail.
                 case AttachmentType.RecordingThumbnail:

@@ -1065,8 +1065,9 @@ namespace WinWELNEFENClient.ViewModels
                     // copy thumbnail
                     string newThumbnailPath = string.Empty;
                     // Paths starting with the pack prefix point to embedded resources, not files
-                    // on disk, so they are reused instead of copied.
-                    if (!mediaItem.ThumbnailPath.StartsWith("/WinWELNEFENClient;component", StringComparison.OrdinalIgnoreCase))
+                    // on disk, so they are reused instead of copied; so is the empty path of a
+                    // synced attachment, which has no thumbnail.
+                    if (!string.IsNullOrEmpty(mediaItem.ThumbnailPath) && !mediaItem.ThumbnailPath.StartsWith("/WinWELNEFENClient;component", StringComparison.OrdinalIgnoreCase))
                     {
                         FileInfo thumbnailFileinfo = new FileInfo(mediaItem.ThumbnailPath);
                         newThumbnailPath = Path.Combine(thumbnailFileinfo.DirectoryName, "thumb_" + timeOfNow + Path.GetExtension(mediaItem.ThumbnailPath));

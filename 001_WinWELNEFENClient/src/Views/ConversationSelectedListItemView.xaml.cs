@@ -215,7 +215,7 @@ namespace WinWELNEFENClient.Views
             try
             {
                 ConversationViewModel m_ConversationViewModel = (ConversationViewModel)this.DataContext;
-                if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible)
+                if (m_ConversationViewModel.IsSelectionEnabled != Visibility.Visible)
                 {
                     if (m_ConversationViewModel.IsgalleryOpen)
                         m_ConversationViewModel.Command = ConversationViewModelCommands.HideMediaGalleryFromConversationList;
@@ -229,7 +229,7 @@ namespace WinWELNEFENClient.Views
             }
         }
         /// <summary>
-        /// Shows the Copy effect only for a MediaItem payload while selection is enabled. Any other
+        /// Shows the Copy effect only for a MediaItem payload while selection is off. Any other
         /// payload keeps the default effect.
         /// </summary>
         private void UserControl_DragEnter(object sender, System.Windows.DragEventArgs e)
@@ -239,7 +239,7 @@ namespace WinWELNEFENClient.Views
                 if (this.DataContext.GetType() == typeof(ConversationViewModel))
                 {
                     ConversationViewModel m_ConversationViewModel = (ConversationViewModel)this.DataContext;
-                    if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
+                    if (m_ConversationViewModel.IsSelectionEnabled != Visibility.Visible && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
                     {
                         e.Effects = DragDropEffects.Copy;
                     }
@@ -256,7 +256,7 @@ namespace WinWELNEFENClient.Views
         }
         /// <summary>
         /// Drop is tried as a MediaItem, then a file list, then plain text, and only the first
-        /// match is handled. All three need IsSelectionEnabled. A null DataContext throws on the
+        /// match is handled. All three need selection off. A null DataContext throws on the
         /// first line, and that throw is outside any try block.
         /// </summary>
         private void UserControl_Drop(object sender, System.Windows.DragEventArgs e)
@@ -264,7 +264,7 @@ namespace WinWELNEFENClient.Views
             if (this.DataContext.GetType() != typeof(ConversationViewModel))
                 return;
             ConversationViewModel m_ConversationViewModel = (ConversationViewModel)this.DataContext;
-            if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
+            if (m_ConversationViewModel.IsSelectionEnabled != Visibility.Visible && e.Data.GetDataPresent(typeof(WinWELNEFENDataLibrary.Models.MediaItem)))
             {
 
                 try
@@ -297,7 +297,7 @@ namespace WinWELNEFENClient.Views
                     WinWELNEFENCommon.Utilities.Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(string.Format("Error while drag and drop in selected conversation\n{0}", ex.ToString())));
                 }
             }
-            else if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(DataFormats.FileDrop))
+            else if (m_ConversationViewModel.IsSelectionEnabled != Visibility.Visible && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 try
                 {
@@ -328,7 +328,7 @@ namespace WinWELNEFENClient.Views
                     WinWELNEFENCommon.Utilities.Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(ex.Message.ToString() + ex.StackTrace));
                 }
             }
-            else if (m_ConversationViewModel.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(System.Windows.DataFormats.Text))
+            else if (m_ConversationViewModel.IsSelectionEnabled != Visibility.Visible && e.Data.GetDataPresent(System.Windows.DataFormats.Text))
             {
                 {
                     // The dropped text replaces MessageText rather than being appended to it.
