@@ -249,8 +249,9 @@ namespace WinWELNEFENClient.Utilities
             }
         }
         /// <summary>
-        /// Hands the same MessageViewModel back as Result, so the completed handler can call
-        /// LoadLinks on it.
+        /// Stores each link of the decoded body as a Link attachment of the message (page title,
+        /// description and icon), then hands the same MessageViewModel back as Result, so the
+        /// completed handler can call LoadLinks on it.
         /// </summary>
         private void Link_Worker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -260,19 +261,25 @@ namespace WinWELNEFENClient.Utilities
             var bodyContent = thisMessage.Message.Body;
             if (thisMessage.Message.ContentEncoding == MessageContentEncoding.Base64)
             {
-                TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(thisMessage.Message.Body);
+                bodyContent = TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(thisMessage.Message.Body);
             }
             else if (thisMessage.Message.ContentEncoding == MessageContentEncoding.QuotedPrintable)
             {
-                TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage(thisMessage.Message.Body);
+                bodyContent = TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage(thisMessage.Message.Body);
+            }
+            int count = 0;
+            foreach (string link in DataLayer.CommandManager.GetLinks(bodyContent))
+            {
+                DataLayer.CommandManager.SaveLinkPreviewInfoWithId(link, UserSettings.RootAttachmentPath + "\\Link\\" + thisMessage.Message.Id + "_LINKICON_" + ++count + ".ico", thisMessage.Message.Id);
             }
             e.Result = thisMessage;
         }
 
         /// <summary>
-        /// The argument is { command id (int), Message }. A SendMessage result from 201 to 460,
-        /// both ends included, marks this message and its delivery records Sent. A result of 0
-        /// marks the records DeliveryFailed. Any other value leaves the records unchanged.
+        /// The argument is { command id (int), Message }. A SendMessage result of 0 (sent) marks
+        /// this message and its delivery records Sent. A result from 201 to 460, both ends
+        /// included (rejected by the service), marks the records DeliveryFailed. Any other value
+        /// leaves the records unchanged.
         /// </summary>
         private void SendMessageToServer_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -296,7 +303,7 @@ namespace WinWELNEFENClient.Utilities
 
                         try
                         {
-                            if ((int)arguments[0] >= 201 && (int)arguments[0] <= 460)
+                            if ((int)arguments[0] == 0)
                             {
                                 try
                                 {
@@ -336,7 +343,7 @@ namespace WinWELNEFENClient.Utilities
                                 // the Sent status.
                                 mess.Update();
                             }
-                            else if ((int)arguments[0] == 0)
+                            else if ((int)arguments[0] >= 201 && (int)arguments[0] <= 460)
                             {
                                 try
                                 {

@@ -31,11 +31,12 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
-        /// A pick committed in the drop-down list (click or Enter) is raised as ItemClick.
+        /// A pick committed in the drop-down list (click or Enter) is raised as ItemClick, with
+        /// the picked item as its source.
         /// </summary>
         private void selectionAdapter_Commit(object sender, RoutedEventArgs e)
         {
-            RaiseTapEvent(sender);
+            RaiseTapEvent(SelectedItem);
         }
 
         /// <summary>

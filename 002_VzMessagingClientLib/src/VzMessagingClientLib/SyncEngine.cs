@@ -5,6 +5,7 @@ namespace VzMessagingClientLib
     using System.ComponentModel;
     using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Text.RegularExpressions;
     using MimeKit;
     using WinWELNEFENCommon;
@@ -102,8 +103,9 @@ namespace VzMessagingClientLib
         }
 
         /// <summary>
-        /// Sends the message of a local send Event and records its server UID and message id. A
-        /// message already sent, or an event that is gone, is not sent again.
+        /// Sends the message of a local send Event, records its server UID and message id and
+        /// deletes the event. A message already sent, or an event that is gone, is not sent again.
+        /// A Base64 body (emoji or other non-ASCII text) goes out as its UTF-8 text.
         /// </summary>
         public int SendMessage(int eventId)
         {
@@ -120,7 +122,8 @@ namespace VzMessagingClientLib
                     var mime = new MimeMessage { Date = message.Date };
                     mime.From.Add(new MailboxAddress("", m_mdn));
                     mime.To.AddRange(sendEvent.ConversationId.Split(';').Where(x => x != "").Select(x => new MailboxAddress("", x)));
-                    var body = new BodyBuilder { TextBody = message.Body ?? "" };
+                    string text = message.Body ?? "";
+                    var body = new BodyBuilder { TextBody = (message.ContentEncoding == MessageContentEncoding.Base64) ? Encoding.UTF8.GetString(Convert.FromBase64String(text)) : text };
                     QueryManager.GetAttachmentByMessageId(message.Id).ForEach(a => body.Attachments.Add(a.FilePath));
                     mime.Body = body.ToMessageBody();
                     FormatOptions options = FormatOptions.Default.Clone();
@@ -131,6 +134,7 @@ namespace VzMessagingClientLib
                     message.UID = int.Parse(Regex.Match(tagged, @"APPENDUID \d+ (\d+)").Groups[1].Value);
                     Check(CommandManager.UpdateWELNEFENMessageId(message.Id, mime.MessageId));
                     Check(CommandManager.UpdateMessage(message));
+                    Check(CommandManager.DeleteEventFromEventId(eventId));
                     return CMD_SUCCESS;
                 });
             }
@@ -442,10 +446,13 @@ namespace VzMessagingClientLib
 
         /// <summary>
         /// The Message of a fetched MIME body, in a conversation that exists; the caller sets the
-        /// flags and saves it.
+        /// flags and saves it. Text with a non-ASCII character is kept as Base64 of its UTF-8
+        /// bytes, as the client stores what it sends.
         /// </summary>
         private Message NewMessage(int uid, MimeMessage mime, int size)
         {
+            string text = (mime.TextBody ?? "").TrimEnd('\r', '\n');
+            bool bBase64 = text.Any(c => c > 127);
             string sender = mime.From.Mailboxes.First().Address;
             List<string> recipients = mime.To.Mailboxes.Select(x => x.Address).ToList();
             List<MimePart> parts = mime.Attachments.OfType<MimePart>().ToList();
@@ -456,7 +463,8 @@ namespace VzMessagingClientLib
                 UID = uid,
                 ConversationId = string.Join(";", recipients.Concat(new[] { sender }).Where(x => x != m_mdn).Distinct().OrderBy(x => x)),
                 SenderMDN = sender,
-                Body = (mime.TextBody ?? "").TrimEnd('\r', '\n'),
+                Body = bBase64 ? Convert.ToBase64String(Encoding.UTF8.GetBytes(text)) : text,
+                ContentEncoding = bBase64 ? MessageContentEncoding.Base64 : MessageContentEncoding.Other,
                 Date = mime.Date.LocalDateTime,
                 Size = size,
                 Type = (recipients.Count > 1 || parts.Count > 0) ? MessageType.MMS : MessageType.SMS,
