@@ -125,11 +125,12 @@ namespace WinWELNEFEN.Tests
         [Fact]
         public void DisconnectingThisPcBrowsesOfflineAndReconnectingWipes()
         {
-            CommonUtility.DisconnectDevice();
+            // Manage Devices' Disconnect.
+            CommonUtility.DisconnectDevice(true);
             Assert.Equal("true", QueryManager.GetSettingValueByKey("ISDEVICEDISCONNECTED"));
             Assert.Equal("true", QueryManager.GetSettingValueByKey("BROWSEOFFLINE"));
 
-            // Reconnect, from the offline start.
+            // Reconnect, from the offline start (or a refused sign-in).
             CommonUtility.DisconnectDevice();
             Assert.Equal("true", QueryManager.GetSettingValueByKey("ISDEVICEDISCONNECTED"));
             Assert.Equal("false", QueryManager.GetSettingValueByKey("BROWSEOFFLINE"));

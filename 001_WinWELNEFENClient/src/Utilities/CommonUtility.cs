@@ -29,13 +29,14 @@ namespace WinWELNEFENClient.Utilities
         }
 
         /// <summary>
-        /// Marks this PC disconnected for the next start (App.InitWELNEFENApp): it then browses
-        /// offline, or, disconnected again from there (Reconnect), clears its cached messages and
-        /// data and asks for the PIN again.
+        /// Marks this PC disconnected for the next start (App.InitWELNEFENApp): with browseOffline
+        /// (the user's Disconnect in Manage Devices) it then browses offline; otherwise (Reconnect,
+        /// or a sign-in the server refuses) it clears its cached messages and data and asks for
+        /// the PIN again.
         /// </summary>
-        public static void DisconnectDevice()
+        public static void DisconnectDevice(bool browseOffline = false)
         {
-            UserSettings.BrowseOffline = UserSettings.BrowseOffline == "true" ? "false" : "true";
+            UserSettings.BrowseOffline = browseOffline ? "true" : "false";
             UserSettings.SaveBrowseOfflineSettings();
             UserSettings.IsDeviceDisconnected = "true";
             UserSettings.SaveIsDeviceDisconnectedSettings();
@@ -45,9 +46,9 @@ namespace WinWELNEFENClient.Utilities
         /// DisconnectDevice, then restarts the client. The new copy is started as this one exits,
         /// since a copy that finds another running ends itself.
         /// </summary>
-        public static void DisconnectDeviceAndRestartWELNEFEN()
+        public static void DisconnectDeviceAndRestartWELNEFEN(bool browseOffline = false)
         {
-            DisconnectDevice();
+            DisconnectDevice(browseOffline);
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => Process.Start(Assembly.GetEntryAssembly().Location);
             Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
         }

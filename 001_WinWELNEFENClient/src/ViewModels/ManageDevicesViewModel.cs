@@ -462,7 +462,7 @@ namespace WinWELNEFENClient.ViewModels
                         SecondaryDevices.Remove(SecondaryDevice);
 
                         SharedDataService.GetWELNEFENMainViewModel().SettingsMainVM.RbDisconnectReconnectText = "Reconnect Device";
-                        CommonUtility.DisconnectDeviceAndRestartWELNEFEN();
+                        CommonUtility.DisconnectDeviceAndRestartWELNEFEN(true);
                         break;
                     case "FAIL":
                         MessageBox.Show("Failed to disconnect the Device. " + SecondaryDevice.DeviceName, "WELNEFEN Settings");
