@@ -109,20 +109,22 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
-        public void AnOfflineSendIsQueuedAndTheNextPendingPassSendsItOnce()
+        public void AnOfflineSendIsQueuedAndTheNextStartSendsItOnceWithoutItsLinkPreview()
         {
             using (var server = new StandInServer(A, B))
             {
-                // IMAPAdapter.SendMessage returned CONNECTION_ERROR: the event stays.
-                var message = new Message { Body = "later" };
+                // IMAPAdapter.SendMessage returned CONNECTION_ERROR: the event stays. Link_Worker_DoWork
+                // has stored the link's preview (the page is not served, so no icon file).
+                var message = new Message { Body = "later, see http://localhost:1/x" };
                 int eventId = Store(message, null, B);
+                Assert.True(CommandManager.SaveLinkPreviewInfoWithId("http://localhost:1/x", Path.Combine(Path.GetDirectoryName(DBManager.GetDbPath()), "x.ico"), message.Id));
 
-                // ProcessPendingEvents -> SendMessage_worker_DoWork -> IMAPAdapter.SendMessage.
-                Event queued = QueryManager.GetDeleteAndMarkAsReadEvents().Single();
-                Assert.Equal(new object[] { eventId, EventAction.SEND_MESSAGE }, new object[] { queued.Id, queued.Action });
+                // WELNEFENMainViewModel.SendPendingMessages -> IMAPAdapter.SendMessage.
+                Event queued = QueryManager.GetAllEvents().Single(e => e.Action == EventAction.Send || e.Action == EventAction.SendFailed);
+                Assert.Equal(eventId, queued.Id);
                 Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A).SendMessage(queued.Id));
                 Assert.True(QueryManager.GetMessageById(message.Id).UID > 0);
-                Assert.Empty(QueryManager.GetDeleteAndMarkAsReadEvents());
+                Assert.Empty(QueryManager.GetAllEvents());
             }
         }
     }

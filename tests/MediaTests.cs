@@ -104,6 +104,8 @@ namespace WinWELNEFEN.Tests
                 List<MediaItem> all = QueryManager.GetAllMediaItems();
                 List<MediaItem> ofA = QueryManager.GetMediaItems(QueryManager.GetConversationByConversationId(A).Id);
                 Assert.Equal(5, all.Count);
+                // A bubble's AttachmentViewModel fetches any described attachment as a link page.
+                Assert.All(all.Where(i => i.MediaType != AttachmentType.Link), i => Assert.True(string.IsNullOrEmpty(i.MIMEDescription)));
                 Assert.Equal(new[] { "card", "here", "pic", "see http://localhost:1/x" }, ofA.Select(i => QueryManager.GetMessageById(i.MessageId).Body).OrderBy(b => b));
                 // ShowInConversation finds the conversation by ConversationID, DeleteMessage the message by MessageId.
                 Assert.All(ofA, i => Assert.Equal(A, i.ConversationID));

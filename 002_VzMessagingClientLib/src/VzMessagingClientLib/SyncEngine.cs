@@ -105,7 +105,8 @@ namespace VzMessagingClientLib
         /// <summary>
         /// Sends the message of a local send Event, records its server UID and message id and
         /// deletes the event. A message already sent, or an event that is gone, is not sent again.
-        /// A Base64 body (emoji or other non-ASCII text) goes out as its UTF-8 text.
+        /// A Base64 body (emoji or other non-ASCII text) goes out as its UTF-8 text; the message's
+        /// link previews stay local.
         /// </summary>
         public int SendMessage(int eventId)
         {
@@ -124,7 +125,7 @@ namespace VzMessagingClientLib
                     mime.To.AddRange(sendEvent.ConversationId.Split(';').Where(x => x != "").Select(x => new MailboxAddress("", x)));
                     string text = message.Body ?? "";
                     var body = new BodyBuilder { TextBody = (message.ContentEncoding == MessageContentEncoding.Base64) ? Encoding.UTF8.GetString(Convert.FromBase64String(text)) : text };
-                    QueryManager.GetAttachmentByMessageId(message.Id).ForEach(a => body.Attachments.Add(a.FilePath));
+                    QueryManager.GetAttachmentByMessageId(message.Id).Where(a => a.MIMEType != AttachmentType.Link).ToList().ForEach(a => body.Attachments.Add(a.FilePath));
                     mime.Body = body.ToMessageBody();
                     FormatOptions options = FormatOptions.Default.Clone();
                     options.NewLineFormat = NewLineFormat.Dos;
@@ -495,7 +496,7 @@ namespace VzMessagingClientLib
                     {
                         parts[i].Content.DecodeTo(file);
                     }
-                    Check(CommandManager.SaveAttachment(new Attachment { MessageUID = uid, ServerAttachmentID = (i + 1).ToString(), SequenceNumber = i + 1, MIMEType = TypeOf(parts[i]), MIMEDescription = parts[i].ContentType.MimeType, FileName = fileName, FilePath = filePath }));
+                    Check(CommandManager.SaveAttachment(new Attachment { MessageUID = uid, ServerAttachmentID = (i + 1).ToString(), SequenceNumber = i + 1, MIMEType = TypeOf(parts[i]), FileName = fileName, FilePath = filePath }));
                 }
             }
         }

@@ -362,11 +362,11 @@ namespace WinWELNEFENDataLibrary.DataLayer
         }
 
         /// <summary>
-        /// Pending mark-as-read, delete-message, delete-conversation and send events, oldest first
+        /// Pending mark-as-read, delete-message and delete-conversation events, oldest first
         /// </summary>
         public static List<Event> GetDeleteAndMarkAsReadEvents()
         {
-            return Query<Event>("SELECT * FROM [Event] WHERE [Action] IN (?,?,?,?) ORDER BY [EventId]", EventAction.MarkAsRead, EventAction.Delete, EventAction.DeleteConversation, EventAction.Send);
+            return Query<Event>("SELECT * FROM [Event] WHERE [Action] IN (?,?,?) ORDER BY [EventId]", EventAction.MarkAsRead, EventAction.Delete, EventAction.DeleteConversation);
         }
 
         #endregion
