@@ -23,10 +23,6 @@ namespace WinWELNEFEN.Tests
     {
         private const string A = "2125550101", B = "2125550102", C = "2125550103";
 
-        private sealed class OtherDatabase : TempDatabase
-        {
-        }
-
         /// <summary>
         /// Stores a message to the conversation as SenMessageHelper.Send does; gives its send event.
         /// </summary>

@@ -22,17 +22,6 @@ namespace WinWELNEFEN.Tests
     {
         private const string A = "2125550101", B = "2125550102", C = "2125550103";
 
-        private sealed class OtherDatabase : TempDatabase
-        {
-        }
-
-        private static void Send(StandInServer server, string from, string to, string body)
-        {
-            var message = new Message { Body = body, Date = DateTime.Now, SenderMDN = from, ConversationId = to, StorageLocation = MessageStorageLocation.OutBox, Status = MessageStatus.Sending };
-            int eventId = CommandManager.InsertMessageWithAttachment(message, null, new List<DeliveryStatus> { new DeliveryStatus { MDN = to, Status = MessageStatus.ToBeDelivered } }, to);
-            Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(from).SendMessage(eventId));
-        }
-
         /// <summary>
         /// A new database for B, synced.
         /// </summary>

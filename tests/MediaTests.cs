@@ -30,10 +30,6 @@ namespace WinWELNEFEN.Tests
         private static readonly MethodInfo Filter = typeof(MediaGalleryViewModel).GetMethod("FilterMediaItems", BindingFlags.Instance | BindingFlags.NonPublic);
         private static readonly MethodInfo Process = typeof(MediaGalleryViewModel).GetMethod("ProcessMediaItems", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        private sealed class OtherDatabase : TempDatabase
-        {
-        }
-
         private static string Write(string name, string text)
         {
             string path = Path.Combine(Path.GetDirectoryName(DBManager.GetDbPath()), name);
@@ -55,8 +51,7 @@ namespace WinWELNEFEN.Tests
 
         private static void Send(StandInServer server, string from, string body, string file = null, AttachmentType type = AttachmentType.None)
         {
-            int eventId = Store(new Message { Body = body, SenderMDN = from }, B, file == null ? null : new Attachment { FileName = Path.GetFileName(file), FilePath = file, MIMEType = type });
-            Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(from).SendMessage(eventId));
+            Send(server, from, B, body, file == null ? null : new Attachment { FileName = Path.GetFileName(file), FilePath = file, MIMEType = type });
         }
 
         /// <summary>

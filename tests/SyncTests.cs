@@ -20,22 +20,6 @@ namespace WinWELNEFEN.Tests
     {
         private const string A = "2125550101", B = "2125550102", C = "2125550103";
 
-        private sealed class OtherDatabase : TempDatabase
-        {
-        }
-
-        /// <summary>
-        /// Stores an outgoing message as SenMessageHelper does and sends its event.
-        /// </summary>
-        private static Message Send(StandInServer server, string from, string to, string body, Attachment attachment = null)
-        {
-            var message = new Message { Body = body, Date = DateTime.Now, SenderMDN = from, ConversationId = to, StorageLocation = MessageStorageLocation.OutBox, Status = MessageStatus.Sending };
-            int eventId = CommandManager.InsertMessageWithAttachment(message, attachment, new List<DeliveryStatus> { new DeliveryStatus { MDN = to, Status = MessageStatus.ToBeDelivered } }, to);
-            Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(from).SendMessage(eventId));
-            Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(from).SendMessage(eventId));
-            return QueryManager.GetMessageById(message.Id);
-        }
-
         private static int Wait(Task<int> idle)
         {
             Assert.True(idle.Wait(10000), "no idle notification");

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using VzMessagingClientLib;
 using WinWELNEFENDataLibrary.DataLayer;
+using WinWELNEFENDataLibrary.Enums;
+using WinWELNEFENDataLibrary.Models;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +30,19 @@ namespace WinWELNEFEN.Tests
             }
         }
 
+        /// <summary>
+        /// Stores an outgoing message as SenMessageHelper does and sends its event; the second send
+        /// finds it sent and sends nothing.
+        /// </summary>
+        protected static Message Send(StandInServer server, string from, string to, string body, Attachment attachment = null)
+        {
+            var message = new Message { Body = body, Date = DateTime.Now, SenderMDN = from, ConversationId = to, StorageLocation = MessageStorageLocation.OutBox, Status = MessageStatus.Sending };
+            int eventId = CommandManager.InsertMessageWithAttachment(message, attachment, new List<DeliveryStatus> { new DeliveryStatus { MDN = to, Status = MessageStatus.ToBeDelivered } }, to);
+            Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(from).SendMessage(eventId));
+            Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(from).SendMessage(eventId));
+            return QueryManager.GetMessageById(message.Id);
+        }
+
         public void Dispose()
         {
             try
@@ -36,5 +53,13 @@ namespace WinWELNEFEN.Tests
             {
             }
         }
+    }
+
+    /// <summary>
+    /// Another device's database. DBManager has one path at a time, so this one is in use from its
+    /// creation on.
+    /// </summary>
+    internal sealed class OtherDatabase : TempDatabase
+    {
     }
 }
