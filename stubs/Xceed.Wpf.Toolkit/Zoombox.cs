@@ -77,6 +77,7 @@ namespace Xceed.Wpf.Toolkit.Zoombox
         {
             dragFrom = e.GetPosition(this);
             CaptureMouse();
+            e.Handled = true;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

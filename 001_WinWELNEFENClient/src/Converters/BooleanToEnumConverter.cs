@@ -28,12 +28,12 @@ namespace WinWELNEFENClient.Converters
 
             var b = (bool)value;
             var p = parameter.ToString();
-            // A button being unchecked returns null rather than a value, so only the newly checked
-            // button sets the choice.
+            // A button being unchecked leaves the value alone, so only the newly checked button
+            // sets the choice.
             if (b)
                 return Enum.Parse(targetType, p);
             else
-                return null;
+                return Binding.DoNothing;
         }
     }
 }
