@@ -168,7 +168,7 @@ namespace WinWELNEFENClient.ViewModels.ImageEditor
             {
                 // Saved under the all-users Pictures folder rather than the temp folder; the
                 // subfolder is created on first use.
-                string tempFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonPictures).ToString() + @"\Verizon Messages";
+                string tempFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonPictures).ToString() + @"\Dalradex Messages";
                 if (!Directory.Exists(tempFolderPath))
                 {
                     Directory.CreateDirectory(tempFolderPath);

@@ -110,7 +110,7 @@ namespace WinWELNEFENCommon.Utilities
 
         private static void  Info(List<LogEntry> info)
         {
-            string LogPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).ToString() + @"\Verizon\WinWELNEFENClient\Log\";
+            string LogPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).ToString() + @"\Dalradex\WinWELNEFENClient\Log\";
             // The file name comes from the date when the flush runs, not from each entry's
             // LogDate, so entries queued just before midnight can land in the next day's file.
             string LogFile = LogPath + DateTime.Today.ToString("dd-MMM-yyyy") + ".log";
