@@ -27,7 +27,7 @@ namespace WinWELNEFENClient.Utilities
                         server.WaitForConnection();
                         server.ReadByte();
                     }
-                    Application.Current.Dispatcher.BeginInvoke(new Action(ShowMainWindow));
+                    ShowMainWindow();
                 }
                 catch (Exception ex)
                 {
@@ -39,13 +39,16 @@ namespace WinWELNEFENClient.Utilities
 
         private static void ShowMainWindow()
         {
-            Window window = Application.Current.MainWindow;
-            if (window == null)
-                return;
-            window.Show();
-            if (window.WindowState == WindowState.Minimized)
-                window.WindowState = WindowState.Normal;
-            window.Activate();
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                Window window = Application.Current.MainWindow;
+                if (window == null)
+                    return;
+                window.Show();
+                if (window.WindowState == WindowState.Minimized)
+                    window.WindowState = WindowState.Normal;
+                window.Activate();
+            }));
         }
     }
 }
