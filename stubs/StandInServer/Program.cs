@@ -40,6 +40,7 @@ if (httpsPort > 0)
     var app = builder.Build();
     ProvisioningService.Map(app, accounts, messaging);
     AddressBookService.Map(app, accounts);
+    ErrorReportingService.Map(app);
     app.StartAsync().Wait();
     Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + ", certificate " + certificate.Thumbprint);
 }

@@ -784,7 +784,29 @@ namespace WinWELNEFENClient.ViewModels
 
         public void OnReportError()
         {
-
+            // The report window gets its own STA thread and dispatcher loop.
+            // IsReportErrorWindowShowing is set before Show; it prevents a second report window
+            // and also stops new alert windows from opening.
+            Thread t1 = new Thread(() =>
+            {
+                try
+                {
+                    if (!SharedDataService.IsReportErrorWindowShowing)
+                    {
+                        SharedDataService.IsReportErrorWindowShowing = true;
+                        var view = new ReportErrorView();
+                        ((ReportErrorViewModel)view.DataContext).OnCloseRequest += viewModel_OnCloseRequest;
+                        view.Show();
+                        System.Windows.Threading.Dispatcher.Run();
+                    }
+                }
+                catch (System.Exception exp)
+                {
+                    Logger.Log(new LogEntry("Error in ReportErrorClick: " + exp.Message + exp.StackTrace));
+                }
+            });
+            t1.SetApartmentState(ApartmentState.STA);
+            t1.Start();
         }
 
         /// <summary>

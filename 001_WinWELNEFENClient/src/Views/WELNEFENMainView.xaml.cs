@@ -54,6 +54,11 @@ namespace WinWELNEFENClient.Views
                 InitializeComponent();
                 // Runs on a worker and returns early within 14 days of the last recorded check.
                 CheckUpdates();
+                // The provisioning server's update check, whose result is handled in bw_BuildUpdateCompleted.
+                BackgroundWorker bwUpdate = new BackgroundWorker();
+                bwUpdate.DoWork += bw_BuildUpdate;
+                bwUpdate.RunWorkerCompleted += bw_BuildUpdateCompleted;
+                bwUpdate.RunWorkerAsync();
 
                 this.Unloaded += new RoutedEventHandler(Usercontrol_Unloaded);
                 this.DataContextChanged += new DependencyPropertyChangedEventHandler(WELNEFENMainView_DataContextChanged);
@@ -1089,28 +1094,7 @@ namespace WinWELNEFENClient.Views
 
         private void ReportErrorClick(object sender, EventArgs e)
         {
-            // The report window gets its own STA thread and dispatcher loop.
-            // IsReportErrorWindowShowing is set before Show; it prevents a second report window
-            // and also stops new alert windows from opening.
-            Thread t1 = new Thread(() =>
-            {
-                try
-                {
-                    if (!SharedDataService.IsReportErrorWindowShowing)
-                    {
-                        SharedDataService.IsReportErrorWindowShowing = true;
-                        var view = new ReportErrorView();
-                        view.Show();
-                        System.Windows.Threading.Dispatcher.Run();
-                    }
-                }
-                catch (Exception exp)
-                {
-                    Logger.Log(new LogEntry("Error in ReportErrorClick: " + exp.Message + exp.StackTrace));
-                }
-            });
-            t1.SetApartmentState(ApartmentState.STA);
-            t1.Start();
+            ((WELNEFENMainViewModel)DataContext).OnReportError();
         }
 
         private void ShowTrayIcon()
