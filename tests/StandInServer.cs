@@ -33,15 +33,22 @@ namespace WinWELNEFEN.Tests
         {
         }
 
-        public StandInServer(bool https, params string[] mdns)
+        public StandInServer(bool https, params string[] mdns) : this(https ? FreePort() : 0, mdns)
         {
-            HttpsPort = https ? FreePort() : 0;
+        }
+
+        /// <summary>
+        /// With the HTTPS services on the given port (0: none), for a client endpoint fixed in tests' App.config.
+        /// </summary>
+        public StandInServer(int httpsPort, params string[] mdns)
+        {
+            HttpsPort = httpsPort;
             string testDir = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
             string dll = Path.Combine(testDir, "..", "..", "..", "..", "stubs", "StandInServer", "bin", new DirectoryInfo(testDir).Parent.Name, "net10.0", "StandInServer.dll");
             string accounts = string.Join(" ", Array.ConvertAll(mdns, mdn => "--account " + mdn + "=" + Token));
             _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " --https-port " + HttpsPort + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
             _process.StandardOutput.ReadLine();
-            if (https)
+            if (httpsPort > 0)
             {
                 // "HTTPS listening on ..., certificate THUMBPRINT"
                 string line = _process.StandardOutput.ReadLine();
@@ -71,13 +78,21 @@ namespace WinWELNEFEN.Tests
         /// </summary>
         public string Pin(string mdn)
         {
+            return Printed("PIN " + mdn + " ")?.Split(' ')[2];
+        }
+
+        /// <summary>
+        /// The last line the server printed that starts with the prefix, or null after 5 s.
+        /// </summary>
+        public string Printed(string prefix)
+        {
             lock (_output)
             {
                 string line;
-                while ((line = _output.FindLast(l => l.StartsWith("PIN " + mdn + " "))) == null && Monitor.Wait(_output, 5000))
+                while ((line = _output.FindLast(l => l.StartsWith(prefix))) == null && Monitor.Wait(_output, 5000))
                 {
                 }
-                return line?.Split(' ')[2];
+                return line;
             }
         }
 

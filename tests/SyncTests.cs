@@ -112,6 +112,10 @@ namespace WinWELNEFEN.Tests
                     Assert.Equal(A, received.ConversationId);
                     Assert.Equal(A, received.SenderMDN);
                     Assert.NotEqual(0, received.LocalConversationId);
+                    // The new-message pop-up's query (WELNEFENMainView.Updateconworker_DoWork).
+                    Notification popup = QueryManager.GetNotification("1").Single();
+                    Assert.Equal(A, popup.ConversationID);
+                    Assert.Equal("are you there", popup.MessageText);
                 }
             }
         }
