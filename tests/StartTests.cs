@@ -1,6 +1,8 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Ionic.Zip;
 using SQLite;
@@ -88,22 +90,37 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
-        public void ErrorReportReachesTheStandInWhole()
+        public void ErrorReportReachesTheStandInWholeAndARetryAfterAFailureIsNoFailure()
         {
             string folder = Path.Combine(_appData, @"Dalradex\WinWELNEFENClient");
-            Directory.CreateDirectory(Path.Combine(folder, "Data"));
             Directory.CreateDirectory(Path.Combine(folder, "Log"));
-            File.WriteAllText(Path.Combine(folder, "Data", "Dalradex.dat"), "the database");
             File.WriteAllText(Path.Combine(folder, "Log", "Log.txt"), "the log");
+            // Under Mono, System.Web, once the settings' calls have reached it, puts its web configuration
+            // system in place of the client's, and that one does not read tests.dll.config: put the client's back.
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
             // The port of the endpoint in tests' App.config.
             using (var server = new StandInServer(47443))
             {
                 var report = Activator.CreateInstance(typeof(CommonUtility).Assembly.GetType("WinWELNEFENClient.ViewModels.ReportErrorViewModel"));
                 report.GetType().GetProperty("Email").SetValue(report, "tester@example.com");
                 report.GetType().GetProperty("Description").SetValue(report, "It stopped.");
+                // What the report window is told when the send ends: hasError and the message.
+                string closed = null;
+                Action<bool, bool, string> onClose = (cancelled, hasError, message) => closed = hasError + " " + message;
+                EventInfo closeRequest = report.GetType().GetEvent("OnCloseRequest");
+                closeRequest.AddEventHandler(report, Delegate.CreateDelegate(closeRequest.EventHandlerType, onClose.Target, onClose.Method));
+
+                // No Data folder yet: the zip cannot be made.
                 report.GetType().GetMethod("OnSendReport").Invoke(report, null);
-                Assert.True(SpinWait.SpinUntil(() => !(bool)report.GetType().GetProperty("IsBusy").GetValue(report), 30000));
-                Assert.Equal("", report.GetType().GetProperty("ErrorMessage").GetValue(report));
+                Assert.True(SpinWait.SpinUntil(() => closed != null, 30000));
+                Assert.Equal("True Unable to compress the error logs", closed);
+
+                Directory.CreateDirectory(Path.Combine(folder, "Data"));
+                File.WriteAllText(Path.Combine(folder, "Data", "Dalradex.dat"), "the database");
+                closed = null;
+                report.GetType().GetMethod("OnSendReport").Invoke(report, null);
+                Assert.True(SpinWait.SpinUntil(() => closed != null, 30000));
+                Assert.Equal("False ", closed);
 
                 string[] printed = server.Printed("REPORT ").Split(' ');
                 Assert.Equal("tester@example.com", printed[2]);

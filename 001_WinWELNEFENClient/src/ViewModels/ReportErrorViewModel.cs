@@ -53,6 +53,8 @@ namespace WinWELNEFENClient.ViewModels
         {
             try
             {
+                _HasError = false;
+
                 ErrorText = "";
                 RaisePropertyChanged(() => ErrorText);
 
