@@ -906,6 +906,13 @@ namespace WinWELNEFENClient.Views
 
         private void RemoveRecipientMenu_Click(object sender, RoutedEventArgs e)
         {
+            ComposeViewModel vm = DataContext as ComposeViewModel;
+            AddressViewModel recipient = lstSelectedAddresses.SelectedItem as AddressViewModel;
+            if (vm != null && recipient != null)
+            {
+                vm.Recipients.Remove(recipient);
+                ShowJustMe();
+            }
         }
 
         private void txbAutoCompletedAddress_TextChanged(object sender, RoutedEventArgs e)

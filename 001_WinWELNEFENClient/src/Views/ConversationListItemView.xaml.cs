@@ -195,9 +195,9 @@ namespace WinWELNEFENClient.Views
 
             ConversationViewModel VMConversation = (ConversationViewModel)DataContext;
 
-            // Nothing is highlighted and the effect is left unchanged unless selection is enabled
-            // and the data holds a supported format.
-            if (VMConversation.IsSelectionEnabled == Visibility.Visible)
+            // Nothing is highlighted and the effect is left unchanged while conversations are being
+            // selected (edit mode), or when the data holds no supported format.
+            if (VMConversation.IsSelectionEnabled != Visibility.Visible)
             {
             if (e.Data.GetDataPresent(typeof(MediaItem)) || e.Data.GetDataPresent(DataFormats.FileDrop) ||
                 e.Data.GetDataPresent(typeof(AttachmentViewModel)))
@@ -228,7 +228,7 @@ namespace WinWELNEFENClient.Views
             if (VMConversation.IsMaxAttachmentsReached())
                 return;
 
-            if (VMConversation.IsSelectionEnabled == Visibility.Visible)
+            if (VMConversation.IsSelectionEnabled != Visibility.Visible)
             {
                 // The formats are tested in this order, and only the first one present is handled.
                 // A drop carrying both a MediaItem and a file list is treated as a MediaItem.
@@ -297,7 +297,7 @@ namespace WinWELNEFENClient.Views
                     }
                     return;
                 }
-                else if (VMConversation.IsSelectionEnabled == Visibility.Visible && e.Data.GetDataPresent(DataFormats.Text))
+                else if (VMConversation.IsSelectionEnabled != Visibility.Visible && e.Data.GetDataPresent(DataFormats.Text))
                 {
                     string messageText = (string)e.Data.GetData(DataFormats.Text);
                     // Dropped text replaces any message text already typed; it is not appended.

@@ -20,8 +20,22 @@ namespace WinWELNEFENDataLibrary.Models
 
         public DateTime Date { get; set; }
 
+        private int _unReadMessageCount;
+
+        /// <summary>
+        /// Raises PropertyChanged, so the conversation list shows the count the sync's events set.
+        /// </summary>
         [Column("UnreadMessageCount")]
-        public int UnReadMessageCount { get; set; }
+        public int UnReadMessageCount
+        {
+            get { return _unReadMessageCount; }
+            set
+            {
+                _unReadMessageCount = value;
+                if (PropertyChanged != null)
+                    PropertyChanged(this, new PropertyChangedEventArgs("UnReadMessageCount"));
+            }
+        }
 
         public int HighestMessageID { get; set; }
 
