@@ -1,4 +1,8 @@
+using System.Collections;
+using System.Linq;
+using System.Resources;
 using WinWELNEFENClient.Utilities;
+using WinWELNEFENClient.ViewModels;
 using Xunit;
 
 namespace WinWELNEFEN.Tests
@@ -22,6 +26,29 @@ namespace WinWELNEFEN.Tests
 
             Assert.True(TextEncodeAndDecoder.IsUnicodeCharactersPresent("café"));
             Assert.False(TextEncodeAndDecoder.IsUnicodeCharactersPresent("plain text"));
+        }
+
+        [Fact]
+        public void EachEmojiOfTheTableIsFoundForItsReceivedBytesAndCopiedAsItsCharacter()
+        {
+            foreach (Emoji emoji in Emoji.Table)
+            {
+                // As a phone sends it: the emoji's UTF-8 bytes; the bubble looks its code up.
+                string character = TextEncodeAndDecoder.DecodeEmojiCodes(emoji.EmojiByteString);
+                string received = TextEncodeAndDecoder.EncodeMessageToBase64_1("Lunch at 1? " + character);
+                Assert.Equal("Lunch at 1? " + emoji.EmojiByteString, TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(received));
+            }
+            Assert.Equal("Lunch at 1? \U0001F354", TextEncodeAndDecoder.DecodeEmojiCodes("Lunch at 1? 0xF00x9F0x8D0x94"));
+
+            // EmojiHelper.EmojiList keys on the code, GetPlainText on the picture: one of each.
+            Assert.Equal(Emoji.Table.Length, Emoji.Table.Select(e => e.EmojiByteString).Distinct().Count());
+            Assert.Equal(Emoji.Table.Length, Emoji.Table.Select(e => e.Icon).Distinct().Count());
+            var pictures = new ResourceReader(typeof(Emoji).Assembly.GetManifestResourceStream("WinWELNEFENClient.g.resources"))
+                .Cast<DictionaryEntry>().Select(r => (string)r.Key).ToList();
+            Assert.All(Emoji.Table, e => Assert.Contains(e.Icon.TrimStart('/').ToLowerInvariant(), pictures));
+            // Every tab the picker's buttons choose lists some.
+            Assert.All(new[] { EmojiCategory.Smiley, EmojiCategory.Uncategorized, EmojiCategory.Nature, EmojiCategory.Sound, EmojiCategory.Home, EmojiCategory.Characters },
+                c => Assert.Contains(Emoji.Table, e => e.Category == c));
         }
 
         [Fact]

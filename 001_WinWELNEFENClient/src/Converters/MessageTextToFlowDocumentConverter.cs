@@ -86,7 +86,7 @@ namespace WinWELNEFENClient.Converters
         /// is cut out and an image inserted at that spot, and any error is logged and the rest
         /// skipped.
         /// </summary>
-        private void FindEmoji(ref Paragraph p, string body, EmojiHelper.EmojiIconSize emojiIconSize)
+        internal void FindEmoji(ref Paragraph p, string body, EmojiHelper.EmojiIconSize emojiIconSize)
         {
             try
             {

@@ -591,11 +591,11 @@ namespace WinWELNEFENClient.Utilities
         }
 
         /// <summary>
-        /// Fills the emoji table: each emoji's code in message text, icon and picker tab. The
-        /// table and its icon images are not in the tree, so it stays empty and codes show as text.
+        /// Fills the emoji table: each emoji's code in message text, icon and picker tab.
         /// </summary>
         private static void AddEmojies()
         {
+            _emojies.AddRange(Emoji.Table);
         }
         #region Image/Audio
         /// <summary>

@@ -3,7 +3,9 @@ namespace WinWELNEFENClient.Utilities
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.Linq;
     using System.Text;
+    using System.Text.RegularExpressions;
 
     public static class TextEncodeAndDecoder
     {
@@ -91,6 +93,16 @@ namespace WinWELNEFENClient.Utilities
             }
 
             return originalText;
+        }
+
+        /// <summary>
+        /// Turns the emoji codes ParseEmoji writes ("0xF00x9F0x8D0x94") back into the characters
+        /// they stand for, as Copy and Forward carry the text.
+        /// </summary>
+        public static string DecodeEmojiCodes(string text)
+        {
+            return Regex.Replace(text, "(0x[0-9A-F]{2})+", code => Encoding.UTF8.GetString(
+                code.Value.Split(new[] { "0x" }, StringSplitOptions.RemoveEmptyEntries).Select(hex => Convert.ToByte(hex, 16)).ToArray()));
         }
 
         /// <summary>

@@ -207,6 +207,7 @@ namespace WinWELNEFENClient.ViewModels
                 p.Inlines.Add(new Run(body.Substring(start, searchText.Length)) { Background = Brushes.Yellow });
                 p.Inlines.Add(new Run(body.Substring(start + searchText.Length)));
             }
+            new MessageTextToFlowDocumentConverter().FindEmoji(ref p, body, EmojiHelper.EmojiIconSize.Normal);
             return new FlowDocument(p);
         }
 
@@ -271,7 +272,7 @@ namespace WinWELNEFENClient.ViewModels
         {
             try
             {
-                Clipboard.SetText((string)new MessageBodyToDecodeConverter().Convert(Message, typeof(string), null, null));
+                Clipboard.SetText(TextEncodeAndDecoder.DecodeEmojiCodes((string)new MessageBodyToDecodeConverter().Convert(Message, typeof(string), null, null)));
             }
             catch (Exception ex)
             {

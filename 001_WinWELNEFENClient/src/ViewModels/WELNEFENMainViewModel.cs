@@ -2266,7 +2266,7 @@ namespace WinWELNEFENClient.ViewModels
                                         if (IsAttchmentAvailable || (!string.IsNullOrWhiteSpace(stringWithoutEncoding)))
                                         {
 
-                                            vm.MessageText = "Fwd: " + stringWithoutEncoding;
+                                            vm.MessageText = "Fwd: " + TextEncodeAndDecoder.DecodeEmojiCodes(stringWithoutEncoding);
                                             IsComposeDataSet = true;
                                             ShowComposeView(vm);
                                         }
