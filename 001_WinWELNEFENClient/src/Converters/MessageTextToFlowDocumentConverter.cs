@@ -26,7 +26,7 @@ namespace WinWELNEFENClient.Converters
     {
         #region Private Methods
 
-        private void FindLink(ref Paragraph p, string body, double fontSize)
+        internal void FindLink(ref Paragraph p, string body, double fontSize)
         {
             Regex LinkRegex = new Regex(@"(http|ftp|https)://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?",
                                 RegexOptions.IgnoreCase);

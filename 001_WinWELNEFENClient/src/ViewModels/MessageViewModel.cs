@@ -207,7 +207,9 @@ namespace WinWELNEFENClient.ViewModels
                 p.Inlines.Add(new Run(body.Substring(start, searchText.Length)) { Background = Brushes.Yellow });
                 p.Inlines.Add(new Run(body.Substring(start + searchText.Length)));
             }
-            new MessageTextToFlowDocumentConverter().FindEmoji(ref p, body, EmojiHelper.EmojiIconSize.Normal);
+            MessageTextToFlowDocumentConverter converter = new MessageTextToFlowDocumentConverter();
+            converter.FindEmoji(ref p, body, EmojiHelper.EmojiIconSize.Normal);
+            converter.FindLink(ref p, body, 12);
             return new FlowDocument(p);
         }
 

@@ -15,6 +15,7 @@ namespace WinWELNEFENClient.Views
         public AboutView()
         {
             this.InitializeComponent();
+            lblAbout.Content = "Message+" + Environment.NewLine + "Version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             this.Unloaded += Usercontrol_Unloaded;
         }
 

@@ -52,6 +52,8 @@ namespace WinWELNEFENClient.Views
         public WELNEFENMainView()
         {
                 InitializeComponent();
+                // A link clicked in a message bubble, in a conversation window, opens here.
+                EventManager.RegisterClassHandler(typeof(ConversationWindow), System.Windows.Documents.Hyperlink.RequestNavigateEvent, new System.Windows.Navigation.RequestNavigateEventHandler(Hyperlink_RequestNavigate));
                 // Runs on a worker and returns early within 14 days of the last recorded check.
                 CheckUpdates();
                 // The provisioning server's update check, whose result is handled in bw_BuildUpdateCompleted.

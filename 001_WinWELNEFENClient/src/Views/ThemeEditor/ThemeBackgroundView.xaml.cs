@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 
 namespace WinWELNEFENClient.Views.ThemeEditor
 {
@@ -21,6 +22,16 @@ namespace WinWELNEFENClient.Views.ThemeEditor
         public void OnCloseClick(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        public void Grid_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            // A press drags the borderless window, as the main window's does.
+            if (e.LeftButton == MouseButtonState.Pressed && this.WindowState == WindowState.Normal)
+            {
+                DragMove();
+                e.Handled = true;
+            }
         }
     }
 }

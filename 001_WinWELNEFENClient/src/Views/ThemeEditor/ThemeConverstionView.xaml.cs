@@ -42,6 +42,12 @@ namespace WinWELNEFENClient.Views.ThemeEditor
 
         public void Grid_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            // A press drags the borderless window, as the main window's does.
+            if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && this.WindowState == WindowState.Normal)
+            {
+                DragMove();
+                e.Handled = true;
+            }
         }
 
         #endregion Methods 

@@ -159,6 +159,12 @@ namespace WinWELNEFENClient.Views.ThemeEditor
         /// <param name="e"></param>
         public void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            // A press drags the borderless window, as the main window's does.
+            if (e.LeftButton == MouseButtonState.Pressed && this.WindowState == WindowState.Normal)
+            {
+                DragMove();
+                e.Handled = true;
+            }
         }
     }
 }
