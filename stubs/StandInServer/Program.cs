@@ -1,7 +1,8 @@
 // Stand-in for the servers the client talks to, so that tests and local runs need no outside
 // service. Everything listens on 127.0.0.1 only. It serves the messaging server (MessagingServer.cs)
 // and, with --https-port, the HTTPS services (one Map line each below) with a self-signed
-// certificate made at start, whose thumbprint it prints and which it writes beside itself as localhost.cer.
+// certificate made at start, for localhost and the hosts the client uses by default, whose thumbprint
+// it prints and which it writes beside itself as localhost.cer.
 //   dotnet StandInServer.dll --imap-port N [--https-port N] [--account MDN=TOKEN]...
 // --account lets an MDN log in to the messaging server with that token; repeat it for each MDN.
 using System.Net;
@@ -29,7 +30,8 @@ if (httpsPort > 0)
 {
     var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     var names = new SubjectAlternativeNameBuilder();
-    names.AddDnsName("localhost");
+    foreach (string name in new[] { "localhost", "services.carrier.example", "messages.carrier.example", "ab.carrier.example", "errorreport.carrier.example", "downloads.example" })
+        names.AddDnsName(name);
     names.AddIpAddress(IPAddress.Loopback);
     request.CertificateExtensions.Add(names.Build());
     var certificate = X509CertificateLoader.LoadPkcs12(request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1)).Export(X509ContentType.Pfx), null);
