@@ -57,6 +57,24 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
+        public void TwoDevicesKeepTheirOwnTokensAndSyncUntilOneIsRemoved()
+        {
+            using (var server = new StandInServer(true))
+            {
+                string first = SendPin(RequestPin(server)).loginToken;
+                string firstDevice = UserSettings.DeviceID;
+                string second = SendPin(RequestPin(server)).loginToken;
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, first).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second).PerformSync());
+
+                // Manage Devices' Disconnect on the second PC, for the first.
+                Assert.Equal("OK", ProvisioningRequests.RemoveSingleDevice(A, second, firstDevice)[0].status);
+                Assert.Equal(SyncManager.LOGIN_FAILED, server.Manager(A, first).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second).PerformSync());
+            }
+        }
+
+        [Fact]
         public void WrongPinIsRefusedAndGivesNoToken()
         {
             using (var server = new StandInServer(true))

@@ -104,7 +104,7 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
-        public void LinkedDevicesListThisPcAndRemovingItTakesItOff()
+        public void LinkedDevicesListThisPcAndRemovingItRefusesItsToken()
         {
             using (var server = new StandInServer(true))
             {
@@ -118,7 +118,7 @@ namespace WinWELNEFEN.Tests
                 Assert.Equal("PC", pc.DeviceName);
 
                 Assert.Equal("OK", ProvisioningRequests.RemoveSingleDevice(A, token, pc.DeviceId)[0].status);
-                Assert.Empty(ProvisioningRequests.GetSecondaryDevices(A, token)[0].devices);
+                Assert.Equal("FAIL", ProvisioningRequests.GetSecondaryDevices(A, token)[0].status);
             }
         }
 

@@ -21,7 +21,7 @@ static class AddressBookService
         public string? photo { get; set; }
     }
 
-    public static void Map(WebApplication app, Dictionary<string, string> accounts)
+    public static void Map(WebApplication app, HashSet<string> accounts)
     {
         var books = new Dictionary<string, Dictionary<string, (WebContact Contact, DateTime Changed)>>();
         int lastId = 0;
@@ -30,10 +30,9 @@ static class AddressBookService
         IResult? Refused(HttpContext context, string mdn)
         {
             string? header = context.Request.Headers.Authorization;
-            string? token;
             lock (accounts)
-                if (header != null && header.StartsWith("Basic ") && accounts.TryGetValue(mdn, out token)
-                    && Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))) == mdn + ":" + token)
+                if (header != null && header.StartsWith("Basic ") && Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))) is string login
+                    && login.StartsWith(mdn + ":") && accounts.Contains(login))
                     return null;
             context.Response.Headers.WWWAuthenticate = "Basic realm=\"addressbook\"";
             return Results.StatusCode(401);

@@ -35,9 +35,10 @@ class Mailbox
     public List<Session> Idlers = [];
 }
 
-class MessagingServer(Dictionary<string, string> accounts)
+class MessagingServer(HashSet<string> accounts)
 {
-    public readonly Dictionary<string, string> Accounts = accounts;
+    // Each login as "MDN:TOKEN".
+    public readonly HashSet<string> Accounts = accounts;
     readonly Dictionary<string, Mailbox> mailboxes = [];
 
     public int Start(int port)
@@ -163,7 +164,7 @@ class Session(MessagingServer server, TcpClient client)
                 string[] login = args.Split(' ');
                 lock (server)
                 {
-                    if (login.Length != 2 || !server.Accounts.TryGetValue(login[0], out string? token) || token != login[1])
+                    if (login.Length != 2 || !server.Accounts.Contains(login[0] + ":" + login[1]))
                         return "NO [AUTHENTICATIONFAILED] Invalid credentials";
                     mdn = login[0];
                     box = server.Mailbox(mdn);

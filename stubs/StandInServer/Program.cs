@@ -12,7 +12,8 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Logging;
 
-var accounts = new Dictionary<string, string>();
+// Each login as "MDN:TOKEN".
+var accounts = new HashSet<string>();
 int imapPort = 0, httpsPort = 0;
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
@@ -21,7 +22,7 @@ for (int i = 0; i + 1 < args.Length; i += 2)
     else if (args[i] == "--https-port")
         httpsPort = int.Parse(args[i + 1]);
     else if (args[i] == "--account")
-        accounts[args[i + 1].Split('=')[0]] = args[i + 1].Split('=')[1];
+        accounts.Add(args[i + 1].Split('=')[0] + ":" + args[i + 1].Split('=')[1]);
 }
 
 var messaging = new MessagingServer(accounts);

@@ -1,28 +1,30 @@
 // Stands in for the provisioning service the client signs in with (https://{ProvisionURL}/services/...,
 // 001_WinWELNEFENClient/src/Provisioning/ProvisioningRequests.cs reads its replies). generatePIN
 // issues a PIN for an MDN and, as it cannot send a text message, prints it on stdout as
-// "PIN <mdn> <pin>"; loginPINToken gives a login token only for that MDN's current PIN (the token
-// also logs the MDN in to the messaging server); welnefen_user_query and welnefenProvisioning
-// answer only for that token, as do the auto-reply calls (AssistantQuery, AssistantAutoReply,
-// AssistantAutoReplyDisable; a change is pushed through the messaging server) and the device calls
-// (linkedDevices lists the devices that signed in with a PIN, removeDevice removes one or all).
+// "PIN <mdn> <pin>"; loginPINToken gives a login token only for that MDN's current PIN, one per
+// device, which the device keeps until removeDevice removes it (the token also logs the MDN in to
+// the messaging server); welnefen_user_query and welnefenProvisioning answer only for such a token,
+// as do the auto-reply calls (AssistantQuery, AssistantAutoReply, AssistantAutoReplyDisable; a
+// change is pushed through the messaging server) and the device calls (linkedDevices lists the
+// devices that signed in with a PIN, removeDevice removes one or all, and their tokens with them).
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
 static class ProvisioningService
 {
-    public static void Map(WebApplication app, Dictionary<string, string> accounts, MessagingServer messaging)
+    public static void Map(WebApplication app, HashSet<string> accounts, MessagingServer messaging)
     {
         var pins = new Dictionary<string, string>();
         var provisioned = new HashSet<string>();
-        // Per MDN: the device name generatePIN was given, the devices by id, the auto-reply.
+        // Per MDN: the device name generatePIN was given, the devices by id (what linkedDevices lists
+        // and the device's login, "MDN:TOKEN"), the auto-reply.
         var deviceNames = new Dictionary<string, string>();
-        var devices = new Dictionary<string, Dictionary<string, object>>();
+        var devices = new Dictionary<string, Dictionary<string, (object Listed, string Login)>>();
         var replies = new Dictionary<string, AutoReply>();
         bool SignedIn(string? mdn, string? token)
         {
             lock (accounts)
-                return mdn != null && accounts.TryGetValue(mdn, out string? current) && current == token;
+                return mdn != null && accounts.Contains(mdn + ":" + token);
         }
         IResult Status(string status) => Results.Json(new { status });
 
@@ -41,20 +43,23 @@ static class ProvisioningService
         });
         app.MapGet("/services/v2/loginPINToken", (string? mdn, string? pin, string? deviceId) =>
         {
+            string token = Guid.NewGuid().ToString("N");
             lock (pins)
+            lock (accounts)
             {
                 if (mdn == null || !pins.TryGetValue(mdn, out string? current) || current != pin || !pins.Remove(mdn))
                     return Status("FAIL");
+                accounts.Add(mdn + ":" + token);
                 if (deviceId != null)
                 {
                     if (!devices.ContainsKey(mdn))
                         devices[mdn] = [];
-                    devices[mdn][deviceId] = new { deviceId, deviceName = deviceNames[mdn], createTime = DateTime.UtcNow.ToString("r") };
+                    // A device that signs in again gives up its earlier token.
+                    if (devices[mdn].TryGetValue(deviceId, out var earlier))
+                        accounts.Remove(earlier.Login);
+                    devices[mdn][deviceId] = (new { deviceId, deviceName = deviceNames[mdn], createTime = DateTime.UtcNow.ToString("r") }, mdn + ":" + token);
                 }
             }
-            string token = Guid.NewGuid().ToString("N");
-            lock (accounts)
-                accounts[mdn] = token;
             return Results.Json(new { status = "OK", loginToken = token });
         });
         // A bare word, not JSON: YES once the MDN is provisioned, NO before, FAIL for another token.
@@ -115,18 +120,25 @@ static class ProvisioningService
             if (!SignedIn(mdn, loginToken))
                 return Results.Json(new[] { new { status = "FAIL" } });
             lock (pins)
-                return Results.Json(new[] { new { status = "OK", devices = devices.GetValueOrDefault(mdn!)?.Values.ToList() ?? [] } });
+                return Results.Json(new[] { new { status = "OK", devices = devices.GetValueOrDefault(mdn!)?.Values.Select(d => d.Listed).ToList() ?? [] } });
         });
-        // Without deviceId every device of the MDN is removed.
+        // Without deviceId every device of the MDN is removed. A removed device's token logs in no more.
         app.MapGet("/services/removeDevice", (string? mdn, string? loginToken, string? deviceId) =>
         {
             if (!SignedIn(mdn, loginToken))
                 return Results.Json(new[] { new { status = "FAIL" } });
             lock (pins)
+            lock (accounts)
             {
                 if (deviceId == null)
-                    devices.Remove(mdn!);
-                else if (!devices.TryGetValue(mdn!, out var own) || !own.Remove(deviceId))
+                {
+                    if (devices.Remove(mdn!, out var all))
+                        foreach (var device in all.Values)
+                            accounts.Remove(device.Login);
+                }
+                else if (devices.TryGetValue(mdn!, out var own) && own.Remove(deviceId, out var device))
+                    accounts.Remove(device.Login);
+                else
                     return Results.Json(new[] { new { status = "ERROR" } });
             }
             return Results.Json(new[] { new { status = "OK" } });
