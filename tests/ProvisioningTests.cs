@@ -57,20 +57,20 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
-        public void TwoDevicesKeepTheirOwnTokensAndSyncUntilOneIsRemoved()
+        public void TwoDevicesKeepTheirOwnTokensAndSyncOverTlsUntilOneIsRemoved()
         {
             using (var server = new StandInServer(true))
             {
                 string first = SendPin(RequestPin(server)).loginToken;
                 string firstDevice = UserSettings.DeviceID;
                 string second = SendPin(RequestPin(server)).loginToken;
-                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, first).PerformSync());
-                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, first, true).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second, true).PerformSync());
 
                 // Manage Devices' Disconnect on the second PC, for the first.
                 Assert.Equal("OK", ProvisioningRequests.RemoveSingleDevice(A, second, firstDevice)[0].status);
-                Assert.Equal(SyncManager.LOGIN_FAILED, server.Manager(A, first).PerformSync());
-                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second).PerformSync());
+                Assert.Equal(SyncManager.LOGIN_FAILED, server.Manager(A, first, true).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second, true).PerformSync());
             }
         }
 

@@ -13,12 +13,15 @@ namespace WinWELNEFEN.Tests
     /// <summary>
     /// Runs stubs/StandInServer (the solution builds it beside the tests) on a free loopback port,
     /// with the given MDNs able to log in with Token, and ends it afterwards. With https it also
-    /// serves the HTTPS services, whose self-signed certificate this process then trusts.
+    /// serves the HTTPS services and the messaging server over TLS, whose self-signed certificate
+    /// this process then trusts: HTTPS by its thumbprint, and, as the sync library asks for a
+    /// certificate with no problem, in Mono's trusted roots of the user until the server ends.
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
         public const string Token = "token";
         public readonly int Port = FreePort();
+        public readonly int TlsPort = FreePort();
         /// <summary>
         /// The HTTPS port; Host ("localhost:PORT") is what UserSettings.ProvisionURL and
         /// AddressBookServerURL take.
@@ -28,6 +31,7 @@ namespace WinWELNEFEN.Tests
         private static readonly HashSet<string> Trusted = new HashSet<string>();
         private readonly List<string> _output = new List<string>();
         private readonly Process _process;
+        private readonly byte[] _certificate;
 
         public StandInServer(params string[] mdns) : this(false, mdns)
         {
@@ -46,7 +50,7 @@ namespace WinWELNEFEN.Tests
             string testDir = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
             string dll = Path.Combine(testDir, "..", "..", "..", "..", "stubs", "StandInServer", "bin", new DirectoryInfo(testDir).Parent.Name, "net10.0", "StandInServer.dll");
             string accounts = string.Join(" ", Array.ConvertAll(mdns, mdn => "--account " + mdn + "=" + Token));
-            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " --https-port " + HttpsPort + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
+            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " --https-port " + HttpsPort + " --imaps-port " + TlsPort + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
             _process.StandardOutput.ReadLine();
             if (httpsPort > 0)
             {
@@ -57,6 +61,8 @@ namespace WinWELNEFEN.Tests
                     Trusted.Add(line.Substring(line.LastIndexOf(' ') + 1));
                 }
                 ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => { lock (Trusted) return errors == SslPolicyErrors.None || Trusted.Contains(certificate.GetCertHashString()); };
+                _certificate = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dll), "localhost.cer"));
+                Roots("Import", _certificate);
                 new Thread(ReadOutput) { IsBackground = true }.Start();
             }
         }
@@ -99,9 +105,22 @@ namespace WinWELNEFEN.Tests
         /// <summary>
         /// A SyncManager as IMAPAdapter makes it, with the settings pointing at this server.
         /// </summary>
-        public SyncManager Manager(string mdn, string token = Token)
+        public SyncManager Manager(string mdn, string token = Token, bool tls = false)
         {
-            return new SyncManager("localhost", mdn, token, Port, false, false);
+            return new SyncManager("localhost", mdn, token, tls ? TlsPort : Port, tls, false);
+        }
+
+        /// <summary>
+        /// Imports the certificate into, or removes it from, the store of trusted roots Mono's TLS
+        /// reads (~/.config/.mono/new-certs), which X509Store does not write; Mono.Security keeps it.
+        /// </summary>
+        private static void Roots(string change, byte[] certificate)
+        {
+            Type manager = Type.GetType("Mono.Security.X509.X509StoreManager, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
+            Type type = manager.Assembly.GetType("Mono.Security.X509.X509Certificate");
+            object stores = manager.GetProperty("NewCurrentUser").GetValue(null);
+            object roots = stores.GetType().GetProperty("TrustedRoot").GetValue(stores);
+            roots.GetType().GetMethod(change, new[] { type }).Invoke(roots, new[] { Activator.CreateInstance(type, certificate) });
         }
 
         public static int FreePort()
@@ -115,6 +134,10 @@ namespace WinWELNEFEN.Tests
 
         public void Dispose()
         {
+            if (_certificate != null)
+            {
+                Roots("Remove", _certificate);
+            }
             _process.Kill();
             _process.Dispose();
         }

@@ -2,9 +2,13 @@
 // with the extensions XCONV, XIDLE, XTYPE and XUPDATE, in the syntax that
 // 002_VzMessagingClientLib/src/VzMessagingClientLib/WELNEFENStore.cs defines. It keeps each MDN's
 // mailbox in memory, files what one MDN appends in the mailboxes of its recipients, relays typing
-// notices and tells idling sessions that their mailbox or auto-reply changed. Plain TCP on 127.0.0.1.
+// notices and tells idling sessions that their mailbox or auto-reply changed. Plain TCP on 127.0.0.1,
+// or TLS where Start is given a certificate.
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using MimeKit;
@@ -41,7 +45,7 @@ class MessagingServer(HashSet<string> accounts)
     public readonly HashSet<string> Accounts = accounts;
     readonly Dictionary<string, Mailbox> mailboxes = [];
 
-    public int Start(int port)
+    public int Start(int port, X509Certificate2? certificate = null)
     {
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
@@ -50,7 +54,7 @@ class MessagingServer(HashSet<string> accounts)
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => new Session(this, client).Run()) { IsBackground = true }.Start();
+                new Thread(() => new Session(this, client, certificate).Run()) { IsBackground = true }.Start();
             }
         }) { IsBackground = true }.Start();
         return ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -117,9 +121,9 @@ class MessagingServer(HashSet<string> accounts)
     }
 }
 
-class Session(MessagingServer server, TcpClient client)
+class Session(MessagingServer server, TcpClient client, X509Certificate2? certificate)
 {
-    readonly NetworkStream stream = client.GetStream();
+    Stream stream = client.GetStream();
     StreamReader reader = null!;
     string mdn = "";
     Mailbox? box;
@@ -130,6 +134,12 @@ class Session(MessagingServer server, TcpClient client)
         {
             using (client)
             {
+                if (certificate != null)
+                {
+                    var tls = new SslStream(stream);
+                    tls.AuthenticateAsServer(certificate);
+                    stream = tls;
+                }
                 reader = new StreamReader(stream, Encoding.Latin1);
                 Send("* OK Messaging server ready");
                 string? line;
@@ -146,7 +156,7 @@ class Session(MessagingServer server, TcpClient client)
                 }
             }
         }
-        catch (IOException)
+        catch (Exception e) when (e is IOException or AuthenticationException)
         {
         }
     }

@@ -2,8 +2,9 @@
 // service. Everything listens on 127.0.0.1 only. It serves the messaging server (MessagingServer.cs)
 // and, with --https-port, the HTTPS services (one Map line each below) with a self-signed
 // certificate made at start, for localhost and the hosts the client uses by default, whose thumbprint
-// it prints and which it writes beside itself as localhost.cer.
-//   dotnet StandInServer.dll --imap-port N [--https-port N] [--account MDN=TOKEN]...
+// it prints and which it writes beside itself as localhost.cer; with --imaps-port too, the messaging
+// server also over TLS with that certificate on that port.
+//   dotnet StandInServer.dll --imap-port N [--https-port N [--imaps-port N]] [--account MDN=TOKEN]...
 // --account lets an MDN log in to the messaging server with that token; repeat it for each MDN.
 using System.Net;
 using System.Security.Cryptography;
@@ -14,13 +15,15 @@ using Microsoft.Extensions.Logging;
 
 // Each login as "MDN:TOKEN".
 var accounts = new HashSet<string>();
-int imapPort = 0, httpsPort = 0;
+int imapPort = 0, httpsPort = 0, imapsPort = 0;
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
     if (args[i] == "--imap-port")
         imapPort = int.Parse(args[i + 1]);
     else if (args[i] == "--https-port")
         httpsPort = int.Parse(args[i + 1]);
+    else if (args[i] == "--imaps-port")
+        imapsPort = int.Parse(args[i + 1]);
     else if (args[i] == "--account")
         accounts.Add(args[i + 1].Split('=')[0] + ":" + args[i + 1].Split('=')[1]);
 }
@@ -29,7 +32,8 @@ var messaging = new MessagingServer(accounts);
 Console.WriteLine("Messaging server listening on 127.0.0.1:" + messaging.Start(imapPort));
 if (httpsPort > 0)
 {
-    var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    // A subject of its own at each start: Mono's store of trusted roots keeps one certificate a subject.
+    var request = new CertificateRequest("CN=localhost, OU=" + Guid.NewGuid().ToString("N"), RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     var names = new SubjectAlternativeNameBuilder();
     foreach (string name in new[] { "localhost", "services.carrier.example", "messages.carrier.example", "ab.carrier.example", "errorreport.carrier.example", "downloads.example" })
         names.AddDnsName(name);
@@ -45,6 +49,8 @@ if (httpsPort > 0)
     AddressBookService.Map(app, accounts);
     ErrorReportingService.Map(app);
     app.StartAsync().Wait();
-    Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + ", certificate " + certificate.Thumbprint);
+    if (imapsPort > 0)
+        messaging.Start(imapsPort, certificate);
+    Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + (imapsPort > 0 ? ", messaging server over TLS on 127.0.0.1:" + imapsPort : "") + ", certificate " + certificate.Thumbprint);
 }
 Thread.Sleep(Timeout.Infinite);
