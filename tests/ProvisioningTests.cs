@@ -75,6 +75,19 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
+        public void UpdateCheckOffersTheLatestVersionToAnOlderBuild()
+        {
+            using (var server = new StandInServer(true))
+            {
+                UserSettings.ProvisionURL = server.Host;
+                // What bw_BuildUpdate sends for the client's version 1.0.16.0.
+                ProvisioningResult result = ProvisioningRequests.CheckUpdate("1.0.0.16");
+
+                Assert.Equal(new[] { "OK", "1", "14" }, new[] { result.status, result.severity, result.TTL });
+            }
+        }
+
+        [Fact]
         public void WrongPinIsRefusedAndGivesNoToken()
         {
             using (var server = new StandInServer(true))

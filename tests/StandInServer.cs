@@ -20,6 +20,10 @@ namespace WinWELNEFEN.Tests
     public sealed class StandInServer : IDisposable
     {
         public const string Token = "token";
+        /// <summary>
+        /// The latest version the server's update check offers.
+        /// </summary>
+        public const string Latest = "1.0.17.0";
         public readonly int Port = FreePort();
         public readonly int TlsPort = FreePort();
         /// <summary>
@@ -50,7 +54,7 @@ namespace WinWELNEFEN.Tests
             string testDir = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
             string dll = Path.Combine(testDir, "..", "..", "..", "..", "stubs", "StandInServer", "bin", new DirectoryInfo(testDir).Parent.Name, "net10.0", "StandInServer.dll");
             string accounts = string.Join(" ", Array.ConvertAll(mdns, mdn => "--account " + mdn + "=" + Token));
-            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " --https-port " + HttpsPort + " --imaps-port " + TlsPort + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
+            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.GetFullPath(dll) + "\" --imap-port " + Port + " --https-port " + HttpsPort + " --imaps-port " + TlsPort + " --latest-version " + Latest + " " + accounts) { UseShellExecute = false, RedirectStandardOutput = true });
             _process.StandardOutput.ReadLine();
             if (httpsPort > 0)
             {

@@ -4,8 +4,9 @@
 // certificate made at start, for localhost and the hosts the client uses by default, whose thumbprint
 // it prints and which it writes beside itself as localhost.cer; with --imaps-port too, the messaging
 // server also over TLS with that certificate on that port.
-//   dotnet StandInServer.dll --imap-port N [--https-port N [--imaps-port N]] [--account MDN=TOKEN]...
+//   dotnet StandInServer.dll --imap-port N [--https-port N [--imaps-port N]] [--latest-version A.B.C.D] [--account MDN=TOKEN]...
 // --account lets an MDN log in to the messaging server with that token; repeat it for each MDN.
+// --latest-version is the client's version the update check offers (0.0.0.0, none, without it).
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -16,6 +17,7 @@ using Microsoft.Extensions.Logging;
 // Each login as "MDN:TOKEN".
 var accounts = new HashSet<string>();
 int imapPort = 0, httpsPort = 0, imapsPort = 0;
+var latest = new Version(0, 0, 0, 0);
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
     if (args[i] == "--imap-port")
@@ -24,6 +26,8 @@ for (int i = 0; i + 1 < args.Length; i += 2)
         httpsPort = int.Parse(args[i + 1]);
     else if (args[i] == "--imaps-port")
         imapsPort = int.Parse(args[i + 1]);
+    else if (args[i] == "--latest-version")
+        latest = Version.Parse(args[i + 1]);
     else if (args[i] == "--account")
         accounts.Add(args[i + 1].Split('=')[0] + ":" + args[i + 1].Split('=')[1]);
 }
@@ -45,9 +49,11 @@ if (httpsPort > 0)
     builder.Logging.ClearProviders();
     builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(certificate)));
     var app = builder.Build();
-    ProvisioningService.Map(app, accounts, messaging);
+    ProvisioningService.Map(app, accounts, messaging, latest);
     AddressBookService.Map(app, accounts);
     ErrorReportingService.Map(app);
+    // The file the client's update check reads: the latest version's four numbers.
+    app.MapGet("/downloads/WELNEFENDesktopVersion.txt", () => latest.ToString());
     app.StartAsync().Wait();
     if (imapsPort > 0)
         messaging.Start(imapsPort, certificate);

@@ -7,12 +7,13 @@
 // as do the auto-reply calls (AssistantQuery, AssistantAutoReply, AssistantAutoReplyDisable; a
 // change is pushed through the messaging server) and the device calls (linkedDevices lists the
 // devices that signed in with a PIN, removeDevice removes one or all, and their tokens with them).
+// The public update check (public/v2/checkUpdate) compares the client's build with the latest version.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
 static class ProvisioningService
 {
-    public static void Map(WebApplication app, HashSet<string> accounts, MessagingServer messaging)
+    public static void Map(WebApplication app, HashSet<string> accounts, MessagingServer messaging, Version latest)
     {
         var pins = new Dictionary<string, string>();
         var provisioned = new HashSet<string>();
@@ -142,6 +143,16 @@ static class ProvisioningService
                     return Results.Json(new[] { new { status = "ERROR" } });
             }
             return Results.Json(new[] { new { status = "OK" } });
+        });
+
+        // The build comes quoted, "1.0.0.N" with N the third number of the client's version. Severity 1
+        // when the latest version is newer, else 0; TTL, the days until the next check (a dictionary,
+        // as an object's TTL would go out as ttl).
+        app.MapGet("/services/public/v2/checkUpdate", (string? build) =>
+        {
+            if (!int.TryParse(build?.Trim('"').Split('.')[^1], out int number))
+                return Status("ERROR");
+            return Results.Json(new Dictionary<string, string> { ["status"] = "OK", ["severity"] = number < latest.Build ? "1" : "0", ["TTL"] = "14" });
         });
     }
 }
