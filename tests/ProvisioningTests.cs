@@ -57,6 +57,37 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
+        public void TwoDevicesKeepTheirOwnTokensAndSyncOverTlsUntilOneIsRemoved()
+        {
+            using (var server = new StandInServer(true))
+            {
+                string first = SendPin(RequestPin(server)).loginToken;
+                string firstDevice = UserSettings.DeviceID;
+                string second = SendPin(RequestPin(server)).loginToken;
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, first, true).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second, true).PerformSync());
+
+                // Manage Devices' Disconnect on the second PC, for the first.
+                Assert.Equal("OK", ProvisioningRequests.RemoveSingleDevice(A, second, firstDevice)[0].status);
+                Assert.Equal(SyncManager.LOGIN_FAILED, server.Manager(A, first, true).PerformSync());
+                Assert.Equal(SyncManager.CMD_SUCCESS, server.Manager(A, second, true).PerformSync());
+            }
+        }
+
+        [Fact]
+        public void UpdateCheckOffersTheLatestVersionToAnOlderBuild()
+        {
+            using (var server = new StandInServer(true))
+            {
+                UserSettings.ProvisionURL = server.Host;
+                // What bw_BuildUpdate sends for the client's version 1.0.16.0.
+                ProvisioningResult result = ProvisioningRequests.CheckUpdate("1.0.0.16");
+
+                Assert.Equal(new[] { "OK", "1", "14" }, new[] { result.status, result.severity, result.TTL });
+            }
+        }
+
+        [Fact]
         public void WrongPinIsRefusedAndGivesNoToken()
         {
             using (var server = new StandInServer(true))

@@ -1,9 +1,12 @@
 // Stand-in for the servers the client talks to, so that tests and local runs need no outside
 // service. Everything listens on 127.0.0.1 only. It serves the messaging server (MessagingServer.cs)
 // and, with --https-port, the HTTPS services (one Map line each below) with a self-signed
-// certificate made at start, whose thumbprint it prints and which it writes beside itself as localhost.cer.
-//   dotnet StandInServer.dll --imap-port N [--https-port N] [--account MDN=TOKEN]...
+// certificate made at start, for localhost and the hosts the client uses by default, whose thumbprint
+// it prints and which it writes beside itself as localhost.cer; with --imaps-port too, the messaging
+// server also over TLS with that certificate on that port.
+//   dotnet StandInServer.dll --imap-port N [--https-port N [--imaps-port N]] [--latest-version A.B.C.D] [--account MDN=TOKEN]...
 // --account lets an MDN log in to the messaging server with that token; repeat it for each MDN.
+// --latest-version is the client's version the update check offers (0.0.0.0, none, without it).
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -11,25 +14,33 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Logging;
 
-var accounts = new Dictionary<string, string>();
-int imapPort = 0, httpsPort = 0;
+// Each login as "MDN:TOKEN".
+var accounts = new HashSet<string>();
+int imapPort = 0, httpsPort = 0, imapsPort = 0;
+var latest = new Version(0, 0, 0, 0);
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
     if (args[i] == "--imap-port")
         imapPort = int.Parse(args[i + 1]);
     else if (args[i] == "--https-port")
         httpsPort = int.Parse(args[i + 1]);
+    else if (args[i] == "--imaps-port")
+        imapsPort = int.Parse(args[i + 1]);
+    else if (args[i] == "--latest-version")
+        latest = Version.Parse(args[i + 1]);
     else if (args[i] == "--account")
-        accounts[args[i + 1].Split('=')[0]] = args[i + 1].Split('=')[1];
+        accounts.Add(args[i + 1].Split('=')[0] + ":" + args[i + 1].Split('=')[1]);
 }
 
 var messaging = new MessagingServer(accounts);
 Console.WriteLine("Messaging server listening on 127.0.0.1:" + messaging.Start(imapPort));
 if (httpsPort > 0)
 {
-    var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    // A subject of its own at each start: Mono's store of trusted roots keeps one certificate a subject.
+    var request = new CertificateRequest("CN=localhost, OU=" + Guid.NewGuid().ToString("N"), RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     var names = new SubjectAlternativeNameBuilder();
-    names.AddDnsName("localhost");
+    foreach (string name in new[] { "localhost", "services.carrier.example", "messages.carrier.example", "ab.carrier.example", "errorreport.carrier.example", "downloads.example" })
+        names.AddDnsName(name);
     names.AddIpAddress(IPAddress.Loopback);
     request.CertificateExtensions.Add(names.Build());
     var certificate = X509CertificateLoader.LoadPkcs12(request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1)).Export(X509ContentType.Pfx), null);
@@ -38,10 +49,14 @@ if (httpsPort > 0)
     builder.Logging.ClearProviders();
     builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(certificate)));
     var app = builder.Build();
-    ProvisioningService.Map(app, accounts, messaging);
+    ProvisioningService.Map(app, accounts, messaging, latest);
     AddressBookService.Map(app, accounts);
     ErrorReportingService.Map(app);
+    // The file the client's update check reads: the latest version's four numbers.
+    app.MapGet("/downloads/WELNEFENDesktopVersion.txt", () => latest.ToString());
     app.StartAsync().Wait();
-    Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + ", certificate " + certificate.Thumbprint);
+    if (imapsPort > 0)
+        messaging.Start(imapsPort, certificate);
+    Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + (imapsPort > 0 ? ", messaging server over TLS on 127.0.0.1:" + imapsPort : "") + ", certificate " + certificate.Thumbprint);
 }
 Thread.Sleep(Timeout.Infinite);
