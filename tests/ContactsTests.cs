@@ -80,7 +80,7 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
-        public void SavedAndEditedContactIsInTheDatabaseAndTheWebAddressBook()
+        public void SavedEditedAndDeletedContactReachesTheDatabaseAndTheWebAddressBook()
         {
             using (Start(A))
             {
@@ -108,6 +108,12 @@ namespace WinWELNEFEN.Tests
                 Assert.Equal(web.id, WaitForContact(c => c.firstName == "Anna").id);
                 Assert.Single(Book.GetAddressBook(null).contacts);
                 Assert.Equal("Anna", QueryManager.GetContactById(vm.Contact.Id).FirstName);
+
+                // ContactGroupsWindowViewModel.DeleteContact once the user agrees: a new PC's sync
+                // does not bring the contact back.
+                Assert.True(vm.Contact.Delete());
+                vm.DeleteFromWebAddressBook();
+                Assert.True(SpinWait.SpinUntil(() => Book.GetAddressBook(null).contacts.Count == 0, 20000));
             }
         }
 

@@ -135,6 +135,7 @@ namespace WinWELNEFENClient.ViewModels
                     bool blnContactDeleted = selectedContact.Contact.Delete();
                     if (blnContactDeleted)
                     {
+                        selectedContact.DeleteFromWebAddressBook();
                         this.ContactGroupsViewModel.ContactViewModels.Remove(selectedContact);
                         // The same instance is removed from both the window's list and the main
                         // contacts list.

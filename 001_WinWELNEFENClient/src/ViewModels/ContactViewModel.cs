@@ -980,6 +980,22 @@ namespace WinWELNEFENClient.ViewModels
             bw.RunWorkerAsync();
         }
 
+        /// <summary>
+        /// Deletes the contact from the web address book on a background worker, as
+        /// SnycToWebAddressBook adds and edits it there; one without a web id was never added.
+        /// </summary>
+        public void DeleteFromWebAddressBook()
+        {
+            if (string.IsNullOrWhiteSpace(Contact.WebContactId) || Contact.WebContactId == "0")
+            {
+                return;
+            }
+            WebContact contact = new WebContact() { id = Contact.WebContactId, firstName = FirstName, lastName = LastName };
+            System.ComponentModel.BackgroundWorker bw = new System.ComponentModel.BackgroundWorker();
+            bw.DoWork += (sender, e) => WebAddressBook.WebAddressBook.DeleteContact(contact);
+            bw.RunWorkerAsync();
+        }
+
 
         /// <summary>
         /// This runs on the background worker and reads AssociatedAddresses, which the UI thread
