@@ -134,6 +134,8 @@ namespace WinWELNEFEN.Tests
                 ContactViewModel bobVM = contacts.GetContactVM(bob.id);
                 Assert.Equal(bobVM.Contact.Id, QueryManager.GetAddressByContent("2125550122").ContactID);
                 Assert.Equal(2, contacts.ContactViewModels.Count);
+                // The contacts window's search falls back to Contact.ToString(), the name.
+                Assert.Equal(new[] { bob.id }, contacts.ContactViewModels.Where(c => c.Contact.ToString().ToLower().Contains("bob")).Select(c => c.Contact.WebContactId));
 
                 Thread.Sleep(1100);
                 Assert.True(Book.EditContact(new EditWebContact { id = bob.id, firstName = "Bobby", mobiles = bob.mobiles }));

@@ -54,5 +54,14 @@ namespace WinWELNEFENDataLibrary.Models
                 return entity.Reload(this);
             }
         }
+
+        /// <summary>
+        /// The contact's name, as ContactViewModel.FullName gives it; the contacts window's search
+        /// falls back to it.
+        /// </summary>
+        public override string ToString()
+        {
+            return FirstName + " " + LastName;
+        }
     }
 }
