@@ -1824,7 +1824,8 @@ namespace WinWELNEFENClient.ViewModels
                     try
                     {
                         isContactModified = false;
-                        // check if contact is present with same contact id or with same firstname and lastname
+                        // check if contact is present with same contact id or with same firstname and lastname;
+                        // a name match that has no web id yet (added on this PC) takes this one
                         contactVM = ContactsViewModel.GetContactVM(webContact.id);
                         if (contactVM == null)
                         {
@@ -1840,7 +1841,7 @@ namespace WinWELNEFENClient.ViewModels
                             contactVM.SelectedPicture = webContact.photo;
                             isContactModified = true;
                         }
-                        else if (contactVM.Contact.WebContactId == webContact.id)
+                        else if (contactVM.Contact.WebContactId == webContact.id || string.IsNullOrWhiteSpace(contactVM.Contact.WebContactId) || contactVM.Contact.WebContactId == "0")
                         {
                             contactVM.FirstName = webContact.firstName;
                             contactVM.LastName = webContact.lastName;
