@@ -105,13 +105,24 @@ namespace WinWELNEFEN.Tests
                 // ShowInConversation finds the conversation by ConversationID, DeleteMessage the message by MessageId.
                 Assert.All(ofA, i => Assert.Equal(A, i.ConversationID));
 
-                var gallery = new MediaGalleryViewModel(false) { AllMediaItems = all };
+                var ann = new Contact { FirstName = "Ann", LastName = "Lee" };
+                Assert.True(ann.Save());
+                Address a = QueryManager.GetAddressByContent(A);
+                a.ContactID = ann.Id;
+                Assert.True(a.Save());
+                // Init's FillContacts for all conversations (it names ConversationViewModel, which Mono cannot load).
+                var gallery = new MediaGalleryViewModel(false) { AllMediaItems = all, AllContacts = QueryManager.GetContactsInAllConversations().Where(x => !string.IsNullOrEmpty(x.Name)).ToList() };
                 Assert.Equal(new[] { AttachmentType.Image, AttachmentType.Image }, Mode(gallery, "Photos and Videos"));
                 Assert.Equal(new[] { AttachmentType.VCard }, Mode(gallery, "Contact Info"));
                 Assert.Equal(new[] { AttachmentType.Maps }, Mode(gallery, "Locations"));
                 Assert.Equal(new[] { AttachmentType.Link }, Mode(gallery, "Links"));
                 Assert.Empty(Mode(gallery, "Audio"));
                 Assert.Equal(2, gallery.CarouselMediaItems.Count);
+
+                // A contact chosen in the contact popup (ApplyContactFilterCommand) keeps its items.
+                gallery.CurrentContactText = "Ann Lee";
+                Assert.Equal(new[] { AttachmentType.Image, AttachmentType.Maps, AttachmentType.VCard }, Mode(gallery, "Everything"));
+                gallery.CurrentContactText = "Everyone";
 
                 // An item whose file is gone is dropped; a link has no file and stays.
                 File.Delete(all.Single(i => i.ConversationID == C).FilePath);
