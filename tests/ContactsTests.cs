@@ -80,7 +80,7 @@ namespace WinWELNEFEN.Tests
         }
 
         [Fact]
-        public void SavedAndEditedContactIsInTheDatabaseAndTheWebAddressBook()
+        public void SavedEditedAndDeletedContactReachesTheDatabaseAndTheWebAddressBook()
         {
             using (Start(A))
             {
@@ -108,6 +108,12 @@ namespace WinWELNEFEN.Tests
                 Assert.Equal(web.id, WaitForContact(c => c.firstName == "Anna").id);
                 Assert.Single(Book.GetAddressBook(null).contacts);
                 Assert.Equal("Anna", QueryManager.GetContactById(vm.Contact.Id).FirstName);
+
+                // ContactGroupsWindowViewModel.DeleteContact once the user agrees: a new PC's sync
+                // does not bring the contact back.
+                Assert.True(vm.Contact.Delete());
+                vm.DeleteFromWebAddressBook();
+                Assert.True(SpinWait.SpinUntil(() => Book.GetAddressBook(null).contacts.Count == 0, 20000));
             }
         }
 
@@ -128,6 +134,8 @@ namespace WinWELNEFEN.Tests
                 ContactViewModel bobVM = contacts.GetContactVM(bob.id);
                 Assert.Equal(bobVM.Contact.Id, QueryManager.GetAddressByContent("2125550122").ContactID);
                 Assert.Equal(2, contacts.ContactViewModels.Count);
+                // The contacts window's search falls back to Contact.ToString(), the name.
+                Assert.Equal(new[] { bob.id }, contacts.ContactViewModels.Where(c => c.Contact.ToString().ToLower().Contains("bob")).Select(c => c.Contact.WebContactId));
 
                 Thread.Sleep(1100);
                 Assert.True(Book.EditContact(new EditWebContact { id = bob.id, firstName = "Bobby", mobiles = bob.mobiles }));
