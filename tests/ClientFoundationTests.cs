@@ -38,7 +38,7 @@ namespace WinWELNEFEN.Tests
                 string received = TextEncodeAndDecoder.EncodeMessageToBase64_1("Lunch at 1? " + character);
                 Assert.Equal("Lunch at 1? " + emoji.EmojiByteString, TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(received));
             }
-            Assert.Equal("Lunch at 1? \U0001F354", TextEncodeAndDecoder.DecodeEmojiCodes("Lunch at 1? 0xF00x9F0x8D0x94"));
+            Assert.Equal("Lunch at 1? \U0001F354 Pin 0x1F4, 0xDEADBEEF", TextEncodeAndDecoder.DecodeEmojiCodes("Lunch at 1? 0xF00x9F0x8D0x94 Pin 0x1F4, 0xDEADBEEF"));
 
             // EmojiHelper.EmojiList keys on the code, GetPlainText on the picture: one of each.
             Assert.Equal(Emoji.Table.Length, Emoji.Table.Select(e => e.EmojiByteString).Distinct().Count());

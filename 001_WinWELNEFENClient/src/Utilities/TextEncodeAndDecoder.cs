@@ -101,8 +101,12 @@ namespace WinWELNEFENClient.Utilities
         /// </summary>
         public static string DecodeEmojiCodes(string text)
         {
-            return Regex.Replace(text, "(0x[0-9A-F]{2})+", code => Encoding.UTF8.GetString(
-                code.Value.Split(new[] { "0x" }, StringSplitOptions.RemoveEmptyEntries).Select(hex => Convert.ToByte(hex, 16)).ToArray()));
+            // A run stands for emoji only when ParseEmoji writes it back as it is; other "0x" text stays as typed.
+            return Regex.Replace(text, "(0x[0-9A-F]{2})+", code =>
+            {
+                string characters = Encoding.UTF8.GetString(code.Value.Split(new[] { "0x" }, StringSplitOptions.RemoveEmptyEntries).Select(hex => Convert.ToByte(hex, 16)).ToArray());
+                return ParseEmoji(characters) == code.Value ? characters : code.Value;
+            });
         }
 
         /// <summary>
