@@ -112,6 +112,7 @@ namespace WinWELNEFEN.Tests
                 Assert.True(a.Save());
                 // Init's FillContacts for all conversations (it names ConversationViewModel, which Mono cannot load).
                 var gallery = new MediaGalleryViewModel(false) { AllMediaItems = all, AllContacts = QueryManager.GetContactsInAllConversations().Where(x => !string.IsNullOrEmpty(x.Name)).ToList() };
+                gallery.Contacts = gallery.AllContacts.Prepend(new ContactDetails { Content = "Everyone", Name = "Everyone" }).ToList();
                 Assert.Equal(new[] { AttachmentType.Image, AttachmentType.Image }, Mode(gallery, "Photos and Videos"));
                 Assert.Equal(new[] { AttachmentType.VCard }, Mode(gallery, "Contact Info"));
                 Assert.Equal(new[] { AttachmentType.Maps }, Mode(gallery, "Locations"));
@@ -123,6 +124,11 @@ namespace WinWELNEFEN.Tests
                 gallery.CurrentContactText = "Ann Lee";
                 Assert.Equal(new[] { AttachmentType.Image, AttachmentType.Maps, AttachmentType.VCard }, Mode(gallery, "Everything"));
                 gallery.CurrentContactText = "Everyone";
+
+                // A one-to-one conversation's gallery, labelled with her name, keeps B's own link too.
+                var ofAnn = new MediaGalleryViewModel(false) { AllMediaItems = ofA, CurrentContactText = "Ann Lee" };
+                ofAnn.AllContacts = ofAnn.Contacts = QueryManager.GetContactDetailsInConversation(ofA[0].LocalConversationID);
+                Assert.Equal(new[] { AttachmentType.Image, AttachmentType.Link, AttachmentType.Maps, AttachmentType.VCard }, Mode(ofAnn, "Everything"));
 
                 // An item whose file is gone is dropped; a link has no file and stays.
                 File.Delete(all.Single(i => i.ConversationID == C).FilePath);

@@ -1208,10 +1208,11 @@ namespace WinWELNEFENClient.ViewModels
                 // The carousel is always rebuilt from every picture and video in AllMediaItems,
                 // whatever type is selected. It therefore stays the same across type filters.
                 this.CarouselMediaItems = new ObservableCollection<MediaItem>(this.AllMediaItems.Where(x => x.MediaType == AttachmentType.Pictures || x.MediaType == AttachmentType.Videos).ToList());
-                // A contact chosen in the contact popup keeps the items sent from its addresses.
-                // "Everyone", and a conversation's own label, which names no listed contact, keep all.
+                // A contact chosen in the contact popup keeps the items sent from its addresses. The popup
+                // offers a choice only with "Everyone" (all conversations, a group); "Everyone", and a
+                // one-to-one conversation's own label, keep all.
                 List<string> senders = this.AllContacts.Where(x => x.Name == this.CurrentContactText && x.Name != "Everyone").Select(x => x.Content).ToList();
-                if (mediaItems != null && senders.Count > 0)
+                if (mediaItems != null && senders.Count > 0 && this.Contacts.Any(x => x.Name == "Everyone"))
                 {
                     mediaItems = mediaItems.Where(x => senders.Contains(x.SenderMDN)).ToList();
                 }
