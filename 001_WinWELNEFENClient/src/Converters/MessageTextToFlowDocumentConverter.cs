@@ -62,7 +62,7 @@ namespace WinWELNEFENClient.Converters
                                 run.FontSize = fontSize;
                                 run.FontFamily = new FontFamily("Segoe UI Regular");
                                 Hyperlink hl = new Hyperlink(run, startRef);
-                                if (c.ToString().StartsWith("http://") || c.ToString().StartsWith("https://") || c.ToString().StartsWith("https://"))
+                                if (c.ToString().StartsWith("http://") || c.ToString().StartsWith("https://") || c.ToString().StartsWith("ftp://"))
                                 {
                                     hl.NavigateUri = new Uri(c.ToString());
                                 }

@@ -1335,6 +1335,14 @@ namespace WinWELNEFENClient.Views
                 ((WELNEFENMainViewModel)DataContext).OnSync();
         }
 
+        /// <summary>
+        /// Closes the menu; the button's ReportErrorCommand sends the report.
+        /// </summary>
+        private void btnReportError_Click(object sender, RoutedEventArgs e)
+        {
+            PopUpMenu.IsOpen = false;
+        }
+
         private void btnMenu_Click(object sender, RoutedEventArgs e)
         {
             try
