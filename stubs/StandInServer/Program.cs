@@ -8,6 +8,7 @@
 // --account lets an MDN log in to the messaging server with that token; repeat it for each MDN.
 // --latest-version is the client's version the update check offers (0.0.0.0, none, without it).
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Builder;
@@ -59,4 +60,9 @@ if (httpsPort > 0)
         messaging.Start(imapsPort, certificate);
     Console.WriteLine("HTTPS listening on 127.0.0.1:" + httpsPort + (imapsPort > 0 ? ", messaging server over TLS on 127.0.0.1:" + imapsPort : "") + ", certificate " + certificate.Thumbprint);
 }
-Thread.Sleep(Timeout.Infinite);
+// Ctrl+C and SIGTERM end it; the web host takes them for itself and would keep the process.
+var stop = new ManualResetEventSlim();
+using (PosixSignalRegistration.Create(PosixSignal.SIGINT, context => stop.Set()))
+using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => stop.Set()))
+    stop.Wait();
+Environment.Exit(0);
