@@ -19,6 +19,8 @@ namespace WinWELNEFENCommon.Utilities
        
         //Set while a background flush is running
         private static bool islocked = false;
+        //Log is called from any thread and the flush runs on a background worker, so the queue is used under this lock
+        private static readonly object queueLock = new object();
         private  static Queue<LogEntry> logQueue = null;
         private static Queue<LogEntry> LogQueue
         {
@@ -54,7 +56,10 @@ namespace WinWELNEFENCommon.Utilities
             {
                 if (logEntry != null)
                 {
-                    LogQueue.Enqueue(logEntry);
+                    lock (queueLock)
+                    {
+                        LogQueue.Enqueue(logEntry);
+                    }
 
                     //If the dispatch timer is null, it is created and started to flush the LOG Queue periodically
                     if (dispatcherTimer == null)
@@ -235,16 +240,19 @@ namespace WinWELNEFENCommon.Utilities
             // This uses the field, not the LogQueue property; the field is already set because the
             // timer only exists after Log has enqueued through the property.
             List<LogEntry> logMessages = new List<LogEntry>();
-            // The count is read once, so entries enqueued while this loop runs stay queued for the
-            // next tick instead of being drained here.
-            int logcount = logQueue.Count;
-            if (logcount > 0)
+            // The count is read once, so entries enqueued after the lock is released stay queued
+            // for the next tick instead of being drained here.
+            lock (queueLock)
             {
+                int logcount = logQueue.Count;
                 for (int index = 0; index < logcount; index++)
                 {
                     var info = logQueue.Dequeue();
                     logMessages.Add(info);
                 }
+            }
+            if (logMessages.Count > 0)
+            {
                 LogInfo(logMessages);
             }
             
@@ -261,14 +269,17 @@ namespace WinWELNEFENCommon.Utilities
             if (dispatcherTimer != null)
                 dispatcherTimer.Stop();
             List<LogEntry> logMessages = new List<LogEntry>();
-            int logcount = LogQueue.Count;
-            if (logcount > 0)
+            lock (queueLock)
             {
+                int logcount = LogQueue.Count;
                 for (int index = 0; index < logcount; index++)
                 {
                     var info = LogQueue.Dequeue();
                     logMessages.Add(info);
                 }
+            }
+            if (logMessages.Count > 0)
+            {
                 // This write runs on the calling thread, so remaining entries reach the file
                 // before the method returns.
                 LogInfo(logMessages);
