@@ -151,11 +151,16 @@ namespace WinWELNEFENClient.Behaviors {
                 if (!Win32.GetCursorPos(out pos)) {
                     return;
                 }
-                // With SizeToContent, Width can be NaN before layout, and then the window does not
-                // move. GetCursorPos gives pixels while Left and Top are in device-independent
-                // units, so the two differ when DPI is not 96.
-                _DragDropWindow.Left = pos.X - _DragDropWindow.Width / 2;
-                _DragDropWindow.Top = pos.Y - _DragDropWindow.Height / 2;
+                // With SizeToContent, Width stays NaN, so the laid-out size is used. GetCursorPos
+                // gives pixels while Left and Top are in device-independent units, so the cursor
+                // position is converted once the window has a presentation source.
+                Point cursor = new Point(pos.X, pos.Y);
+                PresentationSource source = PresentationSource.FromVisual(_DragDropWindow);
+                if (source != null && source.CompositionTarget != null) {
+                    cursor = source.CompositionTarget.TransformFromDevice.Transform(cursor);
+                }
+                _DragDropWindow.Left = cursor.X - _DragDropWindow.ActualWidth / 2;
+                _DragDropWindow.Top = cursor.Y - _DragDropWindow.ActualHeight / 2;
             }
         }
 
