@@ -15,7 +15,7 @@ namespace WinWELNEFENClient.Converters
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((value.ToString().ToLower()).Contains("glympse.com"))
+            if (value != null && (value.ToString().ToLower()).Contains("glympse.com"))
             {
                 return Visibility.Collapsed;
             }
