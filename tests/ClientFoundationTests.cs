@@ -47,7 +47,7 @@ namespace WinWELNEFEN.Tests
                 .Cast<DictionaryEntry>().Select(r => (string)r.Key).ToList();
             Assert.All(Emoji.Table, e => Assert.Contains(e.Icon.TrimStart('/').ToLowerInvariant(), pictures));
             // Every tab the picker's buttons choose lists some.
-            Assert.All(new[] { EmojiCategory.Smiley, EmojiCategory.Uncategorized, EmojiCategory.Nature, EmojiCategory.Sound, EmojiCategory.Home, EmojiCategory.Characters },
+            Assert.All(new[] { EmojiCategory.Smiley, EmojiCategory.Heart, EmojiCategory.Nature, EmojiCategory.Sound, EmojiCategory.Home, EmojiCategory.Characters },
                 c => Assert.Contains(Emoji.Table, e => e.Category == c));
         }
 

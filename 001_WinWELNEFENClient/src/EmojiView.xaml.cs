@@ -214,7 +214,7 @@ namespace WinWELNEFENClient.Views
                 if ((optHome.IsChecked.GetValueOrDefault() && optHome.IsChecked.HasValue))
                     ((EmojiViewModel)this.DataContext).SelecetdEmojiCategory = EmojiCategory.Home;
                 else if ((optHeart.IsChecked.GetValueOrDefault() && optHeart.IsChecked.HasValue))
-                    ((EmojiViewModel)this.DataContext).SelecetdEmojiCategory = EmojiCategory.Uncategorized;
+                    ((EmojiViewModel)this.DataContext).SelecetdEmojiCategory = EmojiCategory.Heart;
                 else if ((optSmiley.IsChecked.GetValueOrDefault() && optSmiley.IsChecked.HasValue))
                     ((EmojiViewModel)this.DataContext).SelecetdEmojiCategory = EmojiCategory.Smiley;
                 else if ((optChars.IsChecked.GetValueOrDefault() && optChars.IsChecked.HasValue))

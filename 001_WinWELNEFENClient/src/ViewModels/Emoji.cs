@@ -13,9 +13,9 @@ namespace WinWELNEFENClient.ViewModels
         public EmojiCategory Category { get; set; }
 
         /// <summary>
-        /// The emoji the client shows as pictures: a few for each tab of the picker (its heart
-        /// button lists Uncategorized). EmojiByteString is the form TextEncodeAndDecoder gives
-        /// the emoji's UTF-8 bytes in a received body; each icon is a blank placeholder of its own.
+        /// The emoji the client shows as pictures: a few for each tab of the picker. EmojiByteString
+        /// is the form TextEncodeAndDecoder gives the emoji's UTF-8 bytes in a received body; each
+        /// icon is a blank placeholder of its own.
         /// </summary>
         public static readonly Emoji[] Table =
         {
@@ -23,10 +23,10 @@ namespace WinWELNEFENClient.ViewModels
             new Emoji { EmojiByteString = "0xF00x9F0x980x82", Icon = "/Images/Emoji/1F602.png", Category = EmojiCategory.Smiley },
             new Emoji { EmojiByteString = "0xF00x9F0x980x89", Icon = "/Images/Emoji/1F609.png", Category = EmojiCategory.Smiley },
             new Emoji { EmojiByteString = "0xF00x9F0x980x8D", Icon = "/Images/Emoji/1F60D.png", Category = EmojiCategory.Smiley },
-            new Emoji { EmojiByteString = "0xF00x9F0x920x95", Icon = "/Images/Emoji/1F495.png", Category = EmojiCategory.Uncategorized },
-            new Emoji { EmojiByteString = "0xF00x9F0x920x94", Icon = "/Images/Emoji/1F494.png", Category = EmojiCategory.Uncategorized },
-            new Emoji { EmojiByteString = "0xF00x9F0x920x96", Icon = "/Images/Emoji/1F496.png", Category = EmojiCategory.Uncategorized },
-            new Emoji { EmojiByteString = "0xF00x9F0x920x99", Icon = "/Images/Emoji/1F499.png", Category = EmojiCategory.Uncategorized },
+            new Emoji { EmojiByteString = "0xF00x9F0x920x95", Icon = "/Images/Emoji/1F495.png", Category = EmojiCategory.Heart },
+            new Emoji { EmojiByteString = "0xF00x9F0x920x94", Icon = "/Images/Emoji/1F494.png", Category = EmojiCategory.Heart },
+            new Emoji { EmojiByteString = "0xF00x9F0x920x96", Icon = "/Images/Emoji/1F496.png", Category = EmojiCategory.Heart },
+            new Emoji { EmojiByteString = "0xF00x9F0x920x99", Icon = "/Images/Emoji/1F499.png", Category = EmojiCategory.Heart },
             new Emoji { EmojiByteString = "0xF00x9F0x8C0xB8", Icon = "/Images/Emoji/1F338.png", Category = EmojiCategory.Nature },
             new Emoji { EmojiByteString = "0xF00x9F0x8C0xB2", Icon = "/Images/Emoji/1F332.png", Category = EmojiCategory.Nature },
             new Emoji { EmojiByteString = "0xF00x9F0x900xB6", Icon = "/Images/Emoji/1F436.png", Category = EmojiCategory.Nature },
