@@ -23,12 +23,13 @@ namespace WinWELNEFENClient.Helpers {
 		}
 
 		/// <summary>
-		/// The setter takes an Inline, but the property is typed string. SetValue checks the
-		/// value's type at runtime.
+		/// The setter takes an Inline, but the property is typed string, so the Inline's text
+		/// is stored.
 		/// </summary>
 		public static void SetFormattedText(DependencyObject obj, System.Windows.Documents.Inline value)
 		{
-			obj.SetValue(FormattedTextProperty, value);
+			obj.SetValue(FormattedTextProperty, value == null ? null
+				: new System.Windows.Documents.TextRange(value.ContentStart, value.ContentEnd).Text);
 		}
 
 		public static EmojiHelper.EmojiIconSize GetEmojiIconSize(DependencyObject obj)
