@@ -258,10 +258,10 @@ namespace WinWELNEFENClient.IMAPCommunicationLayer
                         }
                         else if (result >= WELNEFEN_ERR_LOW && result <= WELNEFEN_ERR_HIGH)
                         {
-                            // Service errors show their dialog on every pass without leaving the
-                            // loop. A persistent service error therefore shows the message again
-                            // every 30 s.
+                            // Service errors are final, so their dialog is shown once and the
+                            // loop ends.
                             DisplayAndHandleErrorMessage(result);
+                            break;
                         }
                         else
                         {
@@ -1111,10 +1111,10 @@ namespace WinWELNEFENClient.IMAPCommunicationLayer
                                 _syncManagerXIDLE = new SyncManager(UserSettings.ServerURL, UserSettings.MDN, UserSettings.LoginToken, Convert.ToInt32(UserSettings.ServerPort), UserSettings.EnableSSL, false);
                                 _syncManagerXIDLE.XTypeEvent += new EventHandler<XTypeEventArgs>(_syncManager_XTypeEvent);
                             }
-                            if (ret == CONNECTION_ERROR)
+                            if (ret != CMD_SUCCESS)
                             {
-                               // After repeated connection failures the thread pauses 20 s, so a
-                               // server outage does not make this loop spin.
+                               // After a failed start the thread pauses 20 s, so a server outage
+                               // or a refused login does not make this loop spin.
                                Thread.Sleep(20000);
                             }
 
@@ -1222,6 +1222,7 @@ namespace WinWELNEFENClient.IMAPCommunicationLayer
                     ReleasXIDLESyncManager();
                    
                     Logger.Log(new LogEntry(ex + "Error during XIDLE" + ex.StackTrace));
+                    this.SetXInIDLE(false);
                 }
                 catch
                 {
@@ -1553,7 +1554,10 @@ namespace WinWELNEFENClient.IMAPCommunicationLayer
             }
             //raise the message status update so the chat screens can refresh
 
-            MessageStausUpdated(null, new WinWELNEFENClient.ViewModels.MessageEventAgrs(mess));
+            if (MessageStausUpdated != null)
+            {
+                MessageStausUpdated(null, new WinWELNEFENClient.ViewModels.MessageEventAgrs(mess));
+            }
         }
         #endregion ################# Delivery Status ############################
         
