@@ -15,6 +15,10 @@ namespace WinWELNEFENClient.TemplateSelectors
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
             MediaItem mediaItem = item as MediaItem;
+            if (mediaItem == null)
+            {
+                return base.SelectTemplate(item, container);
+            }
             string templateName = string.Empty;
             DataTemplate template = null;
             switch (mediaItem.MediaType)
