@@ -211,8 +211,8 @@ namespace WinWELNEFENClient.Utilities
 
 
         /// <summary>
-        /// Runs on a background thread. It only works out which inline collection to process; every
-        /// document change is marshalled to the UI thread inside ProcessInlines.
+        /// Runs on a background thread. The element's document is read on the element's dispatcher
+        /// thread, and every document change is queued to the UI thread inside ProcessInlines.
         /// </summary>
         private static void bw_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -237,6 +237,8 @@ namespace WinWELNEFENClient.Utilities
 
                 if (textBox == null && txt == null)
                     return;
+                element.Dispatcher.Invoke(new Action(() =>
+                {
                 if (textBox != null)
                 {
                     FlowDocument doc = textBox.Document;
@@ -259,6 +261,7 @@ namespace WinWELNEFENClient.Utilities
                 }
                 else
                     ProcessInlines(null, txt.Inlines, emojiIconSize);
+                }));
             }
 
             catch (Exception ex)
