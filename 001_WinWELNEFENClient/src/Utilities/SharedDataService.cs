@@ -362,6 +362,11 @@ namespace WinWELNEFENClient.Utilities
                             addvm = adrsVM;
                         }
                     }
+                    else
+                    {
+                        addvm = new AddressViewModel(address);
+                        WELNEFENMainViewModel.AddressesViewModel.AddAddressViewModel(addvm);
+                    }
                 }
             }
             catch (Exception e)
