@@ -71,6 +71,8 @@ namespace WinWELNEFENClient.ViewModels
                 // "Yo".
                 if (!string.IsNullOrWhiteSpace(_attachment.MIMEDescription))
                 {
+                    Tittle = string.Empty;
+                    Description = string.Empty;
                     string title1 = _attachment.MIMEDescription;
                     if (title1.Contains("Title=") && title1.Contains("Description="))
                     {
