@@ -475,6 +475,11 @@ namespace WinWELNEFENClient.ViewModels
                 }
                 ChangeTemplateModeOnRemove();
             }
+            RaisePropertyChanged(() => CollageItem1);
+            RaisePropertyChanged(() => CollageItem2);
+            RaisePropertyChanged(() => CollageItem3);
+            RaisePropertyChanged(() => CollageItem4);
+            RaisePropertyChanged(() => CollageItem5);
 
         }
 
@@ -490,8 +495,8 @@ namespace WinWELNEFENClient.ViewModels
             {
                 CollageItemViewModel CollageItem = new CollageItemViewModel();
                 CollageItem.RemoveItem += new EventHandler(vm_RemoveItem);
-                CollageItem1 = CollageItem;
                 AddedCollageItems.Add(CollageItem);
+                CollageItem1 = CollageItem;
                 ChangeTemplateMode();
                 AssignMargins(this._margin);
             }
@@ -499,8 +504,8 @@ namespace WinWELNEFENClient.ViewModels
             {
                 CollageItemViewModel CollageItem = new CollageItemViewModel();
                 CollageItem.RemoveItem += new EventHandler(vm_RemoveItem);
-                CollageItem2 = CollageItem;
                 AddedCollageItems.Add(CollageItem);
+                CollageItem2 = CollageItem;
                 ChangeTemplateMode();
                 AssignMargins(this._margin);
             }
@@ -508,8 +513,8 @@ namespace WinWELNEFENClient.ViewModels
             {
                 CollageItemViewModel CollageItem = new CollageItemViewModel();
                 CollageItem.RemoveItem += new EventHandler(vm_RemoveItem);
-                CollageItem3 = CollageItem;
                 AddedCollageItems.Add(CollageItem);
+                CollageItem3 = CollageItem;
                 ChangeTemplateMode();
                 AssignMargins(this._margin);
             }
@@ -517,8 +522,8 @@ namespace WinWELNEFENClient.ViewModels
             {
                 CollageItemViewModel CollageItem = new CollageItemViewModel();
                 CollageItem.RemoveItem += new EventHandler(vm_RemoveItem);
-                CollageItem4 = CollageItem;
                 AddedCollageItems.Add(CollageItem);
+                CollageItem4 = CollageItem;
                 ChangeTemplateMode();
                 AssignMargins(this._margin);
             }
@@ -526,8 +531,8 @@ namespace WinWELNEFENClient.ViewModels
             {
                 CollageItemViewModel CollageItem = new CollageItemViewModel();
                 CollageItem.RemoveItem += new EventHandler(vm_RemoveItem);
-                CollageItem5 = CollageItem;
                 AddedCollageItems.Add(CollageItem);
+                CollageItem5 = CollageItem;
                 ChangeTemplateMode();
                 AssignMargins(this._margin);
             }
