@@ -673,6 +673,7 @@ namespace WinWELNEFENClient.ViewModels
             catch (Exception ex)
             {
                 Logger.Log(new LogEntry(ex.Message + "StackTrace :  " + ex.StackTrace));
+                throw;
             }
         }
 
