@@ -86,38 +86,37 @@ namespace WinWELNEFENClient.ViewModels
             // ContactGroupViewModels is assigned.
             List<ContactGroupViewModel> contactGroups = ContactGroupViewModels.OrderBy(Group => Group.ContactGroup.Name).ToList();
             List<ContactViewModel> contactsList = ContactViewModels.OrderBy(contact => contact.Contact.FirstName).ToList();
-            // This is the longer of the two list lengths, so every element of both lists is
+            // This is the total of the two list lengths, so every element of both lists is
             // visited exactly once.
-            int count = contactsList.Count > contactGroups.Count ? contactsList.Count : contactGroups.Count;
+            int count = contactsList.Count + contactGroups.Count;
+            int c = 0, g = 0;
             for (int i = 0; i < count; i++)
             {
-                // Contacts and groups are paired by position. Element i of each list goes in
-                // together, and the smaller of the two goes first. For example, contacts [Ann,
-                // Zoe] and groups [Bob] give Ann, Bob, Zoe. Once one list runs out, the rest of
-                // the other is appended in its own order.
-                if (i < contactsList.Count && i < contactGroups.Count)
+                // Contacts and groups are merged in order. At each step the smaller of the next
+                // contact and the next group goes in. For example, contacts [Ann, Zoe] and groups
+                // [Bob] give Ann, Bob, Zoe. Once one list runs out, the rest of the other is
+                // appended in its own order.
+                if (c < contactsList.Count && g < contactGroups.Count)
                 {
                     // CompareTo is culture-sensitive. A null FirstName throws here.
-                    if (contactsList[i].Contact.FirstName.CompareTo(contactGroups[i].ContactGroup.Name) < 0)
+                    if (contactsList[c].Contact.FirstName.CompareTo(contactGroups[g].ContactGroup.Name) < 0)
                     {
-                        _contactGroups.Add((Object)contactsList[i]);
-                        _contactGroups.Add((Object)contactGroups[i]);
+                        _contactGroups.Add((Object)contactsList[c++]);
                     }
                     else
                     {
-                        _contactGroups.Add((Object)contactGroups[i]);
-                        _contactGroups.Add((Object)contactsList[i]);
+                        _contactGroups.Add((Object)contactGroups[g++]);
                     }
                 }
                 else
                 {
-                    if (i < contactsList.Count)
+                    if (c < contactsList.Count)
                     {
-                        _contactGroups.Add((Object)contactsList[i]);
+                        _contactGroups.Add((Object)contactsList[c++]);
                     }
-                    if (i < contactGroups.Count)
+                    else
                     {
-                        _contactGroups.Add((Object)contactGroups[i]);
+                        _contactGroups.Add((Object)contactGroups[g++]);
                     }
                 }
             }
