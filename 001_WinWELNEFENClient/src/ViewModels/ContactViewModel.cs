@@ -643,6 +643,7 @@ namespace WinWELNEFENClient.ViewModels
                         }
 
                         AddressContent = String.Empty;
+                        RemovedAddresses.Remove(existingAddr);
                         if (!AddedAddresses.Contains(existingAddr))
                             AddedAddresses.Add(existingAddr);
 
@@ -707,10 +708,10 @@ namespace WinWELNEFENClient.ViewModels
                     if (AddedAddresses.Contains(addVm))
                         AddedAddresses.Remove(addVm);
 
-                    // The address is queued for detaching even if it was only pending, in
-                    // AddedAddresses. On save, entries with Id 0 are skipped, so a never-stored
-                    // address is simply dropped.
-                    if (!RemovedAddresses.Contains(addVm))
+                    // The address is queued for detaching only when it is stored as belonging to
+                    // this contact, even if it was also pending in AddedAddresses. On save, entries
+                    // with Id 0 are skipped, so a never-stored address is simply dropped.
+                    if (!RemovedAddresses.Contains(addVm) && addVm.Address.ContactID == Contact.Id)
                         RemovedAddresses.Add(addVm);
                 }
             }
@@ -1328,8 +1329,7 @@ namespace WinWELNEFENClient.ViewModels
 
                 // A base64 picture in SelectedPicture is written after, and takes precedence over,
                 // any copied file. Its extension is taken from SelectedPicturePath, so it may be
-                // empty. Unlike the copy path, this one does not create the folder, so a missing
-                // folder is caught and logged and the picture is left unchanged.
+                // empty. Like the copy path, this one creates the folder when it is missing.
                 if (!string.IsNullOrWhiteSpace(SelectedPicture))
                 {
                     //Creates a file stream that is used to write a file  
@@ -1338,6 +1338,7 @@ namespace WinWELNEFENClient.ViewModels
                         byte[] b = Convert.FromBase64String(SelectedPicture);
                         string fileName = string.Format(FirstName + "_" + LastName + "_photo_{0}{1}", DateTime.Now.ToString("MMM_dd_yyyy_HH_mm_ss"), Path.GetExtension(SelectedPicturePath));
                         string sFolderpath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Dalradex\WinWELNEFENClient\ContactImages\");
+                        Directory.CreateDirectory(sFolderpath);
                         sFolderpath += fileName;
                         using (FileStream f = new FileStream(sFolderpath, System.IO.FileMode.Create))
                         {
