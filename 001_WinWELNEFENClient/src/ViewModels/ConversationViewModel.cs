@@ -1871,10 +1871,9 @@ namespace WinWELNEFENClient.ViewModels
 
         public void SendMessageToReceipients(SendMessageData dat)
         {
-            // Recipients is appended again here, on top of the recipients OnSend already added.
-            // dat.Recipients can therefore hold each address more than once, and the lists below
-            // work from it.
-            dat.Recipients.AddRange(Recipients);
+            // Recipients not yet in dat.Recipients are appended here, so addresses OnSend already
+            // added are not listed twice. The lists below work from dat.Recipients.
+            dat.Recipients.AddRange(Recipients.Where(r => !dat.Recipients.Contains(r)).ToList());
             try
             {
                 List<Address> addtocheck = new List<Address>();
