@@ -305,9 +305,9 @@ namespace WinWELNEFENClient.ViewModels
                 if (result == true)
                 {
                     string extension = Path.GetExtension(uploadGroupPictureDialog.FileName);
-                    // The comparison is case-sensitive, so only lowercase .jpg, .jpeg and .png
-                    // pass. Any other file is ignored and GroupPicturePath is not changed.
-                    if (null != extension && (extension == ".jpg" || extension == ".jpeg" || extension == ".png"))
+                    // The comparison ignores case, so .jpg, .jpeg and .png in any case pass.
+                    // Any other file is ignored and GroupPicturePath is not changed.
+                    if (null != extension && (string.Equals(extension, ".jpg", StringComparison.OrdinalIgnoreCase) || string.Equals(extension, ".jpeg", StringComparison.OrdinalIgnoreCase) || string.Equals(extension, ".png", StringComparison.OrdinalIgnoreCase)))
                     {
                         sourceFilePath = Path.Combine(uploadGroupPictureDialog.FileName);
 
@@ -352,10 +352,12 @@ namespace WinWELNEFENClient.ViewModels
                     {
                         CopyUploadedImage();
                     }
-                    SaveGroup();
-                    // The saveGroup command is raised whether or not SaveGroup found an existing
-                    // group, because its result is ignored here.
-                    Command = GroupCreationViewModelCommands.saveGroup;
+                    bool groupExists = SaveGroup();
+                    // The saveGroup command is raised only when a new group was actually saved.
+                    if (!groupExists)
+                    {
+                        Command = GroupCreationViewModelCommands.saveGroup;
+                    }
                 }
 
                 else
