@@ -447,10 +447,11 @@ namespace WinWELNEFENClient.ViewModels
         {
             try
             {
-                if (result == null && result.status == null)
+                if (result == null || result.status == null)
                 {
                     MessageBox.Show("Error in removing secondary device.", "Message+");
                     Logger.Log(new LogEntry("Error in removing secondary device."));
+                    IsBusy = false;
                     return;
                 }
 
