@@ -237,10 +237,10 @@ namespace WinWELNEFENClient.ViewModels
         {
             get
             {
-                // When the value is unset (default MinValue) or already in the past, the getter
+                // When the value is unset (default MinValue), the getter
                 // replaces it with midnight fourteen days from today. The getter therefore writes
                 // state, and this happens without raising a change notification.
-                if (_autoReplyEndDatev2 <= DateTimeOffset.Now)
+                if (_autoReplyEndDatev2 == default(DateTimeOffset))
                 {
                     var CultureUS = new System.Globalization.CultureInfo("en-US");
                     CultureInfo ci = CultureInfo.CurrentCulture;  //it gives whatever your system OS/culture is set to.
@@ -359,8 +359,8 @@ namespace WinWELNEFENClient.ViewModels
             bool valid = true;
             try
             {
-                // The getter above never returns a past value, so this check can fail only if time
-                // passes between the getter call and this comparison.
+                // The getter above keeps a chosen value, so this check rejects an end date that
+                // is already in the past.
                 if (AutoReplyEndDatev2.DateTime < DateTime.Now)
                 {
                     MessageBox.Show("Auto reply end date must be grater than : " + DateTime.Now.Date, "Message+");
@@ -389,7 +389,7 @@ namespace WinWELNEFENClient.ViewModels
         private string convertDateToString(DateTimeOffset endDate)
         {
             //Example: 07/06/2013 18:15 GMT +0000
-            string stringDate = endDate.ToString("MM/dd/yyyy HH:mm");
+            string stringDate = endDate.ToString("MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture);
             // The "zzzz" format is handled like "zzz" and gives an offset such as +00:00. The
             // caller passes a UTC value, so the result reads "07/06/2013 18:15 GMT +00:00".
             string timeOffset = endDate.ToString("zzzz");
@@ -820,7 +820,7 @@ namespace WinWELNEFENClient.ViewModels
                         // The "yyy" format gives at least three year digits, so four-digit years
                         // format as "2099". The sentinel check is done again on the local date and
                         // overrides the text set above.
-                        string userDate = AutoReplyEndDatev2.ToString("MM/dd/yyy");
+                        string userDate = AutoReplyEndDatev2.ToString("MM/dd/yyy", CultureInfo.InvariantCulture);
 
                         if (userDate.Equals("01/01/2099") || userDate.Equals("12/31/2098"))
                         {
