@@ -124,15 +124,14 @@ namespace WinWELNEFENClient.ViewModels
                     return contactPhone;
                 }
 
-                // A phone takes priority over an email. The email also goes through FormatPhone,
-                // so any hyphens, brackets or spaces in it are removed too.
+                // A phone takes priority over an email. The email is shown exactly as stored.
                 if (_vCard.Phones.Count > 0)
                 {
                     contactPhone = FormatPhone(_vCard.Phones[0].PhoneNumber);
                 }
                 else if (_vCard.EmailAddresses.Count > 0)
                 {
-                    contactPhone = FormatPhone(_vCard.EmailAddresses[0].Email);
+                    contactPhone = _vCard.EmailAddresses[0].Email;
                 }
 
                 return contactPhone;
