@@ -25,6 +25,11 @@ namespace WinWELNEFENClient.Views
         /// </summary>
         void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Cleaning up values associated with the current object
