@@ -28,6 +28,11 @@ namespace WinWELNEFENClient.Views
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             // Any failure during reflection or clearing is swallowed, so unloading never throws
             // out of the view.
             try
