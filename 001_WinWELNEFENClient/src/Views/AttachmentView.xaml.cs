@@ -25,6 +25,10 @@ namespace WinWELNEFENClient.Views
 
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
            
             // Any failure here is swallowed, so unloading the panel never raises an exception from
             // this cleanup.
