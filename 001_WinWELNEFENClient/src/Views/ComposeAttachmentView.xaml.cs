@@ -84,11 +84,16 @@ namespace WinWELNEFENClient.Views
             this.Unloaded += Usercontrol_Unloaded;
         }
         /// <summary>
-        /// Nulls every slot of this control's effective-values array when it is unloaded. Any
-        /// exception, including one from the reflection lookup, is swallowed.
+        /// Nulls every slot of this control's effective-values array when it is unloaded during
+        /// dispatcher shutdown. Any exception, including one from the reflection lookup, is swallowed.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 Array effectiveArray = this.EffectiveValuesGetMethod.Invoke(this, null) as Array;
