@@ -193,6 +193,7 @@ namespace WinWELNEFENClient.Views
 
             if (DataContext.GetType() == typeof(ComposeViewModel))
             {
+                MessageEntryTextBox.Document = new FlowDocument();
                 var currentCaretPosition = MessageEntryTextBox.CaretPosition.GetPositionAtOffset(0,LogicalDirection.Forward);
                 MessageEntryTextBox.CaretPosition = currentCaretPosition;
                 MessageEntryTextBox.CaretPosition.InsertTextInRun((DataContext as ComposeViewModel).MessageText);
