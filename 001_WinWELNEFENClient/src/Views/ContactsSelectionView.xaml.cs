@@ -24,12 +24,17 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
-        /// On unload, reads this control's non-public DependencyObject.EffectiveValues array and
+        /// On unload once dispatcher shutdown has started, reads this control's non-public DependencyObject.EffectiveValues array and
         /// sets every slot to null. Any failure, including a missing reflection member, lands in
         /// the empty catch and is ignored.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // A null or non-array result throws here, so it also ends in the empty catch.
