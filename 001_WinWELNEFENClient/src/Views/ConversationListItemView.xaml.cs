@@ -214,6 +214,7 @@ namespace WinWELNEFENClient.Views
 
         private void UserControl_Drop(object sender, DragEventArgs e)
         {
+            this.RevertDropEffect();
             if (DataContext == null)
             {
                 return;
@@ -318,6 +319,8 @@ namespace WinWELNEFENClient.Views
                         if (vmAttachment.Attachment != null && !String.IsNullOrEmpty(vmAttachment.Attachment.FilePath)
                              && !String.IsNullOrEmpty(vmAttachment.Attachment.ThumbnailPath))
                         {
+                            try
+                            {
                             //clone media item
 
                             String timeStamp = string.Format("{0}", DateTime.Now.ToString("ddMMyyyy_HHmmssfff"));
@@ -349,6 +352,11 @@ namespace WinWELNEFENClient.Views
                             VMConversation.AddAttachment(clonedMediaName, clonedMediaPath, thumbnailPath, vmAttachment.Attachment.MIMEType);
                             // show conversation window if message is changed
                             VMConversation.ShowConversationWindow();
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(String.Format("Error while drag and drop in conversation\n{0}", ex.ToString())));
+                            }
                         }
                     }
                 }
