@@ -26,6 +26,11 @@ namespace WinWELNEFENClient.Views
 
         void ConversationListItemView_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // A new delegate over the same target and method compares equal, so this removes
