@@ -168,7 +168,7 @@ namespace WinWELNEFENClient.Views
 
         private void NextButton_Click(object sender, RoutedEventArgs e)
         {
-            if (MediaThumbnailList.SelectedIndex < MediaThumbnailList.Items.Count)
+            if (MediaThumbnailList.SelectedIndex < MediaThumbnailList.Items.Count - 1)
             {
                 MediaThumbnailList.SelectedIndex = MediaThumbnailList.SelectedIndex + 1;
             }
