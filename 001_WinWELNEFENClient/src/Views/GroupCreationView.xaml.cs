@@ -28,8 +28,8 @@ namespace WinWELNEFENClient.Views
         public GroupCreationView()
         {
             this.InitializeComponent();
-            // Ties the value cleanup to Unloaded, so it runs each time the control leaves the
-            // visual tree.
+            // Ties the value cleanup to Unloaded; it only clears values once dispatcher shutdown
+            // has started, so a control that is shown again keeps its values.
             this.Unloaded += this.Usercontrol_Unloaded;
         }
 
@@ -40,6 +40,10 @@ namespace WinWELNEFENClient.Views
         /// <param name="e">Contains State information and event data</param>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
             // Any lookup or invoke failure is swallowed here, including the
             // InvalidOperationException thrown by the getters, so unloading never raises from this
             // handler.
