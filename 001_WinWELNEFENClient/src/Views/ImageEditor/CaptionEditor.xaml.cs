@@ -135,7 +135,11 @@ namespace WinWELNEFENClient.Views.ImageEditor
 
                 FontSelectorVM.PropertyChanged += new PropertyChangedEventHandler(FontSelectorVM_PropertyChanged);
 
-                this.txtCaption.FontFamily = new FontFamily(new Uri(FontSelectorVM.SelecetdFont), FontSelectorVM.SelecetdFont);
+                Uri fontUri;
+                if (Uri.TryCreate(FontSelectorVM.SelecetdFont, UriKind.Absolute, out fontUri))
+                {
+                    this.txtCaption.FontFamily = new FontFamily(fontUri, FontSelectorVM.SelecetdFont);
+                }
                 this.txtCaption.Foreground = new SolidColorBrush(ColorPaletteVM.SelectedColorBrush.Color);
                 this.txtCaption.HorizontalAlignment = HorizontalAlignment.Center;
                 this.txtCaption.VerticalAlignment = VerticalAlignment.Center;
@@ -270,11 +274,16 @@ namespace WinWELNEFENClient.Views.ImageEditor
 
         #region Nested events
         /// <summary>
-        /// When the control unloads, sets every entry of its non-public EffectiveValues array to
+        /// When the control unloads during dispatcher shutdown, sets every entry of its non-public EffectiveValues array to
         /// null. Any failure, including a missing member, is ignored.
         /// </summary>
         void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 var array = EffectiveValuesGetMethod.Invoke(this, null) as Array;
