@@ -129,6 +129,11 @@ namespace WinWELNEFENClient.Views.ImageEditor
         }
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 Array values = this.EffectiveValuesGetMethod.Invoke(this, null) as Array;
