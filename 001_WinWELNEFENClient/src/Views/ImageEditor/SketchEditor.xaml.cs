@@ -337,6 +337,7 @@ namespace WinWELNEFENClient.Views.ImageEditor
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            string returnFilePath = null;
             try
             {
                 var model = ((SketchViewModel)base.DataContext);
@@ -387,7 +388,7 @@ namespace WinWELNEFENClient.Views.ImageEditor
                 }
                 // The name has second resolution. A second save within the same second reuses the
                 // name, and FileMode.Create overwrites that file.
-                string returnFilePath = myPhotos + @"\" + "INK_" + DateTime.Now.ToString("ddMMyyHHmmss") + ".png";
+                returnFilePath = myPhotos + @"\" + "INK_" + DateTime.Now.ToString("ddMMyyHHmmss") + ".png";
                 using (FileStream stream5 = new FileStream(returnFilePath, FileMode.Create, FileAccess.Write))
                 {
                     PngBitmapEncoder encoder5 = new PngBitmapEncoder();
@@ -397,11 +398,23 @@ namespace WinWELNEFENClient.Views.ImageEditor
                 }
                 model.DoneCommand.Execute(null);
                 // The file exists only while DoneCommand runs. It is deleted as soon as that call
-                // returns, and any exception on the way is swallowed.
+                // returns, and it is removed as well if an exception occurs on the way.
                 System.IO.File.Delete(returnFilePath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                backgroundImg.Visibility = System.Windows.Visibility.Visible;
+                try
+                {
+                    if (returnFilePath != null && File.Exists(returnFilePath))
+                    {
+                        File.Delete(returnFilePath);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                WinWELNEFENCommon.Utilities.Logger.Log(new WinWELNEFENCommon.Utilities.LogEntry(ex.Message + "StackTrace :  " + ex.StackTrace));
             }
         }
 
