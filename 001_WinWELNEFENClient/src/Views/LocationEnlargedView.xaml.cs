@@ -172,9 +172,8 @@ namespace WinWELNEFENClient.Views
             // The Compose button row binds to the selected item, not the gallery model.
             DetailGrid.DataContext = mediaGalleryViewModel.SelectedMediaItem;
 
-            // SelectedMediaItem is dereferenced without a null check, so an empty selection throws
-            // here, outside the try.
-            if (mediaGalleryViewModel != null && mediaGalleryViewModel.SelectedMediaItem.MediaType == AttachmentType.GPS)
+            // An empty selection falls through to the placeholder.
+            if (mediaGalleryViewModel != null && mediaGalleryViewModel.SelectedMediaItem != null && mediaGalleryViewModel.SelectedMediaItem.MediaType == AttachmentType.GPS)
             {
                 try
                 {
