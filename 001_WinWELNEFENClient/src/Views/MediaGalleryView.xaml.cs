@@ -163,6 +163,8 @@ namespace WinWELNEFENClient.Views
         {
             try
             {
+                if (_ViewModel != null)
+                    _ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
                 // Uses an exact type match, so a subclass of MediaGalleryViewModel is not
                 // attached.
                 if (this.DataContext != null && this.DataContext.GetType() == typeof(MediaGalleryViewModel))
