@@ -97,6 +97,11 @@ namespace WinWELNEFENClient.Views
         /// <param name="e"></param>
         private void ConversationListItemView_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Reads the internal EffectiveValues array of this control and nulls each entry;
@@ -171,6 +176,11 @@ namespace WinWELNEFENClient.Views
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             ReleaseEventHandlers();
         }
     }
