@@ -104,6 +104,11 @@ namespace WinWELNEFENClient.Views
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // The property value is expected to be an array; anything else, or null, is
