@@ -176,6 +176,7 @@ namespace WinWELNEFENClient.Views
                     default:
 
                         optNotification.IsChecked = true;
+                        NotificationSettingsView.Visibility = Visibility.Visible;
                         break;
                 }
             }
