@@ -31,6 +31,11 @@ namespace WinWELNEFENClient.Views
 
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // EffectiveValues is a non-public property of DependencyObject, so it is read
