@@ -661,6 +661,8 @@ namespace WinWELNEFENClient.Views
                                         view.Closed += (s1, e1) => view.Dispatcher.InvokeShutdown();
                                         System.Windows.Threading.Dispatcher.Run();
                                     }
+                                    else
+                                        SharedDataService.Notifications.IsShowing = false;
                                 });
                                 t1.IsBackground = true;
                                 // The apartment state must be set before Start, and WPF windows
