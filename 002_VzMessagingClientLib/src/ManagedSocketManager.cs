@@ -40,7 +40,7 @@ public unsafe class ManagedSocketManager : IDisposable
 
     public bool IsConnected()
     {
-        return this.m_tcpClient.Connected;
+        return this.m_tcpClient != null && this.m_tcpClient.Connected;
     }
 
     public bool Connect(sbyte* pServer, int port, bool bSSLEnabled)
