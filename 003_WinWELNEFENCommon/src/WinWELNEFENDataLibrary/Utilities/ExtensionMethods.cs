@@ -44,8 +44,9 @@ namespace WinWELNEFENDataLibrary.Utilities
         {
             // Clearing and refilling the same instance keeps existing bindings to Destination;
             // each Add raises its own change notification.
+            var items = source.ToList();
             Destination.Clear();
-            foreach (var obj in source)
+            foreach (var obj in items)
             {                
                 Destination.Add(obj);
             }            
