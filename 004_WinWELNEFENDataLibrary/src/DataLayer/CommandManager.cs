@@ -2713,16 +2713,24 @@ namespace WinWELNEFENDataLibrary.DataLayer
             {
                 try
                 {
-                    Message message = null;
+                    List<Message> messages = null;
 
                     using (EntityManager<Message> entity = new EntityManager<Message>(EntityManager<Message>.ConnectionBehavior.KeepOpen))
                     {
-                        message = entity.GetOne(x => x.LocalConversationId == ConversationId);
+                        messages = entity.GetAllWhere(x => x.LocalConversationId == ConversationId);
                     }
 
-                    if (message != null)
+                    if (messages != null && messages.Count > 0)
                     {
-                        recordDeleted = DeleteMessage(message);
+                        recordDeleted = true;
+
+                        foreach (var message in messages)
+                        {
+                            if (!DeleteMessage(message))
+                            {
+                                recordDeleted = false;
+                            }
+                        }
                     }
                 }
                 catch (SQLiteException sex)
