@@ -45,6 +45,11 @@ namespace WinWELNEFENClient.Views
 
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Calls the non-public DependencyObject.EffectiveValues getter on this control to

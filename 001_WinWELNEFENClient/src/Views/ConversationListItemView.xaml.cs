@@ -107,6 +107,11 @@ namespace WinWELNEFENClient.Views
      
         private void ConversationListItemView_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             #region Freezable memory leak code
             //The below part of the code is for releasing the memory leak caused by the freezable objects
             //This code can be removed once MS fixes this issue

@@ -20,8 +20,8 @@ namespace WinWELNEFENClient.Views
         public MediaGalleryImageView()
         {
             InitializeComponent();
-            // On unload the control's stored property values are cleared; see
-            // Usercontrol_Unloaded.
+            // On unload during dispatcher shutdown the control's stored property values are
+            // cleared; see Usercontrol_Unloaded.
             this.Unloaded += new RoutedEventHandler(Usercontrol_Unloaded);
         }
 
@@ -32,11 +32,16 @@ namespace WinWELNEFENClient.Views
 
         /// <summary>
         /// Reads DependencyObject's non-public EffectiveValues array by reflection and sets every
-        /// slot to null when the control unloads. Any failure, including the property not existing
-        /// in the running WPF, is swallowed.
+        /// slot to null when the control unloads during dispatcher shutdown. Any failure, including
+        /// the property not existing in the running WPF, is swallowed.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 Array _effectiveValues = EffectiveValuesGetMethod.Invoke(this, null) as Array;

@@ -19,6 +19,11 @@ namespace WinWELNEFENClient.Views
 
         void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 var effectiveValues = EffectiveValuesGetMethod.Invoke(this, null) as Array;

@@ -40,6 +40,11 @@ namespace WinWELNEFENClient.Views
 		/// </param>
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e)
 		{
+			if (!this.Dispatcher.HasShutdownStarted)
+			{
+				return;
+			}
+
 			// Any failure here, including a missing non-public member or an unexpected result, is
 			// swallowed so that unloading the view never throws.
 			try

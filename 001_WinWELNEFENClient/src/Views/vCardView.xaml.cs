@@ -30,6 +30,11 @@ namespace WinWELNEFENClient.Views
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Setting all entries of the effectiveValues array to null

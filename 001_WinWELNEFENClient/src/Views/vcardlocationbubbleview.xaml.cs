@@ -18,13 +18,18 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
-        /// When the control unloads, sets every slot of DependencyObject's non-public
-        /// EffectiveValues array to null, so the array no longer refers to the stored property
+        /// When the control unloads during dispatcher shutdown, sets every slot of DependencyObject's
+        /// non-public EffectiveValues array to null, so the array no longer refers to the stored property
         /// values. Any failure is swallowed silently, including the property not existing in the
         /// running framework.
         /// </summary>
         void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 var effectiveValuesArray = EffectiveValuesGetMethod.Invoke(this, null) as Array;
