@@ -936,12 +936,11 @@ namespace WinWELNEFENClient.ViewModels
                     File.WriteAllBytes(System.IO.Path.Combine(appFolder, fileName), vcardContact.Photos[0].GetBytes());
                     contactVM.SelectedPicturePath = System.IO.Path.Combine(appFolder, fileName);
                 }
-                // A phone number is preferred over an email. Both pass through FormatPhone, which
-                // also strips dashes, spaces and parentheses from an email.
+                // A phone number is preferred over an email, which is kept exactly as stored.
                 if (vcardContact.Phones.Count > 0)
                     contactVM.AddressContent = vcardContact.Phones.Count > 0 ? FormatPhone(vcardContact.Phones[0].PhoneNumber) : "";
                 else if(vcardContact.EmailAddresses.Count > 0)
-                    contactVM.AddressContent = (vcardContact.EmailAddresses.Count > 0) ? FormatPhone(vcardContact.EmailAddresses[0].Email) : "";
+                    contactVM.AddressContent = (vcardContact.EmailAddresses.Count > 0) ? vcardContact.EmailAddresses[0].Email : "";
                 // The message appears when the card yields neither a phone number nor an email.
                 if(string.IsNullOrWhiteSpace(contactVM.AddressContent))
                     System.Windows.Forms.MessageBox.Show("The selected Vcard is invalid. Doesn't contain any phone number or email.", "Message+");
