@@ -150,6 +150,9 @@ namespace WinWELNEFEN.Tests
             card = new vCardViewModel(new MediaItem { MediaType = AttachmentType.VCard, FilePath = v21 });
             Assert.Equal("Jens Müller", card.ContactName);
             Assert.Equal("jens@example.org", card.ContactPhone);
+            // An email is shown and copied as it is, hyphen and all.
+            card = new vCardViewModel(new MediaItem { MediaType = AttachmentType.VCard, FilePath = Write("email.vcf", "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Eva Ross\r\nEMAIL:eva-ross@example.org\r\nEND:VCARD\r\n") });
+            Assert.Equal("eva-ross@example.org", card.ContactPhone);
 
             var parsed = new vCard(v3);
             Assert.Equal(new[] { "(212) 555-0101", "212-555-0102" }, parsed.Phones.Select(p => p.PhoneNumber));

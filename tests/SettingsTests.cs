@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -100,6 +101,35 @@ namespace WinWELNEFEN.Tests
                 ReadBack(settings);
                 Assert.False(settings.IsAutoReplyOn);
                 Assert.Equal("Driving, back soon", settings.AutoReplyMessages[0].AutoReplyTxtMsg);
+            }
+        }
+
+        [Fact]
+        public void AutoReplyEndDateIsSentAndReadBackUnderAGermanCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                // Windows set to German: dates format as "31.12.2098", on this thread and the workers'.
+                Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                using (var server = new StandInServer(true, A))
+                {
+                    UserSettings.ProvisionURL = server.Host;
+                    UserSettings.MDN = A;
+                    UserSettings.LoginToken = StandInServer.Token;
+                    var settings = new MessagingSettingsViewModel { SelectedAutoReplyMessage = "In a meeting", AutoReplyEndDatev2 = DateTimeOffset.Parse("1/1/2099 00:00 +5:30", CultureInfo.InvariantCulture) };
+                    Assert.Equal("OK", Run<List<ProvisioningResult>>(settings, "bw_AutoReplyEnable")[0].status);
+
+                    ReadBack(settings);
+                    Assert.True(settings.IsAutoReplyOn);
+                    Assert.Equal("In a meeting", settings.AutoReplyTxtMsg);
+                    Assert.Equal("No End Date", settings.DateTimeText);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = null;
             }
         }
 
