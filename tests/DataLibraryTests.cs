@@ -1,9 +1,11 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using SQLite;
 using WinWELNEFENDataLibrary.DataLayer;
 using WinWELNEFENDataLibrary.Enums;
 using WinWELNEFENDataLibrary.Models;
+using WinWELNEFENDataLibrary.Utilities;
 using Xunit;
 
 namespace WinWELNEFEN.Tests
@@ -100,6 +102,32 @@ namespace WinWELNEFEN.Tests
             Assert.Empty(QueryManager.GetAttachmentByMessageId(message.Id));
             Assert.Empty(QueryManager.GetDeleteAndMarkAsReadEvents());
             Assert.True(QueryManager.GetMessageById(message.Id).IsDeleting);
+        }
+
+        [Fact]
+        public void DeletingAConversationsMessagesDeletesEachOfThem()
+        {
+            var conversation = SaveConversation("2125550101");
+            SaveMessage(conversation, 51, DateTime.Now, "one");
+            SaveMessage(conversation, 52, DateTime.Now, "two");
+            SaveMessage(conversation, 53, DateTime.Now, "three");
+            var other = SaveConversation("2125550102");
+            SaveMessage(other, 54, DateTime.Now, "stays");
+
+            Assert.True(CommandManager.DeleteMessageByConversation(conversation.Id));
+
+            Assert.Empty(QueryManager.GetMessagesByconversationId(conversation.Id));
+            Assert.Single(QueryManager.GetMessagesByconversationId(other.Id));
+        }
+
+        [Fact]
+        public void CollectionSortedIntoItselfKeepsEveryItem()
+        {
+            var names = new ObservableCollection<string> { "cy", "al", "bo" };
+
+            names.OrderBy(n => n).SortedObservableCollectionFromIOrderedEnumerable(names);
+
+            Assert.Equal(new[] { "al", "bo", "cy" }, names);
         }
 
         [Fact]
