@@ -17,13 +17,13 @@ namespace WinWELNEFENClient.CustomControls
     {
         private const double ScrollLineAmount = 16.0;
 
-        public static readonly DependencyProperty ItemWidthProperty = DependencyProperty.Register("ItemWidth", typeof(double), typeof(VirtualizingVariableGrid), new PropertyMetadata((object)1.0, new PropertyChangedCallback(HandleItemDimensionChanged)));
-        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register("ItemHeight", typeof(double), typeof(VirtualizingVariableGrid), new PropertyMetadata((object)1.0, new PropertyChangedCallback(HandleItemDimensionChanged)));
+        public static readonly DependencyProperty ItemWidthProperty = DependencyProperty.Register("ItemWidth", typeof(double), typeof(VirtualizingVariableGrid), new PropertyMetadata(1.0, new PropertyChangedCallback(HandleItemDimensionChanged)));
+        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register("ItemHeight", typeof(double), typeof(VirtualizingVariableGrid), new PropertyMetadata(1.0, new PropertyChangedCallback(HandleItemDimensionChanged)));
         /// <summary>
         /// Set on each container to its item index while that container is realized in the current
         /// measure pass. -1 marks a container to be recycled or removed.
         /// </summary>
-        private static readonly DependencyProperty VirtualItemIndexProperty = DependencyProperty.RegisterAttached("VirtualItemIndex", typeof(int), typeof(VirtualizingVariableGrid), new PropertyMetadata((object)-1));
+        private static readonly DependencyProperty VirtualItemIndexProperty = DependencyProperty.RegisterAttached("VirtualItemIndex", typeof(int), typeof(VirtualizingVariableGrid), new PropertyMetadata(-1));
 
         /// <summary>
         /// Total number of grid lines. It drives the extent height and tells GetLayoutInfo when the
@@ -58,7 +58,7 @@ namespace WinWELNEFENClient.CustomControls
 
         private static void SetVirtualItemIndex(DependencyObject obj, int value)
         {
-            obj.SetValue(VirtualItemIndexProperty, (object)value);
+            obj.SetValue(VirtualItemIndexProperty, value);
         }
 
         public double ItemHeight
@@ -69,7 +69,7 @@ namespace WinWELNEFENClient.CustomControls
             }
             set
             {
-                SetValue(ItemHeightProperty, (object)value);
+                SetValue(ItemHeightProperty, value);
             }
         }
         public double ItemWidth
@@ -80,7 +80,7 @@ namespace WinWELNEFENClient.CustomControls
             }
             set
             {
-                SetValue(ItemWidthProperty, (object)value);
+                SetValue(ItemWidthProperty, value);
             }
         }
 
@@ -92,7 +92,7 @@ namespace WinWELNEFENClient.CustomControls
             }
             set
             {
-                SetValue(MaxItemHeightProperty, (object)value);
+                SetValue(MaxItemHeightProperty, value);
             }
         }
 
@@ -104,7 +104,7 @@ namespace WinWELNEFENClient.CustomControls
             }
             set
             {
-                SetValue(MaxItemWidthProperty, (object)value);
+                SetValue(MaxItemWidthProperty, value);
             }
         }
 
@@ -116,7 +116,7 @@ namespace WinWELNEFENClient.CustomControls
             }
             set
             {
-                SetValue(RowCountProperty, (object)value);
+                SetValue(RowCountProperty, value);
             }
         }
 
@@ -194,10 +194,10 @@ namespace WinWELNEFENClient.CustomControls
             GeneratorPosition position = this._itemsGenerator.GeneratorPositionFromIndex(layoutInfo.FirstRealizedItemIndex);
             int childIndex = 0;
             double left = layoutInfo.FirstRealizedItemLeft;
-            double num1 = layoutInfo.FirstRealizedLineTop;
-            bool flag1 = false;
-            bool flag2 = false;
-            int num2 = 0;
+            double lineTop = layoutInfo.FirstRealizedLineTop;
+            bool spanFillsLine = false;
+            bool spanLeavesColumn = false;
+            int columnsUsed = 0;
             bool newlyRealized;
             // Passing true allows starting at an item that is already realized, so reused
             // containers come back in item order.
@@ -210,14 +210,14 @@ namespace WinWELNEFENClient.CustomControls
                     if (child != null)
                     {
                         // Tags the container as live, so RemoveRedundantChildren keeps it.
-                        VirtualizingVariableGrid.SetVirtualItemIndex((DependencyObject)child, itemIndex);
+                        VirtualizingVariableGrid.SetVirtualItemIndex(child, itemIndex);
                         if (newlyRealized)
                         {
                             this.InsertInternalChild(childIndex, child);
                         }
                         else if (childIndex < this.Children.Count)
                         {
-                            if (!object.ReferenceEquals((object)this.Children[childIndex], (object)child))
+                            if (!object.ReferenceEquals(this.Children[childIndex], child))
                             {
                                 int index = this.Children.IndexOf(child);
                                 if (index >= 0)
@@ -227,19 +227,19 @@ namespace WinWELNEFENClient.CustomControls
                         }
                         else
                             this.AddInternalChild(child);
-                        (this._itemsGenerator as IItemContainerGenerator).PrepareItemContainer((DependencyObject)child);
-                        // num2 counts the columns used on the current line. Three means the line
+                        (this._itemsGenerator as IItemContainerGenerator).PrepareItemContainer(child);
+                        // columnsUsed counts the columns used on the current line. Three means the line
                         // is full.
-                        int num3 = (int)child.GetValue(System.Windows.Controls.Grid.ColumnSpanProperty);
-                        num2 += num3;
-                        if (num3 > 1)
+                        int columnSpan = (int)child.GetValue(System.Windows.Controls.Grid.ColumnSpanProperty);
+                        columnsUsed += columnSpan;
+                        if (columnSpan > 1)
                         {
-                            // flag1 marks a spanning item that completes the line. flag2 marks one
+                            // spanFillsLine marks a spanning item that completes the line. spanLeavesColumn marks one
                             // that leaves a column free after it.
-                            if (num2 % 3 == 0)
-                                flag1 = true;
+                            if (columnsUsed % 3 == 0)
+                                spanFillsLine = true;
                             else
-                                flag2 = true;
+                                spanLeavesColumn = true;
 
                             child.Measure(new Size(MaxItemWidth, MaxItemHeight));
                         }
@@ -251,40 +251,40 @@ namespace WinWELNEFENClient.CustomControls
                         
                         
                         Size desiredSize = child.DesiredSize;
-                        Rect layout = new Rect(new Point(left, num1), desiredSize);
+                        Rect layout = new Rect(new Point(left, lineTop), desiredSize);
                         this._childLayouts.Add(child, layout);
                         // Once a spanning item is on the line and the line is not full, the next
                         // item goes after a MaxItemWidth step instead of an ItemWidth step.
-                        if ((flag2|| flag1) && num2 < 3)
+                        if ((spanLeavesColumn|| spanFillsLine) && columnsUsed < 3)
                             left += MaxItemWidth;
-                        else if(num2!=3)
+                        else if(columnsUsed!=3)
                             left += ItemWidth;
 
                         // When a line fills, the top moves down one ItemHeight. After a spanning
-                        // item, num2 restarts at 2, so the spanning item also takes two columns of
-                        // the next line. In the flag2 case left is kept: with spans [2,1], the
+                        // item, columnsUsed restarts at 2, so the spanning item also takes two columns of
+                        // the next line. In the spanLeavesColumn case left is kept: with spans [2,1], the
                         // next line starts at MaxItemWidth, beside the spanning item.
-                        if (num2 == 3)
+                        if (columnsUsed == 3)
                         {
-                            if (flag2)
+                            if (spanLeavesColumn)
                             {
-                                num1 += ItemHeight;
-                                num2 = 2;
+                                lineTop += ItemHeight;
+                                columnsUsed = 2;
                             }
-                            else if (flag1)
+                            else if (spanFillsLine)
                             {
                                 left = 0;
-                                num1 += ItemHeight;
-                                num2 = 2;
+                                lineTop += ItemHeight;
+                                columnsUsed = 2;
                             }
                             else
                             {
                                 left = 0;
-                                num1 += ItemHeight;
-                                num2 = 0;
+                                lineTop += ItemHeight;
+                                columnsUsed = 0;
                             }
-                            flag2 = false;
-                            flag1 = false;
+                            spanLeavesColumn = false;
+                            spanFillsLine = false;
                         }
                     }
                     ++itemIndex;
@@ -345,7 +345,7 @@ namespace WinWELNEFENClient.CustomControls
             // Walks backwards, so removing a child does not shift the ones still to be checked.
             for (int index = this.Children.Count - 1; index >= 0; --index)
             {
-                if (VirtualizingVariableGrid.GetVirtualItemIndex((DependencyObject)this.Children[index]) == -1)
+                if (VirtualizingVariableGrid.GetVirtualItemIndex(this.Children[index]) == -1)
                     this.RemoveInternalChildRange(index, 1);
             }
         }
@@ -375,8 +375,8 @@ namespace WinWELNEFENClient.CustomControls
                 double firstRealizedLineTop = (firstVisibleLine * itemHeight) - VerticalOffset;
                 // Past the first line, counting starts below the partly hidden line. Example: -50
                 // + 100 = 50, and with a height of 600, Ceiling(550 / 100) = 6 more lines.
-                double num3 = (firstVisibleLine == 0) ? firstRealizedLineTop : (firstRealizedLineTop + ItemHeight);
-                int completeRealizedLines = (int)System.Math.Ceiling((availableSize.Height - num3) / itemHeight);
+                double firstCountedLineTop = (firstVisibleLine == 0) ? firstRealizedLineTop : (firstRealizedLineTop + ItemHeight);
+                int completeRealizedLines = (int)System.Math.Ceiling((availableSize.Height - firstCountedLineTop) / itemHeight);
                 
                 int lastRealizedItemIndex = 0;
                 // If the view reaches the last line, everything up to the final item is realized.
