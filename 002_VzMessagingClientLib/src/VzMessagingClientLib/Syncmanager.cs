@@ -309,23 +309,23 @@ namespace VzMessagingClientLib
         /// The raise_ helpers forward whatever sender the caller supplies. The On methods below
         /// always pass this.
         /// </summary>
-        protected void raise_FetchConversationEvent(object value0, FetchConversationEventArgs value1) { EventHandler<WinWELNEFENCommon.FetchConversationEventArgs> handler; handler = FetchConversationEvent; if (handler != null) { handler(value0, value1); } }
+        protected void raise_FetchConversationEvent(object sender, FetchConversationEventArgs e) { EventHandler<WinWELNEFENCommon.FetchConversationEventArgs> handler; handler = FetchConversationEvent; if (handler != null) { handler(sender, e); } }
 
         public event EventHandler<FetchMessageEventArgs> FetchMessageEvent;
 
-        protected void raise_FetchMessageEvent(object value0, FetchMessageEventArgs value1) { EventHandler<WinWELNEFENCommon.FetchMessageEventArgs> handler; handler = FetchMessageEvent; if (handler != null) { handler(value0, value1); } }
+        protected void raise_FetchMessageEvent(object sender, FetchMessageEventArgs e) { EventHandler<WinWELNEFENCommon.FetchMessageEventArgs> handler; handler = FetchMessageEvent; if (handler != null) { handler(sender, e); } }
 
         public event EventHandler<WinWELNEFENCommon.XUpdateEventArgs> XUpdateEvent;
 
-        protected void raise_XUpdateEvent(object value0, XUpdateEventArgs value1) { EventHandler<WinWELNEFENCommon.XUpdateEventArgs> handler; handler = XUpdateEvent; if (handler != null) { handler(value0, value1); } }
+        protected void raise_XUpdateEvent(object sender, XUpdateEventArgs e) { EventHandler<WinWELNEFENCommon.XUpdateEventArgs> handler; handler = XUpdateEvent; if (handler != null) { handler(sender, e); } }
 
         public event EventHandler<WinWELNEFENCommon.XTypeEventArgs> XTypeEvent;
 
-        protected void raise_XTypeEvent(object value0, XTypeEventArgs value1) { EventHandler<WinWELNEFENCommon.XTypeEventArgs> handler; handler = XTypeEvent; if (handler != null) { handler(value0, value1); } }
+        protected void raise_XTypeEvent(object sender, XTypeEventArgs e) { EventHandler<WinWELNEFENCommon.XTypeEventArgs> handler; handler = XTypeEvent; if (handler != null) { handler(sender, e); } }
 
         public event EventHandler<WinWELNEFENCommon.AutoReplyChangedEventArgs> AutoReplyChangedEvent;
 
-        protected void raise_AutoReplyChangedEvent(object value0, AutoReplyChangedEventArgs value1) { EventHandler<WinWELNEFENCommon.AutoReplyChangedEventArgs> handler; handler = AutoReplyChangedEvent; if (handler != null) { handler(value0, value1); } }
+        protected void raise_AutoReplyChangedEvent(object sender, AutoReplyChangedEventArgs e) { EventHandler<WinWELNEFENCommon.AutoReplyChangedEventArgs> handler; handler = AutoReplyChangedEvent; if (handler != null) { handler(sender, e); } }
 
         /// <summary>
         /// These are the public entry points for raising events with this instance as the sender.
