@@ -70,7 +70,7 @@ namespace WinWELNEFENDataLibrary.Models
         public int UnreadMessageCount { get; set; }
 
         /// <summary>
-        /// ///     Count of recepients in this conversation.  Includes you.
+        /// ///     Count of recepients in this conversation, not counting you.
         /// </summary>
         public int RecepientsCount { get; set; }
 
@@ -91,7 +91,7 @@ namespace WinWELNEFENDataLibrary.Models
 
         /// <summary>
         /// A conversation with a thumbnail is neither one-to-one nor group. RecepientsCount
-        /// includes the user, so a count of 0 or 1 is treated as one-to-one.
+        /// leaves the user out, so a count of 0 or 1 is treated as one-to-one.
         /// </summary>
         public bool IsOneToOneMessage
         {
