@@ -1,5 +1,5 @@
 // Stands in for the web address book (https://{AddressBookServerURL}/addressbook_webapi/v1/addressbook/{mdn}...,
-// 001_WinWELNEFENClient/src/WebAddressBook/WebAddressBook.cs calls it). It keeps contacts per MDN,
+// WinWELNEFENClient/src/WebAddressBook/WebAddressBook.cs calls it). It keeps contacts per MDN,
 // asked with Basic authentication (MDN and login token, challenged first). An MDN has a book once a
 // contact is added to it; before that its list is 404 NotFound. The list is all contacts, or with
 // changesonly=true and If-Modified-Since those changed since; Last-Modified is the book's last change.

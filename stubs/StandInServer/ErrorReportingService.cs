@@ -1,5 +1,5 @@
 // Stands in for the error-reporting service that "Report a Problem" uploads to
-// (001_WinWELNEFENClient/src/ErroreportingServiceReference, endpoint in the client's App.config).
+// (WinWELNEFENClient/src/ErroreportingServiceReference, endpoint in the client's App.config).
 // It answers the SOAP 1.1 call SaveErrorReport of a basicHttpBinding at /ErrorReportingService.svc:
 // the zip is stored in the temporary folder as ErrorReport-<id>.zip, the other fields beside it as
 // ErrorReport-<id>.txt (one a line), and "REPORT <zip file> <email>" is printed on stdout.

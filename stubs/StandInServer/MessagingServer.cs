@@ -1,6 +1,6 @@
-// Stands in for the messaging server the sync engine (002_VzMessagingClientLib) speaks to: IMAP
+// Stands in for the messaging server the sync engine (VzMessagingClientLib) speaks to: IMAP
 // with the extensions XCONV, XIDLE, XTYPE and XUPDATE, in the syntax that
-// 002_VzMessagingClientLib/src/VzMessagingClientLib/WELNEFENStore.cs defines. It keeps each MDN's
+// VzMessagingClientLib/src/VzMessagingClientLib/WELNEFENStore.cs defines. It keeps each MDN's
 // mailbox in memory, files what one MDN appends in the mailboxes of its recipients, relays typing
 // notices and tells idling sessions that their mailbox or auto-reply changed. Plain TCP on 127.0.0.1,
 // or TLS where Start is given a certificate.

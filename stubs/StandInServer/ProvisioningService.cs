@@ -1,5 +1,5 @@
 // Stands in for the provisioning service the client signs in with (https://{ProvisionURL}/services/...,
-// 001_WinWELNEFENClient/src/Provisioning/ProvisioningRequests.cs reads its replies). generatePIN
+// WinWELNEFENClient/src/Provisioning/ProvisioningRequests.cs reads its replies). generatePIN
 // issues a PIN for an MDN and, as it cannot send a text message, prints it on stdout as
 // "PIN <mdn> <pin>"; loginPINToken gives a login token only for that MDN's current PIN, one per
 // device, which the device keeps until removeDevice removes it (the token also logs the MDN in to
