@@ -101,22 +101,22 @@ namespace WinWELNEFENClient.ViewModels
                     // CompareTo is culture-sensitive. A null FirstName throws here.
                     if (contactsList[c].Contact.FirstName.CompareTo(contactGroups[g].ContactGroup.Name) < 0)
                     {
-                        _contactGroups.Add((Object)contactsList[c++]);
+                        _contactGroups.Add(contactsList[c++]);
                     }
                     else
                     {
-                        _contactGroups.Add((Object)contactGroups[g++]);
+                        _contactGroups.Add(contactGroups[g++]);
                     }
                 }
                 else
                 {
                     if (c < contactsList.Count)
                     {
-                        _contactGroups.Add((Object)contactsList[c++]);
+                        _contactGroups.Add(contactsList[c++]);
                     }
                     else
                     {
-                        _contactGroups.Add((Object)contactGroups[g++]);
+                        _contactGroups.Add(contactGroups[g++]);
                     }
                 }
             }
