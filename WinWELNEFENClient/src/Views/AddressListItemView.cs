@@ -23,11 +23,16 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
-        /// On unload, every slot of this control's non-public WPF EffectiveValues array is set to
-        /// null. Any exception is caught and ignored, so unloading is never interrupted.
+        /// On an unload while the application shuts down, every slot of this control's non-public
+        /// WPF EffectiveValues array is set to null. Any exception is caught and ignored, so unloading is never interrupted.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Reflection calls the cached getter on this instance. A null or non-array result

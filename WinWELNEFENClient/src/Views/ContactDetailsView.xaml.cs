@@ -28,12 +28,17 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
-        /// On unload, the control's internal dependency-property value array is fetched by
-        /// reflection and every slot is set to null. Any failure, including a missing property, is
+        /// On an unload while the application shuts down, the control's internal dependency-property
+        /// value array is fetched by reflection and every slot is set to null. Any failure, including a missing property, is
         /// silently ignored.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 Array values = this.EffectiveValuesGetMethod.Invoke(this, null) as Array;

@@ -104,9 +104,9 @@ namespace WinWELNEFENClient.Views
 
         }
         /// <summary>
-        /// Unsubscribes from the view models and then nulls every slot of the effective-values
-        /// array. All exceptions are swallowed, so a failure in the reflection step leaves the
-        /// control as it was, without notice.
+        /// Unsubscribes from the view models and, when the application is shutting down, nulls
+        /// every slot of the effective-values array. All exceptions are swallowed, so a failure in
+        /// the reflection step leaves the control as it was, without notice.
         /// </summary>
         private void ConversationListItemView_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -131,6 +131,12 @@ namespace WinWELNEFENClient.Views
                     }
                 }
 
+                // The control is loaded again after an unload, so its values are kept until the
+                // application shuts down.
+                if (!this.Dispatcher.HasShutdownStarted)
+                {
+                    return;
+                }
 
                 // Each slot is set to null in place. The array's length is unchanged.
                 Array effectiveArray = this.EffectiveValuesGetMethod.Invoke(this, null) as Array;

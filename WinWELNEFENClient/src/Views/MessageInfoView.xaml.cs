@@ -96,6 +96,11 @@ namespace WinWELNEFENClient.Views
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Same pattern as the settings view: treat the result as an array and null each

@@ -30,6 +30,11 @@ namespace WinWELNEFENClient.Views
 
         private void Usercontrol_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             //Fix for Mem Leak
             try
             {

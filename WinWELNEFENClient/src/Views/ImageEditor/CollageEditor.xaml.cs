@@ -141,6 +141,11 @@ namespace WinWELNEFENClient.Views.ImageEditor
         // On unloaded on tabbing to other tabs
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             try
             {
                 // Nulls every slot of the array returned by DependencyObject's non-public

@@ -21,11 +21,16 @@ namespace WinWELNEFENClient.Views.ImageEditor
 
         /// <summary>
         /// Nulls every slot of the non-public EffectiveValues array so the values this control
-        /// holds are dropped once it is unloaded. Any reflection failure is swallowed and unloading
-        /// goes on.
+        /// holds are dropped once it is unloaded while the application shuts down. Any reflection
+        /// failure is swallowed and unloading goes on.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (!this.Dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+
             // Reset the effective values to avoid memory leakages
             try
             {
