@@ -23,6 +23,9 @@ namespace WinWELNEFEN.Tests
             // Received from a phone: emoji become codes, other characters stay as they are.
             string received = TextEncodeAndDecoder.EncodeMessageToBase64_1("\u263A and \u20AC \U0001F600");
             Assert.Equal("0xE20x980xBA and \u20AC 0xF00x9F0x980x80", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(received));
+            // The other emoji of CheckIfEmoji's table too; "0x" before a word is text.
+            Assert.Equal("0xC20xA9 0x380xE20x830xA3", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(TextEncodeAndDecoder.EncodeMessageToBase64_1("\u00A9 8\u20E3")));
+            Assert.Equal("10x more", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage(TextEncodeAndDecoder.EncodeMessageToBase64("10x more")));
 
             Assert.True(TextEncodeAndDecoder.IsUnicodeCharactersPresent("café"));
             Assert.False(TextEncodeAndDecoder.IsUnicodeCharactersPresent("plain text"));
@@ -56,6 +59,8 @@ namespace WinWELNEFEN.Tests
         {
             Assert.Equal("café 0xF00x9F0x980x80ok", TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage("caf=C3=A9 =F0=9F=98=80=\r\nok"));
             Assert.Equal("50=ZZ off", TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage("50=ZZ off"));
+            // Soft line breaks before a bare LF and at the end.
+            Assert.Equal("caf\u00E9 ok", TextEncodeAndDecoder.DecodeFromQuotedPrintableToMessage("caf=C3=A9 =\nok="));
             Assert.Equal("not base64!", TextEncodeAndDecoder.DecodeMessageFromBase64ToMessage("not base64!"));
         }
     }

@@ -29,15 +29,12 @@ namespace WinWELNEFENClient.Utilities
                     break;
                 }
 
-                // The test is strictly less than, so an escape has to be followed by at least one
-                // more character. When "0xAB" sits at the very end of the text, it is copied as
-                // four separate characters.
-                if (currentIndex + 3 < messageBody.Length && messageBody.Substring(currentIndex, 1) == "0" && messageBody.Substring(currentIndex + 1, 1) == "x")
+                // An escape is "0x" and two hex digits, which may end the text. "0x" before
+                // anything else is copied as ordinary characters.
+                if (currentIndex + 3 < messageBody.Length && messageBody.Substring(currentIndex, 1) == "0" && messageBody.Substring(currentIndex + 1, 1) == "x" && Uri.IsHexDigit(messageBody[currentIndex + 2]) && Uri.IsHexDigit(messageBody[currentIndex + 3]))
                 {
                     string strCharacter = messageBody.Substring(currentIndex + 2, 2);
                     currentIndex = currentIndex + 4;
-                    // Convert.ToByte throws a FormatException when the two characters after "0x"
-                    // are not hex, and this method does not catch it.
                     byteList.Add((byte)Convert.ToByte(strCharacter, 16));
                 }
                 else
@@ -179,12 +176,15 @@ namespace WinWELNEFENClient.Utilities
             List<byte> result = new List<byte>();
             while (i < input.Length)
             {
-                // input[i + 1] and input[i + 2] are read without a bounds check, so an "=" near
-                // the end of the input throws IndexOutOfRangeException.
-                if (input[i] == '=' && input[i + 1] == '\r' && input[i + 2] == '\n')
+                if (input[i] == '=' && i + 2 < input.Length && input[i + 1] == '\r' && input[i + 2] == '\n')
                 {
                     // "=" followed by CRLF is a soft line break. It joins lines and adds no byte.
                     i += 3;
+                }
+                else if (input[i] == '=' && (i + 1 == input.Length || input[i + 1] == '\n'))
+                {
+                    // So is "=" before a bare LF, or at the very end of the input.
+                    i += 2;
                 }
                 else if (input[i] == '=')
                 {
@@ -298,7 +298,7 @@ namespace WinWELNEFENClient.Utilities
                     {
                         isEmoji = true;
                     }
-                    else if (arr[0].ToString("X") == "E2")
+                    else
                     {
                         string strValue = string.Empty;
                         for (int i = 0; i < arr.Length; i++)
