@@ -133,6 +133,11 @@ namespace WinWELNEFEN.Tests
                 // An item whose file is gone is dropped; a link has no file and stays.
                 File.Delete(all.Single(i => i.ConversationID == C).FilePath);
                 Assert.Equal(new[] { AttachmentType.Image, AttachmentType.Link, AttachmentType.Maps, AttachmentType.VCard }, Mode(gallery, "Everything"));
+                // From the carousel as well, and the filter leaves AllMediaItems as it is.
+                Assert.Single(gallery.CarouselMediaItems);
+                Assert.Equal(5, all.Count);
+                // A gallery not yet loaded shows nothing.
+                Assert.Empty(Mode(new MediaGalleryViewModel(false), "Everything"));
             }
         }
 

@@ -1164,17 +1164,16 @@ namespace WinWELNEFENClient.ViewModels
         /// </summary>
         private List<MediaItem> FilterMediaItems()
         {
-            List<MediaItem> mediaItems = null;
+            List<MediaItem> mediaItems = new List<MediaItem>();
             string type = this.CurrentMediaType;
             try
             {
                 switch (type)
                 {
                     case "Everything":
-                        // "Everything" hands back AllMediaItems itself, not a copy. When
-                        // ProcessMediaItems then drops items whose file is missing, it removes
-                        // them from AllMediaItems too.
-                        mediaItems = this.AllMediaItems;
+                        // "Everything" hands back a copy, so ProcessMediaItems on the filter
+                        // thread drops missing files from it and not from AllMediaItems.
+                        mediaItems = this.AllMediaItems.ToList();
                         break;
 
                     case "Photos and Videos":
@@ -1197,16 +1196,19 @@ namespace WinWELNEFENClient.ViewModels
                         mediaItems = this.AllMediaItems.Where(x => x.MediaType == AttachmentType.Contact).ToList();
                         break;
 
-                    // Any string not matched above leaves mediaItems null, and that null is what
-                    // gets returned.
+                    // Any string not matched above leaves mediaItems empty, and so does a gallery
+                    // with no AllMediaItems.
                     default:
                         break;
 
                 }
                 this.PreviousMediaType = this.CurrentMediaType;
-                // The carousel is always rebuilt from every picture and video in AllMediaItems,
-                // whatever type is selected. It therefore stays the same across type filters.
-                this.CarouselMediaItems = new ObservableCollection<MediaItem>(this.AllMediaItems.Where(x => x.MediaType == AttachmentType.Pictures || x.MediaType == AttachmentType.Videos).ToList());
+                // The carousel is always rebuilt from every picture and video in AllMediaItems
+                // whose file is there, as in Init, whatever type is selected. It therefore stays
+                // the same across type filters.
+                List<MediaItem> carouselItems = this.AllMediaItems.Where(x => x.MediaType == AttachmentType.Pictures || x.MediaType == AttachmentType.Videos).ToList();
+                ProcessMediaItems(carouselItems);
+                this.CarouselMediaItems = new ObservableCollection<MediaItem>(carouselItems);
                 // A contact chosen in the contact popup keeps the items sent from its addresses. The popup
                 // offers a choice only with "Everyone" (all conversations, a group); "Everyone", and a
                 // one-to-one conversation's own label, keep all.
