@@ -66,6 +66,13 @@ namespace WinWELNEFEN.Tests
 
             Assert.Equal("2125550199", UserSettings.MDN);
             Assert.Null(QueryManager.GetSettingValueByKey("NICKNAME"));
+
+            // A count set back to 0 is saved as 0.
+            UserSettings.LastPinGeneratingCount = 3;
+            UserSettings.SaveLastPinGeneratingCountSettings();
+            UserSettings.LastPinGeneratingCount = 0;
+            UserSettings.SaveLastPinGeneratingCountSettings();
+            Assert.Equal("0", QueryManager.GetSettingValueByKey("LASTPINGENERATINGCOUNT"));
             using (var db = new SQLiteConnection(DBManager.GetDbPath()))
             {
                 Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM Settings WHERE Key = 'MDN'"));

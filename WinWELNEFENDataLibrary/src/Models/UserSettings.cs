@@ -28,7 +28,7 @@ namespace WinWELNEFENDataLibrary.Models
         private static string _autoreplyLastModifiedTime;
         private static string _lastCheckUpdateDateTime;
         private static string _lastPinGeneratingTime;
-        private static int _lastPinGeneratingCount;
+        private static int? _lastPinGeneratingCount;
         private static string _isNotificationOn;
         private static string _isDeviceDisconnected;
         private static string _browseOffline;
@@ -331,13 +331,12 @@ namespace WinWELNEFENDataLibrary.Models
         {
             get
             {
-                // Zero doubles as "not loaded", so a stored count of 0 is queried again on every
-                // read, and setting 0 in memory is replaced by the stored value on the next read.
-                if (_lastPinGeneratingCount == 0)
+                // Null means "not loaded"; a missing stored count is queried again on every read.
+                if (_lastPinGeneratingCount == null)
                 {
                     var t = DataLayer.QueryManager.GetSettingValueByKey("LASTPINGENERATINGCOUNT");
-                    // A missing or empty value leaves the count at 0. Text that is not an integer
-                    // makes Convert.ToInt32 throw.
+                    // A missing or empty value reads as 0. Text that is not an integer makes
+                    // Convert.ToInt32 throw.
                     if (!string.IsNullOrEmpty(t))
                     {
                         _lastPinGeneratingCount = Convert.ToInt32(t);
@@ -345,7 +344,7 @@ namespace WinWELNEFENDataLibrary.Models
                     
                 }
 
-                return _lastPinGeneratingCount;
+                return _lastPinGeneratingCount ?? 0;
             }
             set
             {
@@ -718,10 +717,6 @@ namespace WinWELNEFENDataLibrary.Models
             setting.Save();
         }
 
-        /// <summary>
-        /// Reading through the property first may load the count from the database, so a count of 0
-        /// can be replaced by the stored value before it is written back.
-        /// </summary>
         public static void SaveLastPinGeneratingCountSettings()
         {
             var setting = new Settings { Key = "LASTPINGENERATINGCOUNT", Value = LastPinGeneratingCount.ToString() };
