@@ -152,7 +152,9 @@ namespace WinWELNEFENClient.Views
                 // an AutoReplyMessageViewModel.
                 var message = ((sender as Button).Tag as AutoReplyMessageViewModel).AutoReplyTxtMsg;
 
-                ((MessagingSettingsViewModel)DataContext).SelectedAutoReplyMessage = message;
+                // An empty or blank box is refused below and keeps the reply chosen before.
+                if (!String.IsNullOrWhiteSpace(message))
+                    ((MessagingSettingsViewModel)DataContext).SelectedAutoReplyMessage = message;
 
                 AutoReplyMessageViewModel autoReplyMsg = new AutoReplyMessageViewModel() { AutoReplyTxtMsg = message, IsRadioBtnVisible = true, IsSelectedAutoReplyMsg = true, IsTextFieldEnabled = false, AddRemoveImagePath = string.Empty };
 
