@@ -148,7 +148,8 @@ namespace VzMessagingClientLib
             catch (Exception e)
             {
                 // Exceptions are logged and not rethrown, so callers only ever see the returned
-                // code.
+                // code, UNKNOWN_ERROR.
+                result = UNKNOWN_ERROR;
                 string msg = e.Message;
                 System.Diagnostics.Debug.WriteLine(msg);
                 Logger.Log(new LogEntry(msg));
