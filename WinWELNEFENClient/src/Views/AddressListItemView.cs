@@ -24,7 +24,8 @@ namespace WinWELNEFENClient.Views
 
         /// <summary>
         /// On an unload while the application shuts down, every slot of this control's non-public
-        /// WPF EffectiveValues array is set to null. Any exception is caught and ignored, so unloading is never interrupted.
+        /// WPF EffectiveValues array is set to null. Any exception is caught and ignored, so
+        /// unloading is never interrupted.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {

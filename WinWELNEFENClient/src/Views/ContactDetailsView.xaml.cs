@@ -28,9 +28,9 @@ namespace WinWELNEFENClient.Views
         }
 
         /// <summary>
-        /// On an unload while the application shuts down, the control's internal dependency-property
-        /// value array is fetched by reflection and every slot is set to null. Any failure, including a missing property, is
-        /// silently ignored.
+        /// On an unload while the application shuts down, the control's internal
+        /// dependency-property value array is fetched by reflection and every slot is set to null.
+        /// Any failure, including a missing property, is silently ignored.
         /// </summary>
         private void Usercontrol_Unloaded(object sender, RoutedEventArgs e)
         {
